@@ -1,0 +1,19 @@
+using UnityEngine;
+
+
+//Client end avatar...
+public class PlayerAvatarSync : MonoBehaviour
+{
+	
+
+	void Start ()
+    {
+		
+	}
+
+	// Update is called once per frame
+	void Update ()
+    {
+		
+	}
+}

@@ -1,0 +1,41 @@
+using UnityEngine;
+
+public class StressAudio : MonoBehaviour
+{
+    /// <summary>
+    /// Number of looping sources to spawn, to stress-test audio.
+    /// </summary>
+    public int StressCount = 200;
+    public AudioClip[] Audios;
+    Transform[] srces;
+    // Start is called before the first frame update
+    void Start()
+    {
+        Vector3 original = transform.position;
+        srces = new Transform[StressCount];
+        for (int i = 0; i < StressCount; i++)
+        {
+            GameObject ns = new GameObject("Audio " + i);
+            AudioSource oppop = ns.AddComponent<AudioSource>();
+            // Random.value can return 1, which would index one past the array end.
+            oppop.clip = Audios[(int)(Random.value * Audios.Length)];
+            oppop.loop = true;
+            // Pitch falls in 0.4 to 1.2.
+            oppop.pitch = Random.value * 0.8f + 0.4f;
+            oppop.Play();
+            oppop.volume = 0.1f;
+            oppop.spread = 1;
+            Transform cns = ns.transform;
+            cns.position = original;
+            // Placed in a 10-unit cube centred on this object.
+            cns.position += new Vector3((Random.value - 0.5f) * 10, (Random.value - 0.5f) * 10, (Random.value - 0.5f) * 10);
+            srces[i] = cns;
+        }
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}

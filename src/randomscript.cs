@@ -1,0 +1,24 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// An empty component with no behaviour; its usings bring in the image effects package.
+/// </summary>
+public class randomscript : MonoBehaviour
+{
+    // Start is called before the first frame update
+    void Start()
+    {
+        
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        
+    }
+}
