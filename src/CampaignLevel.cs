@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using EasyRoads3Dv3;
-using Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 [ExecuteInEditMode]

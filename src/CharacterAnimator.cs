@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using KinematicCharacterController.Examples;
-using Army;
+using static Army;
 
 public class CharacterAnimator : BGAnimationController
 {

@@ -1,4 +1,4 @@
-using BGAnimator;
+using static BGAnimator;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Lod;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

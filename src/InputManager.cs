@@ -62,6 +62,9 @@ public class InputManager
     public enum FreeCameraInputNames { MoveForwards, MoveBackwards, MoveLeft, MoveRight, MoveUp, MoveDown, LookVertical, LookHorizontal, FastFly, SlowFly, SuperFastFly }
     public enum RTSCameraInputNames { MoveForwards, MoveBackwards, MoveLeft, MoveRight, Select, Order, CursorVertical, CursorHorizontal,
                                       ZoomIn, ZoomOut, FreeLook, FastFly, SlowFly }
+    public enum Gc { Rts = (int)GlobalInputNames.RTSMode, SpellCast = (int)GlobalInputNames.UseGodPower, SpellChange = (int)GlobalInputNames.NextGodPower, Cinematic = (int)GlobalInputNames.CinematicMode }
+    public enum Fc { Up = (int)FreeCameraInputNames.MoveUp, Dwon = (int)FreeCameraInputNames.MoveDown, Boost = (int)FreeCameraInputNames.FastFly, Slow = (int)FreeCameraInputNames.SlowFly }
+    public enum Rtsc { Rotate = (int)RTSCameraInputNames.FreeLook, Boost = (int)RTSCameraInputNames.FastFly, Slow = (int)RTSCameraInputNames.SlowFly }
 
     private enum XBoneInputNames {  Left_Joystick_Up, Left_Joystick_Down, Left_Joystick_Left, Left_Joystick_Right, Right_Joystick_Up, Right_Joystick_Down, Right_Joystick_Left, Right_Joystick_Right,
                                     DPad_Up, DPad_Down, DPad_Left, DPad_Right, A, B, X, Y, LB, RB, LT, RT, L3, R3, Start, Select }

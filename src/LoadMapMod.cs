@@ -1,5 +1,4 @@
 using UnityEngine;
-using TerrainComposer2;
 using UnityEngine.SceneManagement;
 
 /// <summary>

@@ -6,7 +6,6 @@ using System.Linq;
 using System.IO;
 using System;
 using System.Reflection.Emit;
-using MyBox;
 using Steamworks;
 
 /// <summary>

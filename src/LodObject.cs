@@ -1,4 +1,3 @@
-using EasyRoads3Dv3;
 using System;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Flowchart_Scripts;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

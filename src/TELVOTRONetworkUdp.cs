@@ -588,7 +588,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
 
 
         //all rpc
-        if (sendType == NetworkViewTELVOTRO.SendType.Server)
+        if (sendType == NetworkViewTELVOTRO.SendType.ToServerOnly)
         {
             addid = 2;
         }

@@ -6,7 +6,8 @@ using UnityEngine.Rendering;
 /// Day/night driver: builds a 24-entry list of hourly weather in Start, then each frame blends the
 /// current hour into the next for sky, fog, sun, ambient light and rain.
 /// </summary>
-public class TimeOfDayUEBStwo : MonoBehaviour {
+public partial class TimeOfDayUEBStwo : MonoBehaviour {
+    [Range(0, 24)]
     public float CurrentTime = 10;
     public bool FreezeTime;
     /// <summary>
@@ -69,14 +70,21 @@ public class TimeOfDayUEBStwo : MonoBehaviour {
     private float rotation;
     public Color ReflectionLightTint;
 
+    /// <summary>
+    /// Registers itself as the scene's time-of-day object and marks lighting for initialization
+    /// again.
+    /// </summary>
     void Awake() {
+        UEBSTwoLighting.Awaked = false;
         Present = true;
         tod = gameObject;
     }
     void OnDestroy() {
+        UEBSTwoLighting.Awaked = false;
         SkyOverride = null;
         SunOverride = null;
         Present = false;
+        tod = null;
     }
 
 

@@ -351,7 +351,7 @@ public class TransformSync : MonoBehaviour//Runs on server:Async per
                             nw[1] = (ushort)ts.nv.OwnerId;
                             nw[0] =60;
                             Debug.Log("enemy hit");
-                            ts.nv.RPCClient("DamageTest", nw, NetworkViewTELVOTRO.SendType.ToClientReliable, ts.nv.OwnerId - 1);
+                            ts.nv.RPCClient("DamageTest", nw, NetworkViewTELVOTRO.SendType.ToClientReliable, (int)ts.nv.OwnerId - 1);
                         }
                     }
                 }

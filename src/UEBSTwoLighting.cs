@@ -37,6 +37,7 @@ public class UEBSTwoLighting : MonoBehaviour
 	public bool NoFog;
 	public bool DisableAllLighting;
 	public static bool Active;
+	public static bool Awaked;
 	bool lastdis;
 
 	public Color FogColor = Color.gray * 1.5f;

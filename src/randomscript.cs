@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 using UnityEngine.SceneManagement;
 
 /// <summary>

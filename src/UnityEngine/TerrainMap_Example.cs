@@ -1,5 +1,4 @@
 using UnityEngine;
-using P2T;
 
 namespace UnityEngine
 {

@@ -1,0 +1,22 @@
+public enum CharacterAnimState
+{
+    Null,
+    Idle,
+    IdleCombat,
+    Walk,
+    Jog,
+    Run,
+    StrafeLeft,
+    StrafeRight,
+    StrafeBack,
+    Jump,
+    Falling,
+    Tumbling,
+    GetUp,
+    Attack,
+    ChargeAttack,
+    Reload,
+    Block,
+    GetHit,
+    Death
+}

@@ -1,0 +1,4 @@
+public enum HandPrefab
+{
+    Gun_Handgun
+}

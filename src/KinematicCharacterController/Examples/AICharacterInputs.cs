@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace KinematicCharacterController.Examples
+{
+    public struct AICharacterInputs
+    {
+        public Vector3 MoveVector;
+        public Vector3 LookVector;
+    }
+}

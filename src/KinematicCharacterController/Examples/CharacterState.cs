@@ -1,0 +1,11 @@
+namespace KinematicCharacterController.Examples
+{
+    public enum CharacterState
+    {
+        Default,
+        Attack,
+        ChargeAttack,
+        Ragdoll,
+        Dead
+    }
+}

@@ -1,0 +1,8 @@
+namespace KinematicCharacterController.Examples
+{
+    public enum OrientationMethod
+    {
+        TowardsCamera,
+        TowardsMovement
+    }
+}

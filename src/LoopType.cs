@@ -1,0 +1,7 @@
+public enum LoopType
+{
+    None,
+    Loop,
+    Lerp,
+    Random
+}
