@@ -119,10 +119,8 @@ public class PolyEdit : MonoBehaviour {
                     for (int i = 0; i < t.Length / 3; i++)
                     {
                         index = (i * 3);
-                        // This test skips the final triangles (the last two, or only the last when
-                        // there are two), so they get no gizmo and cannot be deleted here; gizmo
-                        // order must match triangle order.
-                        if (index + 3 < t.Length-1)
+                        // Gizmo order must match triangle order.
+                        if (index + 2 < t.Length)
                         {
                             GameObject p = new GameObject("VERT");
                             pos = transform.TransformPoint((v[t[index]] + v[t[index + 1]] + v[t[index + 2]]) / 3);

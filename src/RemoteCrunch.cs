@@ -21,9 +21,7 @@ public class RemoteCrunch : MonoBehaviour
     void Crunch()
     {
         _renderer = GetComponent<MeshFilter>();
-        // Each run simplifies the already replaced mesh, so lowering quality repeatedly compounds
-        // the reduction.
-        _mesh = _renderer.sharedMesh;
+        if (_mesh == null) _mesh = _renderer.sharedMesh;
 
         MeshSimplifier x = new MeshSimplifier();
 

@@ -17,8 +17,7 @@ public class StressAudio : MonoBehaviour
         {
             GameObject ns = new GameObject("Audio " + i);
             AudioSource oppop = ns.AddComponent<AudioSource>();
-            // Random.value can return 1, which would index one past the array end.
-            oppop.clip = Audios[(int)(Random.value * Audios.Length)];
+            oppop.clip = Audios[Random.Range(0, Audios.Length)];
             oppop.loop = true;
             // Pitch falls in 0.4 to 1.2.
             oppop.pitch = Random.value * 0.8f + 0.4f;

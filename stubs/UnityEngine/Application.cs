@@ -48,8 +48,8 @@ namespace UnityEngine
 
         public static string unityVersion => "2019.4.0f1";
 
-        // The engine's check that the build was not altered: this build is never an altered copy.
-        public static bool genuine => true;
+        // The engine's check that the build was not altered: a stand-in cannot vouch for the build, so it refuses.
+        public static bool genuine => false;
 
         public static bool genuineCheckAvailable => true;
 
@@ -92,6 +92,7 @@ namespace UnityEngine
             targetFrameRate = -1;
             runInBackground = false;
             isFocused = true;
+            s_dataPath = s_streaming = null;
         }
     }
 }
