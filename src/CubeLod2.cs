@@ -130,7 +130,7 @@ public class CubeLod2 : MonoBehaviour
         if (Application.isPlaying)
         {
             HighLodModel.SetActive(false);
-            Renderer[] tmprends = HighLodModel.transform.GetComponentsInChildren<Renderer>();
+            Renderer[] tmprends = HighLodModel.transform.GetComponentsInChildren<Renderer>(true);
 
             OldMats = new List<Material>();
             ClonedMats = new List<Material>();
@@ -190,7 +190,7 @@ public class CubeLod2 : MonoBehaviour
             args[1] = 0;
             ArgBuff = new ComputeBuffer(1, 20, ComputeBufferType.IndirectArguments);
             LodMat.SetFloat("fdst", CubeLodStartRenderDistance);
-            Renderer[] tmprends = HighLodModel.transform.GetComponentsInChildren<Renderer>();
+            Renderer[] tmprends = HighLodModel.transform.GetComponentsInChildren<Renderer>(true);
             for (int a = 0; a < tmprends.Length; a++)
             {
                 for (int b = 0; b < tmprends[a].sharedMaterials.Length; b++)
@@ -225,7 +225,7 @@ public class CubeLod2 : MonoBehaviour
         if (Application.isPlaying)
         {
             LodMat.SetFloat("fdst", 0f);
-            Renderer[] tmprends = HighLodModel.transform.GetComponentsInChildren<Renderer>();
+            Renderer[] tmprends = HighLodModel.transform.GetComponentsInChildren<Renderer>(true);
             for (int a = 0; a < tmprends.Length; a++)
             {
                 for (int b = 0; b < tmprends[a].sharedMaterials.Length; b++)

@@ -404,7 +404,7 @@ public class InstanceIndirectManage : MonoBehaviour
                 {
                     // ArrayMesh needs at least as many entries as instanceMaterial. If RemoveCount
                     // reaches the array length, nothing is drawn.
-                    RenderInstanceIndirect(ArrayMesh[i], AllMatss[0].IMats, instanceMaterial[i], ShadowCastingMode.Off, IMats.Length-RemoveCount);
+                    RenderInstanceIndirect(ArrayMesh[i], AllMatss[i].IMats, instanceMaterial[i], ShadowCastingMode.Off, IMats.Length-RemoveCount);
                     SubMesh = 0;
                 }
             }

@@ -167,6 +167,10 @@ public class LodManager : MonoBehaviour
 						this.ChangeLods(LodManager.AllLods[i]);
 					}
 				}
+				else if (LodManager.AllLods[i].ChangerenderState && LodManager.AllLods[i].HasLods)
+				{
+					this.ChangeLods(LodManager.AllLods[i]);
+				}
 			}
 		}
 		if (!this.StopRender)
@@ -263,12 +267,12 @@ public class LodManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs on a background thread and loops until DoingStuff is false, reading campos as written
-	/// by LateUpdate.
+	/// Runs on a background thread and loops until DoingStuff is false (one pass when it already
+	/// is), reading campos as written by LateUpdate.
 	/// </summary>
 	private void DoProcessing()
 	{
-		while (this.DoingStuff)
+		do
 		{
 			for (int i = 0; i < LodManager.AllLods.Count; i++)
 			{
@@ -304,6 +308,7 @@ public class LodManager : MonoBehaviour
 				}
 			}
 		}
+		while (this.DoingStuff);
 	}
 
 	private void SetCubeRenderState(bool RenderCube, LodObject Object)

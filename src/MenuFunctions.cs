@@ -30,6 +30,8 @@ public class MenuFunctions : MonoBehaviour
         
         verticalSensitivity = PlayerPrefs.GetFloat("vertsens", 1f);
         horizontalSensitivity = PlayerPrefs.GetFloat("horzsens", 1f);
+        matchSensitivity = PlayerPrefs.GetInt("sensmatch", 1) == 1;
+        UIManager.UI.matchSensitivitiesToggle.GetComponent<Toggle>().isOn = matchSensitivity;
 
 
         // Setting isOn and the slider values here can raise the change callbacks before player
@@ -207,10 +209,11 @@ public class MenuFunctions : MonoBehaviour
     }
     public void RestoreDefaultController()
     {
-        
+        InputManager.RestoreDefaultControllerInputs();
     }
     public void RestoreDefaultMapping()
     {
+        InputManager.RestoreDefaultControllerMapping();
     }
 
     public void CloseMainMenu()

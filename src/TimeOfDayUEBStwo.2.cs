@@ -200,9 +200,8 @@ public partial class TimeOfDayUEBStwo : MonoBehaviour {
             CurrentTime += Time.deltaTime * TimeScae;
         }
 
-        // Wraps past midnight; CurrentTime stays in 0..24 so the cast to int below indexes 0..23,
-        // or 24 exactly at 24.0.
-        if (CurrentTime > 24f) {
+        // Wraps at midnight; CurrentTime stays below 24 so the cast to int below indexes 0..23.
+        if (CurrentTime >= 24f) {
             CurrentTime = 0;
         }
 

@@ -8,7 +8,7 @@ public class TransformToAi : MonoBehaviour
     TransformSync Ts;
     NetworkViewTELVOTRO nv;
     public string ArmyName = "USWW2";
-    int lastai;
+    int lastai = -1;
     private void Start()
     {
         MyAi = -1;

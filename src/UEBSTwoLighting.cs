@@ -787,7 +787,7 @@ public class UEBSTwoLighting : MonoBehaviour
 			}
 
 			// The sun direction projected into the camera plane for screen-space shadow marching.
-			Vector2 dir = new Vector2(Vector2.Dot(transform.right, -Sun.transform.forward), Vector2.Dot(transform.up, -Sun.transform.forward));
+			Vector2 dir = new Vector2(Vector3.Dot(transform.right, -Sun.transform.forward), Vector3.Dot(transform.up, -Sun.transform.forward));
 			dir = dir.normalized;
 			ApplyLight.SetVector("sscdr", dir);
 

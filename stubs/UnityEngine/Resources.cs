@@ -230,7 +230,8 @@ namespace UnityEngine
 
         public Object[] LoadAllAssets() => names.Select(n => LoadAsset(n)).ToArray();
 
-        public string[] GetAllAssetNames() => names.ToArray();
+        // Before any load the bundle lists the asset named after its file (the host may register it).
+        public string[] GetAllAssetNames() => names.Count > 0 ? names.ToArray() : new[] { name.ToLowerInvariant() };
 
         public bool Contains(string name) => names.Contains((name ?? "").ToLowerInvariant());
 

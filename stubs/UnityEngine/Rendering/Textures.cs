@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32, ARGB32, RGB24, RG16, ARGBHalf, RGBAHalf, RGBAFloat }
+    public enum TextureFormat { RGBA32, ARGB32, RGB24, RG16, ARGBHalf, RGBAHalf, RGBAFloat, DXT1, DXT5 }
 
     public enum RenderTextureFormat { Default, ARGB32, ARGBHalf, ARGBFloat, RG16, RGFloat, RHalf, R8, R16, RInt }
 
@@ -131,8 +131,10 @@ namespace UnityEngine
         {
         }
 
+        // Block compression: DXT1 without alpha, DXT5 with it; pixels stay readable.
         public void Compress(bool highQuality)
         {
+            format = format == TextureFormat.RGB24 ? TextureFormat.DXT1 : TextureFormat.DXT5;
         }
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

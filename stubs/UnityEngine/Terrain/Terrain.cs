@@ -24,6 +24,11 @@ namespace UnityEngine
         public TreeInstance[] treeInstances { get; set; } = new TreeInstance[0];
         public SplatPrototype[] splatPrototypes { get; set; } = new SplatPrototype[0];
 
+        Material treeBillboard;
+
+        // The engine's internal tree-billboard material (reached by reflection).
+        internal Material GetTreeBillboardMaterial() => treeBillboard ?? (treeBillboard = new Material(Shader.Find("Hidden/TerrainEngine/BillboardTree")));
+
         public int heightmapResolution
         {
             get
