@@ -974,6 +974,7 @@ public class Army : MonoBehaviour
                 if (AllAi != null)
                 {
                     AllAi.Dispose();
+                    AllAi = null;
                 }
                 if (AllAi == null)
                 {

@@ -1065,6 +1065,15 @@ public class FlyCam : MonoBehaviour
                 {
                     CheckOrder = true;
                     chkcount = 0;
+                    // The order goes to a new target on the ground under the cursor; it registers with NavGrid in its Start.
+                    RaycastHit OrderHit;
+                    if (Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out OrderHit))
+                    {
+                        Target order = new GameObject("Order Target").AddComponent<Target>();
+                        order.transform.position = OrderHit.point;
+                        order.LastPosition = SelectCenter;
+                        order.TargetsTeam = CurrentTeamSelect;
+                    }
 
                 }
             }

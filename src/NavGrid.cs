@@ -183,10 +183,10 @@ public class NavGrid : MonoBehaviour
     {
         ObstacleGrid.Release();
         ObstacleGrid = null;
-        LiquidColor.Release();
+        if (LiquidColor != null) LiquidColor.Release();
         DamageGrid.Release();
-        LiquidVolumeFloat.Release();
-        LiquidVolumeTex.Release();
+        if (LiquidVolumeFloat != null) LiquidVolumeFloat.Release();
+        if (LiquidVolumeTex != null) LiquidVolumeTex.Release();
 
         navOrderDirection = null;
         NavOrderDirection.Release();
@@ -209,7 +209,7 @@ public class NavGrid : MonoBehaviour
         BloodSplat.Release();
         DynamicGrid.Release();
         if (hlftest != null) hlftest.Release();
-        LiquidVolumeCurrent.Release();
+        if (LiquidVolumeCurrent != null) LiquidVolumeCurrent.Release();
         Destroy(hlftest);
         Destroy(DynamicGrid);
         Destroy(LiquidVolumeCurrent);

@@ -17,6 +17,7 @@ public class TELVOTRONetworking : MonoBehaviour
 
 
     public string MyIp;
+    public string IpCheckUrl = "http://checkip.dyndns.org";
     public static string MyPublicIp;
     bool started;
     public GameObject Ser;
@@ -470,7 +471,7 @@ public class TELVOTRONetworking : MonoBehaviour
     }
     IEnumerator GetMyIPAddress()
     {
-        UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Get("http://checkip.dyndns.org");
+        UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Get(IpCheckUrl);
         yield return www.SendWebRequest();
 
         if (www.isNetworkError || www.isHttpError)

@@ -1,0 +1,145 @@
+// Builds the battle map scene ("DesertMap"): the objects its scripts look up, with the placeholders a scene assigns.
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class BattleScene
+{
+    public static void Build()
+    {
+        var ground = new GameObject("Terrain");
+        var terrain = ground.AddComponent<Terrain>();
+        terrain.terrainData = new TerrainData();
+        ground.AddComponent<TerrainCollider>().terrainData = terrain.terrainData;
+        terrain.materialTemplate = new Material(Shader.Find("Terrain"));
+        var ts = ground.AddComponent<TerrainSettings>();
+        ts.TerrainMat = terrain.materialTemplate;
+        ts.HeightSummed = new Texture2D(1, 1);
+
+        var cam = new GameObject("Main Camera");
+        cam.tag = "MainCamera";
+        cam.transform.position = new Vector3(500, 60, 400);
+        cam.AddComponent<Camera>();
+        cam.AddComponent<Selectionrender>();
+        var fly = cam.AddComponent<FlyCam>();
+        var hud = new GameObject("RtsCanvas", typeof(Canvas)).transform;
+        hud.SetParent(cam.transform);
+        fly.OrderMenu = Ui<Image>("OrderMenu", hud).transform;
+        fly.TeamOrderMenu = Ui<Image>("TeamOrderMenu", hud).transform;
+        fly.TeamText = Ui<Text>("TeamText", fly.TeamOrderMenu);
+        fly.SelectedAmountText = Ui<Text>("SelectedAmount", fly.OrderMenu);
+        fly.AverageHpText = Ui<Text>("AverageHp", fly.OrderMenu);
+        fly.RtsButtons = new FlyCam.Buttons
+        {
+            HoldGround = Ui<Image>("HoldGround", fly.OrderMenu), Defend = Ui<Image>("Defend", fly.OrderMenu),
+            Charge = Ui<Image>("Charge", fly.OrderMenu), Goto = Ui<Image>("Goto", fly.OrderMenu), GotoAttack = Ui<Image>("GotoAttack", fly.OrderMenu)
+        };
+
+        var library = EngineLoop.NewPrefab("SoundLibrary").AddComponent<ThreadManager>();
+        library.BoundsRight = EngineLoop.NewPrefab("Bounds").AddComponent<MeshRenderer>().gameObject.transform;
+        library.Lake = library.gameObject.AddComponent<AudioSource>();
+        library.TimeOfDay = EngineLoop.NewPrefab("TimeOfDay").AddComponent<TimeOfDayUEBStwo>();
+        library.TimeOfDay.Rain = EngineLoop.NewPrefab("Rain", library.TimeOfDay.transform).AddComponent<ParticleSystem>();
+        var sky = new TimeOfDayUEBStwo.WeatherOne { SkyMat = new Material(Shader.Find("Skybox")) };
+        library.TimeOfDay.AllWeathers = new[] { new TimeOfDayUEBStwo.Weather { Day = sky, Sunset = sky, Night = sky } };
+        library.Powers = new[]
+        {
+            new ThreadManager.GodPower { Unlocked = true, GodPowerName = "Nuke", SpawnOb = Power("Nuke", false), CoolDown = 10, MaxSpawnDist = 300 },
+            new ThreadManager.GodPower { Unlocked = true, GodPowerName = "Twister", SpawnOb = Power("Twister", true), ActiveDuringHoldClick = true }
+        };
+        library.AllSoundLibraries = new[] { new ThreadManager.SoundSection() };
+        library.Floody = EngineLoop.NewPrefab("Flood");
+        var tm = new GameObject("THREADMANAGE").AddComponent<ThreadManager>();
+        tm.SoundLibraryRef = library;
+        tm.srcetest = EngineLoop.NewPrefab("Source").AddComponent<AudioSource>();
+        tm.Lake = tm.CrowdSource = tm.CrowdSmallSource = tm.GunfightSource = tm.SwordfightSource = tm.gameObject.AddComponent<AudioSource>();
+
+        var nav = new GameObject("NavGrid").AddComponent<NavGrid>();
+        nav.NavGpu = new ComputeShader();
+        nav.LiquidPhysics = new ComputeShader();
+        nav.terr = terrain;
+        nav.Walkable = ~0;
+
+        var player = new GameObject("Player").AddComponent<ExamplePlayer>();
+        var hud2 = Ui<Canvas>("HUD", player.transform).transform;
+        Ui<Image>("FillBar", Ui<Text>("Health", hud2).transform);
+        Ui<Text>("Kills", hud2);
+        Ui<Text>("WeaponName", hud2);
+        Ui<Text>("AmmoCount", hud2);
+        Ui<Image>("ForwardDamageIndicator", hud2);
+        player.menuCanvas = MenuCanvas();
+    }
+
+    static GameObject Power(string name, bool twister)
+    {
+        var ev = EngineLoop.NewPrefab(name).AddComponent<PhysicsEvent>();
+        ev.gameObject.AddComponent<AudioSource>();
+        ev.AtStart = true;
+        ev.NoSound = twister;
+        ev.KillTime = twister ? 0 : 8;
+        ev.MyPhysics = new PhysicsEvent.BGPhysicsEvent { Radius = twister ? 15 : 40, ForceAdd = twister ? 0 : 60, TwisterForce = twister ? 25 : 0 };
+        return ev.gameObject;
+    }
+
+    // An army as the menu lists it (a prefab), with its soldier character registered under Resources.
+    public static Army ArmyPrefab(string unit)
+    {
+        var army = EngineLoop.NewPrefab(unit).AddComponent<Army>();
+        army.GpuAiCompute = new ComputeShader();
+        army.PrefabName = unit + "Character";
+        army.BattleUnitSetting.UnitName = unit;
+        army.BloodParticle = EngineLoop.NewPrefab("Blood").AddComponent<ProjectileSettings>();
+        army.BloodParticle.ProjRun = new ComputeShader();
+        army.BloodParticle.ProjectileMesh = army.BloodParticle.gameObject.AddComponent<MeshFilter>();
+        army.BloodParticle.ProjectileMesh.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+        army.BloodParticle.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Blood"));
+        army.Animations = new Army.AnimationList { Idle = new[] { 0 }, Attacks = new[] { 4 }, ChargeAttacks = new int[0], Deaths = new[] { 5 } };
+        var ch = EngineLoop.NewPrefab(army.PrefabName);
+        ch.AddComponent<Animator>();
+        var setup = ch.AddComponent<CharacterSetup3>();
+        var skin = EngineLoop.NewPrefab("Body", ch.transform).AddComponent<SkinnedMeshRenderer>();
+        skin.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+        setup.MeshData.Lods = new[] { new CharacterSetup3.Lod { SkinnedMeshes = new[] { skin }, CombineGroups = new CharacterSetup3.Combiners[0], ExcludeMaterials = new int[0], MaxRenderDist = 500 } };
+        setup.MeshData.Animations = new CharacterSetup3.AnimationData[6];
+        for (int i = 0; i < 6; i++)
+        {
+            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i }, KeyFrames = 10, OtherOffsets = new CharacterSetup3.OffSets[0] };
+        }
+        var render = ch.AddComponent<CharacterRenderer3>();
+        render.SkinCompute = new ComputeShader();
+        render.LodCompute = new ComputeShader();
+        EngineLoop.RegisterAsset(army.PrefabName, ch);
+        return army;
+    }
+
+    static GameObject MenuCanvas()
+    {
+        var ui = EngineLoop.NewPrefab("MenuCanvas").AddComponent<UIManager>();
+        ui.gameObject.AddComponent<MenuFunctions>();
+        var t = ui.transform;
+        ui.mainMenu = Ui<Image>("MainMenu", t).gameObject;
+        ui.toggleSprintToggle = Ui<Toggle>("Sprint", t).transform as RectTransform;
+        ui.toggleWalkToggle = Ui<Toggle>("Walk", t).transform as RectTransform;
+        ui.invertYToggle = Ui<Toggle>("InvertY", t).transform as RectTransform;
+        ui.matchSensitivitiesToggle = Ui<Toggle>("Match", t).transform as RectTransform;
+        ui.horzSlider = Ui<Slider>("HorzSlider", t);
+        ui.vertSlider = Ui<Slider>("VertSlider", t);
+        ui.horzInputField = Ui<InputField>("HorzField", t);
+        ui.vertInputField = Ui<InputField>("VertField", t);
+        ui.horzSens = ui.vertSens = ui.remapController = ui.defaultKeyboard = ui.defaultController = ui.defaultMapping = Ui<Image>("Rows", t).rectTransform;
+        ui.customScrollView = Ui<ScrollRect>("Scroll", t);
+        ui.customScrollView.content = Ui<Image>("Content", ui.customScrollView.transform).rectTransform;
+        ui.customizeText = Ui<Text>("CustomizeText", null).gameObject;
+        ui.customizeButton = Ui<Image>("CustomizeButton", null).gameObject;
+        ui.customizeButton.AddComponent<CustomizeButton>();
+        Ui<Text>("Label", ui.customizeButton.transform);
+        return ui.gameObject;
+    }
+
+    static T Ui<T>(string name, Transform parent) where T : Component
+    {
+        var go = parent == null || parent.gameObject.scene.name == null ? EngineLoop.NewPrefab(name, parent) : new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+}
