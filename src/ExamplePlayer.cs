@@ -174,7 +174,7 @@ public class ExamplePlayer : MonoBehaviour
 			health = new UIVital
 			{
 				image = CharacterUICanvas.transform.Find("Health").Find("FillBar").GetComponent<Image>(),
-				text = CharacterUICanvas.transform.Find("Health").GetComponentInChildren<Text>()
+				text = CharacterUICanvas.transform.Find("Health").GetComponentInChildren<Text>(true)
 			};
 			playerKills = CharacterUICanvas.transform.Find("Kills").GetComponent<Text>();
 			weaponName = CharacterUICanvas.transform.Find("WeaponName").GetComponent<Text>();

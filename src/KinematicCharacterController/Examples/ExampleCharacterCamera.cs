@@ -119,7 +119,7 @@ namespace KinematicCharacterController.Examples
         }
 
         /// <summary>
-        /// rotationInput.x turns right, rotationInput.y looks up; zoomInput above 0 moves in.
+        /// rotationInput.x turns right, rotationInput.y looks up; zoomInput above 0 moves out (ZoomIn reads the wheel negated).
         /// </summary>
         public void UpdateWithInput(float deltaTime, float zoomInput, Vector3 rotationInput, Vector3 turretForward)
         {
@@ -134,7 +134,7 @@ namespace KinematicCharacterController.Examples
             float maxDistance = followDistance + MaxExtraDistance;
             if (zoomAllowed && (!lockedFirstPerson || forcedThirdPerson))
             {
-                targetDistance -= zoomInput * ZoomSpeed;
+                targetDistance += zoomInput * ZoomSpeed;
             }
             targetDistance = Mathf.Clamp(targetDistance, minDistance, maxDistance);
             float wantedDistance = (lockedFirstPerson && !forcedThirdPerson) ? 0f : targetDistance;

@@ -2910,19 +2910,19 @@ namespace KinematicCharacterController.Examples
                                 ExamplePlayer.threadManager.AllSoundLibraries[soundLibrary].SwingFire.Length)]);
                     }
                 }
-            }else if (playSound && currentWeapon.soundLibrary < ExamplePlayer.threadManager.SoundLibraryRef.AllSoundLibraries.Length)
+            }else if (playSound && currentWeapon.soundLibrary < ExamplePlayer.threadManager.AllSoundLibraries.Length)
             {
                 if (useDefaultAttackSound)
                 {
                     attackSource.volume = swingVolume;
                     attackSource.pitch = 0.9f + Random.value * 0.2f * Time.timeScale;
                     attackSource.PlayOneShot(defaultAttackSound);
-                }else if (ExamplePlayer.threadManager.SoundLibraryRef.AllSoundLibraries[currentWeapon.soundLibrary].SwingFire.Length != 0)
+                }else if (ExamplePlayer.threadManager.AllSoundLibraries[currentWeapon.soundLibrary].SwingFire.Length != 0)
                 {
                     attackSource.volume = 1f;
                     attackSource.pitch = 0.9f + Random.value * 0.2f * Time.timeScale;
-                    attackSource.PlayOneShot(ExamplePlayer.threadManager.SoundLibraryRef.AllSoundLibraries[currentWeapon.soundLibrary].SwingFire[rnd.Next(
-                            ExamplePlayer.threadManager.SoundLibraryRef.AllSoundLibraries[currentWeapon.soundLibrary].SwingFire.Length)]);
+                    attackSource.PlayOneShot(ExamplePlayer.threadManager.AllSoundLibraries[currentWeapon.soundLibrary].SwingFire[rnd.Next(
+                            ExamplePlayer.threadManager.AllSoundLibraries[currentWeapon.soundLibrary].SwingFire.Length)]);
                 }
             }
             playSound = false;
