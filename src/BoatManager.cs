@@ -22,9 +22,13 @@ public class BoatManager : MonoBehaviour
     void Awake()
     {
         setarmies = true;
-        // Boats register in their own Awake, which may run before this one and would then lose
-        // their entry to this reset; BoatSpawner recreates the list only when it is null.
-        AllBoats = new List<BoatSpawner>();
+        // Boats register in their own Awake, which may run before this one, so only the boats of
+        // an earlier scene are dropped here.
+        if (AllBoats == null)
+        {
+            AllBoats = new List<BoatSpawner>();
+        }
+        AllBoats.RemoveAll(b => b == null);
     }
 
 

@@ -67,6 +67,7 @@ namespace UnityEngine
         public static void Step()
         {
             EditMode = false;
+            RunDestroys(false);
             SceneManager.ProcessPending();
             Time.BeginFrame(FrameStep);
             RunStarts();
@@ -88,6 +89,7 @@ namespace UnityEngine
             Coroutine.Resume(Coroutine.Phase.Update);
             Phase(m => m.LateUpdate, false);
             Phase(m => m.OnGUI, false);
+            Rendering.AsyncGPUReadback.Complete();
             Coroutine.Resume(Coroutine.Phase.EndOfFrame);
             RunDestroys(false);
             Compact();
@@ -173,6 +175,7 @@ namespace UnityEngine
             dying.Clear();
             coroutines.Clear();
             invokes.Clear();
+            Rendering.AsyncGPUReadback.pending.Clear();
             assets.Clear();
             playing = true;
             QuitRequested = false;

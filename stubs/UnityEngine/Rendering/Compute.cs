@@ -176,8 +176,31 @@ namespace UnityEngine.Rendering
                 req.data = new byte[size];
                 Buffer.BlockCopy(src.bytes, offset, req.data, 0, size);
             }
-            callback?.Invoke(req);
+            if (callback != null)
+            {
+                pending.Add(() => callback(req));
+            }
             return req;
+        }
+
+        // The engine calls back once the request is done, later in the frame, never inside Request.
+        internal static readonly List<Action> pending = new List<Action>();
+
+        internal static void Complete()
+        {
+            var now = pending.ToArray();
+            pending.Clear();
+            foreach (var a in now)
+            {
+                try
+                {
+                    a();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
     }
 
