@@ -32,9 +32,9 @@ public class AudioLimit : MonoBehaviour
         if (BattleMenu.ArmiesToSpawn != null)
         {
 
-            // Only when a battle is being set up are the stored preferences applied; the 0.8 scale
-            // matches ChangeVolume, so a saved 1 gives Goal 0.8.
-            Goal = PlayerPrefs.GetFloat("vol", 1f) * 0.8f;
+            // Only when a battle is being set up are the stored preferences applied; the stored
+            // value is already scaled by 0.8 in ChangeVolume, so nothing saved gives Goal 0.8.
+            Goal = PlayerPrefs.GetFloat("vol", 0.8f);
 
             if (music)
             {
@@ -46,8 +46,6 @@ public class AudioLimit : MonoBehaviour
 
     public void ChangeVolume(float value)
     {
-        // The stored value is already scaled by 0.8, yet Start scales it again on read, so a
-        // slider value of 1 comes back as Goal 0.64.
         PlayerPrefs.SetFloat("vol",value * 0.8f);
         Goal = value * 0.8f;
     }

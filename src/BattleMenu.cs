@@ -658,9 +658,7 @@ public class BattleMenu : MonoBehaviour
       option.text = battlename;
       BattlesList.options.Add(option);
     }
-    // This assigns the PlayerPrefs slot number as the dropdown position. The two match only when
-    // no earlier list entries were skipped or deleted.
-    BattlesList.value = Index;
+    BattlesList.value = BattleIndexs.IndexOf(Index);
     BattlesList.RefreshShownValue();
   }
 
@@ -1454,8 +1452,8 @@ public class BattleMenu : MonoBehaviour
     InitAllUnitsDrop();
     float music = PlayerPrefs.GetFloat("musicvolume", 0.8f);
     MusicVol.value = music;
-    // The master slider shows the stored volume times 1.2.
-    MasterVol.value = PlayerPrefs.GetFloat("vol", 1) * 1.2f;
+    // The master slider shows the stored volume (slider value * 0.8) divided by 0.8.
+    MasterVol.value = PlayerPrefs.GetFloat("vol", 1) * 1.25f;
     if (PlayerPrefs.GetInt("showfps", 0) > 0)
     {
       ShowFps.isOn = true;
