@@ -778,7 +778,7 @@ public class CampaignLevel : MonoBehaviour
 		{
 			if (SaveToModFile) {
 				SaveToModFile = false;
-				string ghgh = JsonUtility.ToJson (sttest);
+				string ghgh = JsonUtility.ToJson (playerSettings);
 				Debug.Log (ghgh);
 				File.WriteAllText (Application.dataPath + "/" + ModName + ".txt", ghgh);
 			}
@@ -905,20 +905,14 @@ public class CampaignLevel : MonoBehaviour
 						if (!AllTriggers [i].TriggerDone && !AllTriggers [i].Disabled) {
 							if (AllTriggers [i].OnTeamDeathCount.Enable) {
 
-								// CurrentDeaths is computed before StartAmount is captured. On the
-								// first pass StartAmount is still -1 (set in Awake), so the deaths
-								// come out one higher than TotalLost. The capture just below then
-								// makes later passes count only deaths since the trigger became
-								// active.
-								AllTriggers [i].OnTeamDeathCount.CurrentDeaths = (ThreadManager.Teams [AllTriggers [i].OnTeamDeathCount.TeamNumber].TotalLost - AllTriggers [i].OnTeamDeathCount.StartAmount);
-
-
 								// A negative StartAmount means the baseline has not been taken
 								// yet. Awake sets -1 so the first evaluated frame records the
 								// team's current TotalLost as the zero point.
 								if (AllTriggers [i].OnTeamDeathCount.StartAmount < 0) {
-									AllTriggers [i].OnTeamDeathCount.StartAmount = ThreadManager.Teams [AllTriggers [i].OnTeamDeathCount.TeamNumber].TotalLost;
+									AllTriggers [i].OnTeamDeathCount.StartAmount = ThreadManager.Teams.Find (t => t.TeamNumber == AllTriggers [i].OnTeamDeathCount.TeamNumber).TotalLost;
 								}
+								AllTriggers [i].OnTeamDeathCount.CurrentDeaths = (ThreadManager.Teams.Find (t => t.TeamNumber == AllTriggers [i].OnTeamDeathCount.TeamNumber).TotalLost - AllTriggers [i].OnTeamDeathCount.StartAmount);
+
 
 								if (AllTriggers [i].OnTeamDeathCount.CurrentDeaths >= AllTriggers [i].OnTeamDeathCount.DeathAmount) {
 
@@ -930,7 +924,7 @@ public class CampaignLevel : MonoBehaviour
 										// ExecuteTriggerResult from marking the trigger done.
 										RestartLoopTrigger=AllTriggers [i].OnTeamDeathCount.LoopRestartCount;
 									
-										AllTriggers [i].OnTeamDeathCount.StartAmount=ThreadManager.Teams [AllTriggers [i].OnTeamDeathCount.TeamNumber].TotalLost;
+										AllTriggers [i].OnTeamDeathCount.StartAmount=ThreadManager.Teams.Find (t => t.TeamNumber == AllTriggers [i].OnTeamDeathCount.TeamNumber).TotalLost;
 									}
 									Debug.Log ("All zombies dead! ");
 									ExecuteTriggerResult (AllTriggers [i]);	
@@ -1094,9 +1088,9 @@ public class CampaignLevel : MonoBehaviour
 							AllTriggers [i].ResultOutcome.SpawnObjects [j].Position = AllTriggers [i].ResultOutcome.SpawnObjects [j].CopyTransform.position;
 							AllTriggers [i].ResultOutcome.SpawnObjects [j].Rotation = AllTriggers [i].ResultOutcome.SpawnObjects [j].CopyTransform.rotation;
 						}
+						AllTriggers [i].ResultOutcome.SpawnObjects [j].Positions.Clear ();
+						AllTriggers [i].ResultOutcome.SpawnObjects [j].Rotations.Clear ();
 						for (int p = 0; p < AllTriggers [i].ResultOutcome.SpawnObjects [j].TransArray.Count; p++) {
-							// This appends every frame while editing, so Positions and Rotations
-							// grow on each Update rather than mirroring TransArray once.
 							AllTriggers [i].ResultOutcome.SpawnObjects [j].Positions.Add (AllTriggers [i].ResultOutcome.SpawnObjects [j].TransArray [p].position);
 							AllTriggers [i].ResultOutcome.SpawnObjects [j].Rotations.Add (AllTriggers [i].ResultOutcome.SpawnObjects [j].TransArray [p].rotation);
 						}

@@ -40,7 +40,7 @@ public class CampaignMenu : MonoBehaviour
         for(int i = 0; i < AllMainCampaigns.Count; i++)
         {
             // Entry 0 is the template button, so one clone is made only for each further campaign.
-            if (i > 0)
+            if (i >= CampaignSelect.Count)
             {
                 var g = Instantiate(CampaignSelect[0].gameObject);
                 g.transform.position = CampaignSelect[i - 1].transform.position;
