@@ -237,4 +237,63 @@ public class NetworkTests : TestBase
             TELVOTRONetworking.ConnectedClients = null;
         }
     }
+
+    static int TcpPort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int p = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return p;
+    }
+
+    [Fact]
+    public void TcpServerLearnsItsIpSendsTestStringsOnSpaceAndShowsBytesPerSecondReceived()
+    {
+        string url = "http://127.0.0.1:" + TcpPort() + "/";
+        int port = TcpPort();
+        using (var http = new HttpListener())
+        {
+            http.Prefixes.Add(url);
+            http.Start();
+            http.GetContextAsync().ContinueWith(t =>
+            {
+                var r = t.Result.Response;
+                var page = Encoding.ASCII.GetBytes("<html><body>Current IP Address: 127.0.0.1</body></html>");
+                r.OutputStream.Write(page, 0, page.Length);
+                r.Close();
+            });
+            TELVOTRONetworking.TotalBytesRecieved = 0;
+            TELVOTRONetworking net = null;
+            EngineLoop.Build(() =>
+            {
+                net = new GameObject("tcpnet").AddComponent<TELVOTRONetworking>();
+                net.IpCheckUrl = url;
+                net.LocalIp = "127.0.0.1";
+                net.Port = port;
+                net.TestStrings = new[] { "hi" };
+            });
+            var shown = new List<string>();
+            GUI.Drawn = (r, s) => shown.Add(s);
+            GUI.Press("Start Server");
+            EngineLoop.Step();
+            GUI.Release(null);
+            using (var c = new TcpClient("127.0.0.1", port))
+            {
+                Assert.True(Pump(() => TELVOTRONetworking.ConnectedClients.Count == 1 && net.MyIp == "127.0.0.1", 2000));
+                Input.SetKey(KeyCode.Space, true);
+                EngineLoop.Step();
+                Input.SetKey(KeyCode.Space, false);
+                var buf = new byte[4];
+                c.GetStream().ReadTimeout = 5000;
+                Assert.Equal(4, c.GetStream().Read(buf, 0, 4));
+                Assert.Equal(new byte[] { 4, 0, 104, 105 }, buf);
+                TELVOTRONetworking.SendMessage(new byte[] { 104, 105 }, c);
+                Assert.True(SpinWait.SpinUntil(() => TELVOTRONetworking.TotalBytesRecieved == 4, 5000));
+                shown.Clear();
+                Assert.True(Pump(() => shown.Contains("Bytes Per Second: 2"), 150));
+            }
+        }
+        GUI.Drawn = null;
+    }
 }
