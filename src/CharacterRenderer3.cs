@@ -1611,11 +1611,8 @@ public class CharacterRenderer3 : MonoBehaviour
                     BP = new BoneProps();
                     BP.Parent = ParentIndex[i];
 
-                    // The test reads BoneKeyFrames[i].Parent, not BP.Parent. Those slots are still
-                    // default (Parent 0) until the first keyframe is written, and after that they
-                    // hold the first keyframe's bones. So this branch is decided by the first
-                    // frame's parent indices, not by ParentIndex for the current bone.
-                    if (BoneKeyFrames[i].Parent >= 0)
+                    // A bone with a tracked parent is stored relative to it; the others keep world values.
+                    if (BP.Parent >= 0)
                     {
                         // The parent's world rotation is set to identity for a moment, so the
                         // offset below is measured without the parent's rotation. It is then put
@@ -1672,13 +1669,9 @@ public class CharacterRenderer3 : MonoBehaviour
 
 
             }
-            // Keyframe ranges are laid out one after another in BoneKeysBuff. For example, with
-            // clips of 10 and 20 keyframes, CopyCount is 10 when the first clip ends. The first
-            // clip gets StartFrame 10 and EndFrame 20, and the second gets StartFrame 40 and
-            // EndFrame 60, because CopyCount was already raised per frame and is raised again
-            // here. Max(1, …) keeps StartFrame at least 1.
-            MeshData.Animations[k].StartFrame = Mathf.Max(1, CopyCount);
-            CopyCount += MeshData.Animations[k].KeyFrames;
+            // Keyframe ranges are laid out one after another in BoneKeysBuff. CopyCount was raised
+            // per frame, so the clip's range ends there. Max(1, …) keeps StartFrame at least 1.
+            MeshData.Animations[k].StartFrame = Mathf.Max(1, CopyCount - MeshData.Animations[k].KeyFrames);
             MeshData.Animations[k].EndFrame = CopyCount;
 
         }

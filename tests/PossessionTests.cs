@@ -305,4 +305,31 @@ public class PossessionTests : TestBase, System.IDisposable
         Assert.Equal("5 / 15", hud.Find("AmmoCount").GetComponent<Text>().text);
         NoErrors();
     }
+
+    [Fact]
+    public void AFourLeggedUnitDrivesAsAVehicleWhoseTurretFollowsTheView()
+    {
+        Battle();
+        var render = army.CharacterMesh;
+        render.FourLegs = true;
+        render.MeshData.HeadBone = new GameObject("Turret").transform;
+        new GameObject("Turret").transform.SetParent(render.EmptyPlayerAvatar.transform);
+        EngineLoop.Run(3);
+        var c = ExamplePlayer.Character;
+        var turret = c.GetComponentsInChildren<Transform>().Single(t => t.name == "Turret");
+        Input.SetAxis("Mouse X", 90);
+        EngineLoop.Run(1);
+        Input.SetAxis("Mouse X", 0);
+        Input.SetKey(KeyCode.W, true);
+        EngineLoop.Run(60);
+        Assert.True(c.transform.position.z > 6);
+        Assert.Equal(5f, c.transform.position.x, 1);
+        Assert.True(Vector3.Angle(turret.forward, Vector3.right) < 5);
+        Input.SetKey(KeyCode.D, true);
+        EngineLoop.Run(60);
+        Input.SetKey(KeyCode.W, false);
+        Input.SetKey(KeyCode.D, false);
+        Assert.True(c.transform.forward.x > 0.1f);
+        NoErrors();
+    }
 }

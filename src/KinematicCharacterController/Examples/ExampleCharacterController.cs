@@ -873,7 +873,6 @@ namespace KinematicCharacterController.Examples
             if (vehicle && CurrentCharacterState != CharacterState.Ragdoll)
             {
                 Vector3 oldDir = turretForward;
-                turretForward = nextTurretForward;
                 // The double cross product projects the direction onto the plane perpendicular to
                 // vehicleUp, so the turret stays level with the vehicle deck on slopes.
                 turretForward = Vector3.Cross(vehicleUp, Vector3.Cross(Quaternion.FromToRotation(Motor.CharacterForward, nextTurretForward) * turretForward, vehicleUp)).normalized;

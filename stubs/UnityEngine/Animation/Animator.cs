@@ -1,4 +1,5 @@
-// Stand-in for part of the game engine (UnityEngine): the Animator, its controller and clips (state bookkeeping only, no pose sampling).
+// Stand-in for part of the game engine (UnityEngine): the Animator, its controller and clips (state bookkeeping; Update poses transforms from
+// the current clip's localPosition / localEulerAngles curves).
 namespace UnityEngine
 {
     public enum AnimatorCullingMode
@@ -12,18 +13,55 @@ namespace UnityEngine
     {
         public float frameRate { get; set; } = 60f;
         public float length { get; private set; }
+        internal readonly System.Collections.Generic.List<(string path, string prop, AnimationCurve curve)> curves = new System.Collections.Generic.List<(string, string, AnimationCurve)>();
 
         public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve)
         {
             if (curve != null && curve.length > 0)
             {
                 length = Mathf.Max(length, curve[curve.length - 1].time);
+                curves.Add((relativePath, propertyName.Replace("m_LocalPosition", "localPosition").Replace("localEulerAnglesRaw", "localEulerAngles"), curve));
             }
         }
 
         public void ClearCurves()
         {
             length = 0f;
+            curves.Clear();
+        }
+
+        // A keyed rotation is written whole: components without a curve are 0.
+        internal void Sample(Transform root, float time)
+        {
+            foreach (var (path, prop, _) in curves)
+            {
+                var t = path == "" ? root : root.Find(path);
+                if (t != null && prop.StartsWith("localEulerAngles."))
+                {
+                    t.localRotation = Quaternion.identity;
+                }
+            }
+            foreach (var (path, prop, curve) in curves)
+            {
+                var t = path == "" ? root : root.Find(path);
+                int axis = prop.EndsWith(".x") ? 0 : prop.EndsWith(".y") ? 1 : prop.EndsWith(".z") ? 2 : -1;
+                if (t == null || axis < 0)
+                {
+                    continue;
+                }
+                if (prop.StartsWith("localPosition."))
+                {
+                    var v = t.localPosition;
+                    v[axis] = curve.Evaluate(time);
+                    t.localPosition = v;
+                }
+                else if (prop.StartsWith("localEulerAngles."))
+                {
+                    var v = t.localEulerAngles;
+                    v[axis] = curve.Evaluate(time);
+                    t.localEulerAngles = v;
+                }
+            }
         }
     }
 
@@ -53,6 +91,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
 
         AnimatorStateInfo state;
+        AnimationClip clip;
 
         public bool isHuman => GetBoneTransform(HumanBodyBones.Hips) != null;
 
@@ -64,6 +103,7 @@ namespace UnityEngine
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
             float len = 0f;
+            clip = null;
             if (runtimeAnimatorController != null)
             {
                 foreach (var c in runtimeAnimatorController.animationClips)
@@ -71,6 +111,7 @@ namespace UnityEngine
                     if (c != null && c.name == stateName)
                     {
                         len = c.length;
+                        clip = c;
                     }
                 }
             }
@@ -93,6 +134,7 @@ namespace UnityEngine
             {
                 state.normalizedTime += deltaTime * speed / state.length;
             }
+            clip?.Sample(transform, state.normalizedTime * state.length);
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
