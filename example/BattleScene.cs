@@ -1,5 +1,8 @@
 // Builds the battle map scene ("DesertMap"): the objects its scripts look up, with the placeholders a scene assigns.
+using System.Collections.Generic;
+using HorizonBasedAmbientOcclusion;
 using UnityEngine;
+using UnityEngine.PostProcessing;
 using UnityEngine.UI;
 
 public static class BattleScene
@@ -14,11 +17,23 @@ public static class BattleScene
         var ts = ground.AddComponent<TerrainSettings>();
         ts.TerrainMat = terrain.materialTemplate;
         ts.HeightSummed = new Texture2D(1, 1);
+        ts.MapSetup.SceneName = "DesertMap";
+        ts.MapSetup.MapList = EngineLoop.NewPrefab("MapListing").AddComponent<MapListing>();
+        ts.MapSetup.MapList.Maps = new List<TerrainSettings.MapCreate> { new TerrainSettings.MapCreate { SceneName = "DesertMap", MapImage = new Texture2D(64, 64) } };
 
         var cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.transform.position = new Vector3(500, 60, 400);
         cam.AddComponent<Camera>();
+        cam.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
+        cam.AddComponent<HBAO>();
+        var fx = cam.AddComponent<UEBSTwoLighting>();
+        fx.Sun = new GameObject("Sun", typeof(Light)).AddComponent<BGUEBSLight>();
+        fx.SkyMat = new Material(Shader.Find("Skybox"));
+        fx.ApplyLight = new Material(Shader.Find("Unlit/UEBSApplyLight"));
+        fx.ShadowCam = new GameObject("ShadowCam").AddComponent<Camera>();
+        fx.MainProb = new GameObject("ReflectionProbe").AddComponent<ReflectionProbe>();
+        fx.BounceProcess = new ComputeShader();
         cam.AddComponent<Selectionrender>();
         var fly = cam.AddComponent<FlyCam>();
         var hud = new GameObject("RtsCanvas", typeof(Canvas)).transform;
@@ -40,6 +55,7 @@ public static class BattleScene
         library.TimeOfDay = EngineLoop.NewPrefab("TimeOfDay").AddComponent<TimeOfDayUEBStwo>();
         library.TimeOfDay.Rain = EngineLoop.NewPrefab("Rain", library.TimeOfDay.transform).AddComponent<ParticleSystem>();
         var sky = new TimeOfDayUEBStwo.WeatherOne { SkyMat = new Material(Shader.Find("Skybox")) };
+        library.TimeOfDay.SkyMat = sky.SkyMat;
         library.TimeOfDay.AllWeathers = new[] { new TimeOfDayUEBStwo.Weather { Day = sky, Sunset = sky, Night = sky } };
         library.Powers = new[]
         {

@@ -238,6 +238,7 @@ public class NavGrid : MonoBehaviour
             GHeights.Dispose();
             GHeights = null;
         }
+        GetNow = false;
         total = 0;
         PointLights = null;
         ActiveGrid = null;

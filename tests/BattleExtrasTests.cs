@@ -80,6 +80,7 @@ public class BattleExtrasTests : TestBase, IDisposable
         ProjectileSettings.ProjectileCompute = new ComputeShader();
         TimeOfDayUEBStwo.Present = true;
         BattleMenu.weather = 0;
+        UEBSTwoLighting.CamHeight = 0;
         MainCamera(Vector3.zero, Vector3.forward);
         var terrain = new GameObject("Terrain").AddComponent<Terrain>();
         terrain.terrainData = new TerrainData();

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class CameraTests : TestBase
+public class CameraTests : TestBase, System.IDisposable
 {
     readonly List<string> errors = new List<string>();
 
@@ -21,6 +21,19 @@ public class CameraTests : TestBase
         CampaignLevel.CampaignActive = false;
         Cinematic.IsPlaying = false;
         typeof(MenuManager).GetProperty("MenuOpen").GetSetMethod(true).Invoke(null, new object[] { false });
+    }
+
+    // Battle() sets statics that a battle's ThreadManager resets when it ends; there is none here.
+    void System.IDisposable.Dispose()
+    {
+        Dispose();
+        ThreadManager.armydata = null;
+        ThreadManager.AllArmies = null;
+        ThreadManager.Teams = null;
+        ThreadManager.ActivePowers = null;
+        Army.AllAi = null;
+        Army.AiCompute = null;
+        Army.KillCountSlot = 0;
     }
 
     static T Ui<T>(string name, Transform parent) where T : Component
