@@ -4,8 +4,15 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class InputTests : TestBase
+public class InputTests : TestBase, System.IDisposable
 {
+    // A menu left open outlives the scene (a static) and would hold every later test's input.
+    void System.IDisposable.Dispose()
+    {
+        Dispose();
+        typeof(MenuManager).GetProperty("MenuOpen").GetSetMethod(true).Invoke(null, new object[] { false });
+    }
+
     static T Ui<T>(string name, bool prefab = false) where T : Component
     {
         var go = prefab ? EngineLoop.NewPrefab(name) : new GameObject(name);
