@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -210,5 +211,34 @@ public class BattleTests : TestBase
         StartBattle(row);
         Assert.NotNull(GameObject.Find("Flood(Clone)"));
         Assert.Equal(Vector3.zero, GameObject.Find("Flood(Clone)").transform.position);
+    }
+
+    // Stands in for NavGrid's grab kernel: fills the height read-back buffer before NavGrid's LateUpdate reads it.
+    class GroundGrab : MonoBehaviour
+    {
+        public float Height;
+
+        void Update()
+        {
+            var buf = (ComputeBuffer)typeof(NavGrid).GetField("GHeights", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            buf?.SetData(Enumerable.Repeat(Height, buf.count).ToArray());
+        }
+    }
+
+    [Fact]
+    public void TheLocalCollisionPlaneLiesOnTheGroundUnderTheCameraAndFollowsIt()
+    {
+        StartBattle(Row(BattleScene.ArmyPrefab("Spearmen"), 0, 4, 500, 450));
+        var cam = Camera.main.transform;
+        var gpu = new GameObject("grab").AddComponent<GroundGrab>();
+        foreach (var (pos, height) in new[] { (new Vector3(500, 60, 400), 30f), (new Vector3(540, 60, 430), 24f) })
+        {
+            gpu.Height = height;
+            cam.position = pos;
+            EngineLoop.Run(3);
+            Assert.True(Physics.Raycast(cam.position + Vector3.up * 100, Vector3.down, out var hit, 1000));
+            Assert.Same(ThreadManager.LocalPlayerCollision.GetComponent<MeshCollider>(), hit.collider);
+            Assert.Equal(height, hit.point.y, 3);
+        }
     }
 }
