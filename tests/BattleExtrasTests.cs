@@ -6,26 +6,10 @@ using Xunit;
 // Battle extras: projectiles, boat landings, liquids, battle audio, obstacles and pickups.
 public class BattleExtrasTests : TestBase, IDisposable
 {
-    readonly List<string> errors = new List<string>();
-
-    public BattleExtrasTests()
-    {
-        Application.logMessageReceived += Log;
-    }
-
-    void Log(string text, string stack, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            errors.Add(text);
-        }
-    }
-
     // The game's statics that these tests set outlive the scene.
     void IDisposable.Dispose()
     {
         Dispose();
-        Application.logMessageReceived -= Log;
         GUI.Drawn = null;
         TimeOfDayUEBStwo.Present = ThreadManager.StartBattle = ThreadManager.BattleOver = NavGrid.RainControl = NavGrid.UpdateDynamicGrid = false;
         CampaignLevel.allTriggers = null;
@@ -339,7 +323,7 @@ public class BattleExtrasTests : TestBase, IDisposable
         EngineLoop.Run(1);
         Assert.Equal("after", first.clip.name);
         Assert.True(first.isPlaying);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -371,7 +355,7 @@ public class BattleExtrasTests : TestBase, IDisposable
         Assert.InRange(tm.Lake.volume, 0.2f, 0.231f);
         Assert.InRange(tm.CrowdSource.volume, 0.4f, 0.5f);
         Assert.InRange(tm.GunfightSource.volume, 0.6f, 0.7f);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -473,7 +457,7 @@ public class BattleExtrasTests : TestBase, IDisposable
         Assert.Equal(105, shell.ProjectilesAdd.count);
         Input.SetKey(KeyCode.Keypad0, true);
         EngineLoop.Run(3);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -528,6 +512,6 @@ public class BattleExtrasTests : TestBase, IDisposable
         NavGrid.rainAmount = 0;
         EngineLoop.Run(1);
         Assert.False(NavGrid.RainControl);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 }

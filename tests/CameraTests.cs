@@ -7,17 +7,8 @@ using Xunit;
 
 public class CameraTests : TestBase, System.IDisposable
 {
-    readonly List<string> errors = new List<string>();
-
     public CameraTests()
     {
-        Application.logMessageReceived += (text, stack, type) =>
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-            {
-                errors.Add(text + "\n" + stack);
-            }
-        };
         CampaignLevel.CampaignActive = false;
         Cinematic.IsPlaying = false;
         typeof(MenuManager).GetProperty("MenuOpen").GetSetMethod(true).Invoke(null, new object[] { false });
@@ -152,7 +143,7 @@ public class CameraTests : TestBase, System.IDisposable
         Assert.False(fly.OrderMenu.parent.gameObject.activeSelf);
         Tap(KeyCode.C);
         Assert.False(FlyCam.CinematicMode);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -189,7 +180,7 @@ public class CameraTests : TestBase, System.IDisposable
         Tap(KeyCode.R);
         Assert.False(fly.RtsControls);
         Assert.False(Cursor.visible);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -324,7 +315,7 @@ public class CameraTests : TestBase, System.IDisposable
         Assert.False(cin.Play);
         Assert.True(fly.enabled);
         Assert.Equal(new Vector3(5, 50, 5), cam.position);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -355,7 +346,7 @@ public class CameraTests : TestBase, System.IDisposable
         cin.EditWaypoints = false;
         EngineLoop.EditStep();
         Assert.Equal(0, cin.transform.childCount);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]

@@ -7,18 +7,10 @@ using Xunit;
 
 public class CampaignTests : TestBase
 {
-    readonly List<string> errors = new List<string>();
     readonly List<string> labels = new List<string>();
 
     public CampaignTests()
     {
-        Application.logMessageReceived += (text, stack, type) =>
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-            {
-                errors.Add(text + "\n" + stack);
-            }
-        };
         GUI.Drawn = (r, t) => labels.Add(t);
         CampaignLevel.allTriggers = null;
         CampaignLevel.streamedPrefabs = null;
@@ -153,7 +145,7 @@ public class CampaignTests : TestBase
         Assert.True(knights.HoldPosition);
         Assert.Equal(new[] { 1, 0 }, ThreadManager.Teams.ConvertAll(t => t.TeamNumber));
         Assert.Equal(10, Army.AllGpuAi.Count);
-        Assert.DoesNotContain(errors, e => e.Contains("Campaign") || e.Contains("FlyCam") || e.Contains("Army"));
+        Assert.DoesNotContain(Errors, e => e.Contains("Campaign") || e.Contains("FlyCam") || e.Contains("Army"));
     }
 
     [Fact]
@@ -203,7 +195,7 @@ public class CampaignTests : TestBase
         Assert.Equal(0.1f, Time.timeScale);
         Assert.Contains("Stats", labels);
         Assert.Contains("Objectives Completed: 2/2", labels);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -229,7 +221,7 @@ public class CampaignTests : TestBase
         Assert.Equal(0.1f, Time.timeScale);
         Assert.Contains("Defeat!", labels);
         Assert.Equal(0, PlayerPrefs.GetInt("Birdslevelunlocked 1"));
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -291,6 +283,6 @@ public class CampaignTests : TestBase
         EngineLoop.EditStep();
         Assert.Equal(2, level.playerSettings.PlayerTeam);
         Assert.True(level.playerSettings.RtsOnly);
-        Assert.Empty(errors);
+        Assert.Empty(Errors);
     }
 }

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 // The main menu ("MenuMain") as the start builds it: intro, battle setup, saved setups, custom units, settings, start.
 public class FrontEndTests : TestBase, IDisposable
 {
-    static readonly List<string> Errors = new List<string>();
+    static new readonly List<string> Errors = new List<string>();
 
     static FrontEndTests()
     {

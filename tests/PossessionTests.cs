@@ -9,31 +9,16 @@ using Xunit;
 
 public class PossessionTests : TestBase, System.IDisposable
 {
-    readonly List<string> errors = new List<string>();
     ExamplePlayer player;
     Army army;
 
-    public PossessionTests()
-    {
-        Application.logMessageReceived += Log;
-    }
-
     void System.IDisposable.Dispose()
     {
-        Application.logMessageReceived -= Log;
         ThirdPersoncam.AiPossesed = false;
         ThirdPersoncam.AiId = -1;
         ExamplePlayer.Character = null;
         ThreadManager.PlayerKillsTotal = ThreadManager.PlayerDamageTotal = 0;
         Dispose();
-    }
-
-    void Log(string text, string stack, LogType type)
-    {
-        if (type == LogType.Exception || type == LogType.Error)
-        {
-            errors.Add(text + "\n" + stack);
-        }
     }
 
     static Text HudText(Transform parent, string name)
@@ -123,7 +108,7 @@ public class PossessionTests : TestBase, System.IDisposable
 
     void NoErrors()
     {
-        Assert.True(errors.Count == 0, string.Join("\n", errors));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
     float Speed(KeyCode key, int frames = 30)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -9,6 +10,7 @@ using Xunit;
 public abstract class TestBase : IDisposable
 {
     protected readonly string Dir;
+    protected readonly List<string> Errors = new List<string>();
 
     protected TestBase()
     {
@@ -16,10 +18,23 @@ public abstract class TestBase : IDisposable
         Dir = Path.Combine(Path.GetTempPath(), "bgtest-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Dir);
         Application.persistentDataPath = Dir;
+        Application.logMessageReceived += Log;
+    }
+
+    void Log(string text, string stack, LogType type)
+    {
+        if (type == LogType.Exception || type == LogType.Error)
+        {
+            lock (Errors)
+            {
+                Errors.Add(text + "\n" + stack);
+            }
+        }
     }
 
     public void Dispose()
     {
+        Application.logMessageReceived -= Log;
         EngineLoop.Reset();
         try { Directory.Delete(Dir, true); } catch (IOException) { }
     }
