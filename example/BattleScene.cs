@@ -35,19 +35,7 @@ public static class BattleScene
         fx.MainProb = new GameObject("ReflectionProbe").AddComponent<ReflectionProbe>();
         fx.BounceProcess = new ComputeShader();
         cam.AddComponent<Selectionrender>();
-        var fly = cam.AddComponent<FlyCam>();
-        var hud = new GameObject("RtsCanvas", typeof(Canvas)).transform;
-        hud.SetParent(cam.transform);
-        fly.OrderMenu = Ui<Image>("OrderMenu", hud).transform;
-        fly.TeamOrderMenu = Ui<Image>("TeamOrderMenu", hud).transform;
-        fly.TeamText = Ui<Text>("TeamText", fly.TeamOrderMenu);
-        fly.SelectedAmountText = Ui<Text>("SelectedAmount", fly.OrderMenu);
-        fly.AverageHpText = Ui<Text>("AverageHp", fly.OrderMenu);
-        fly.RtsButtons = new FlyCam.Buttons
-        {
-            HoldGround = Ui<Image>("HoldGround", fly.OrderMenu), Defend = Ui<Image>("Defend", fly.OrderMenu),
-            Charge = Ui<Image>("Charge", fly.OrderMenu), Goto = Ui<Image>("Goto", fly.OrderMenu), GotoAttack = Ui<Image>("GotoAttack", fly.OrderMenu)
-        };
+        RtsCamera(cam);
 
         var library = EngineLoop.NewPrefab("SoundLibrary").AddComponent<ThreadManager>();
         library.BoundsRight = EngineLoop.NewPrefab("Bounds").AddComponent<MeshRenderer>().gameObject.transform;
@@ -149,6 +137,25 @@ public static class BattleScene
         ui.customizeButton.AddComponent<CustomizeButton>();
         Ui<Text>("Label", ui.customizeButton.transform);
         return ui.gameObject;
+    }
+
+    // The free-fly and RTS camera with its order menu, as the map's camera carries it.
+    public static FlyCam RtsCamera(GameObject cam)
+    {
+        var fly = cam.AddComponent<FlyCam>();
+        var hud = new GameObject("RtsCanvas", typeof(Canvas)).transform;
+        hud.SetParent(cam.transform);
+        fly.OrderMenu = Ui<Image>("OrderMenu", hud).transform;
+        fly.TeamOrderMenu = Ui<Image>("TeamOrderMenu", hud).transform;
+        fly.TeamText = Ui<Text>("TeamText", fly.TeamOrderMenu);
+        fly.SelectedAmountText = Ui<Text>("SelectedAmount", fly.OrderMenu);
+        fly.AverageHpText = Ui<Text>("AverageHp", fly.OrderMenu);
+        fly.RtsButtons = new FlyCam.Buttons
+        {
+            HoldGround = Ui<Image>("HoldGround", fly.OrderMenu), Defend = Ui<Image>("Defend", fly.OrderMenu),
+            Charge = Ui<Image>("Charge", fly.OrderMenu), Goto = Ui<Image>("Goto", fly.OrderMenu), GotoAttack = Ui<Image>("GotoAttack", fly.OrderMenu)
+        };
+        return fly;
     }
 
     static T Ui<T>(string name, Transform parent) where T : Component

@@ -27,13 +27,6 @@ public class CameraTests : TestBase, System.IDisposable
         Army.KillCountSlot = 0;
     }
 
-    static T Ui<T>(string name, Transform parent) where T : Component
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent);
-        return go.AddComponent<T>();
-    }
-
     // The battle state the cameras read (ThreadManager, Army and NavGrid set it in a battle) and the main camera.
     static FlyCam Battle()
     {
@@ -69,20 +62,8 @@ public class CameraTests : TestBase, System.IDisposable
             cam.AddComponent<Camera>();
             cam.AddComponent<AudioSource>();
             cam.transform.position = new Vector3(0, 10, 0);
-            fly = cam.AddComponent<FlyCam>();
+            fly = BattleScene.RtsCamera(cam);
             cam.AddComponent<ThirdPersoncam>();
-            var hud = new GameObject("RtsCanvas", typeof(Canvas)).transform;
-            hud.SetParent(cam.transform);
-            fly.OrderMenu = Ui<Image>("OrderMenu", hud).transform;
-            fly.TeamOrderMenu = Ui<Image>("TeamOrderMenu", hud).transform;
-            fly.TeamText = Ui<Text>("TeamText", fly.TeamOrderMenu);
-            fly.SelectedAmountText = Ui<Text>("Selected", fly.OrderMenu);
-            fly.AverageHpText = Ui<Text>("Hp", fly.OrderMenu);
-            fly.RtsButtons = new FlyCam.Buttons
-            {
-                HoldGround = Ui<Image>("Hold", hud), Defend = Ui<Image>("Defend", hud), Charge = Ui<Image>("Charge", hud),
-                Goto = Ui<Image>("Goto", hud), GotoAttack = Ui<Image>("GotoAttack", hud)
-            };
         });
         return fly;
     }
