@@ -678,6 +678,8 @@ public class BattleMenu : MonoBehaviour
     BattleIndexs.RemoveAt(BattlesList.value);
     BattleNames.RemoveAt(BattlesList.value);
     BattlesList.options.RemoveAt(BattlesList.value);
+    BattlesList.value = 0;
+    BattlesList.RefreshShownValue();
   }
 
   private void SaveBattle(int b)

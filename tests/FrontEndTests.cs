@@ -172,6 +172,9 @@ public class FrontEndTests : TestBase, IDisposable
 
         Click("DeleteBattle");
         Assert.Equal(new[] { "Previous Battle" }, Texts(bm.BattlesList));
+        Assert.Equal("Previous Battle", bm.BattlesList.options[bm.BattlesList.value].text);
+        Click("LoadBattle");
+        Assert.Single(bm.UnitUiList);
         bm = Restart();
         Assert.Equal(new[] { "Previous Battle" }, Texts(bm.BattlesList));
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
