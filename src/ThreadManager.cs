@@ -1572,9 +1572,7 @@ public class ThreadManager : MonoBehaviour
                     if ((int)(LocalAis[i].CurrentSound.x + 0.1f) == 4) {
                         if (AllSoundLibraries[curarmy].DeathSounds.Length > 0)
                         {
-                            // This sets maxDistance on the short-clip source, while the death clip
-                            // plays on the voice source.
-                            Sources[CurrentSourceShort].maxDistance = 40;
+                            Sources[CurrentSource].maxDistance = 40;
                             Sources[CurrentSource].clip = AllSoundLibraries[curarmy].DeathSounds[(int)(UnityEngine.Random.value * AllSoundLibraries[curarmy].DeathSounds.Length)];
                             Sources[CurrentSource].transform.position = pos;
                             Sources[CurrentSource].volume = 0.7f * AllSoundLibraries[curarmy].VoiceVolumeMult;
@@ -2003,7 +2001,7 @@ public class ThreadManager : MonoBehaviour
                     if(CampaignLevel.CampaignActive == false && BattleOver == true && winningteam >= 0)
                     {
                         // Uses the first army of the winning team for the unit name.
-                        ThreadManager.ShadowLabel(new Rect(Screen.width / 2 - 200, Screen.height / 2.6f, 800, 60), "Team " + (winningteam + 1)+ " ("+Teams[winningteam].Armies[0].BattleUnitSetting.UnitName + ") Won!", 40);
+                        ThreadManager.ShadowLabel(new Rect(Screen.width / 2 - 200, Screen.height / 2.6f, 800, 60), "Team " + (Teams[winningteam].TeamNumber + 1)+ " ("+Teams[winningteam].Armies[0].BattleUnitSetting.UnitName + ") Won!", 40);
                     }
                 }
                 else
@@ -2048,9 +2046,9 @@ public class ThreadManager : MonoBehaviour
                             
 
                                 GUI.color = Color.black;
-                                GUI.Label(new Rect(offsetX, offset, 1000, 20 + x2 * 10), "Team " + (i + 1) + ".  Total Kills: " + Teams[i].TotalKills + ". Troops remaining: " + Teams[i].Remaining);
+                                GUI.Label(new Rect(offsetX, offset, 1000, 20 + x2 * 10), "Team " + (Teams[i].TeamNumber + 1) + ".  Total Kills: " + Teams[i].TotalKills + ". Troops remaining: " + Teams[i].Remaining);
                                 GUI.color = tmpcl;
-                                GUI.Label(new Rect(offsetX + (x2 + 1), offset - 1, 1000, 20 + x2 * 10), "Team " + (i + 1) + ".  Total Kills: " + Teams[i].TotalKills + ". Troops remaining: " + Teams[i].Remaining);
+                                GUI.Label(new Rect(offsetX + (x2 + 1), offset - 1, 1000, 20 + x2 * 10), "Team " + (Teams[i].TeamNumber + 1) + ".  Total Kills: " + Teams[i].TotalKills + ". Troops remaining: " + Teams[i].Remaining);
                             }
                         }
                         offset += (int)(20 * x2);

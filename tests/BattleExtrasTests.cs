@@ -331,9 +331,10 @@ public class BattleExtrasTests : TestBase, IDisposable
     {
         var tm = Battle();
         EngineLoop.Run(20);
-        var ais = new Army.GPUAi[2];
+        var ais = new Army.GPUAi[3];
         ais[0] = new Army.GPUAi { Army = -1, Position = new Vector2(4, 6), Height = 2, CurrentSound = new Vector2(0, ThreadManager.CurrentSoundId) };
         ais[1] = new Army.GPUAi { Army = -1, Position = new Vector2(9, 9), CurrentSound = new Vector2(3, ThreadManager.CurrentSoundId) };
+        ais[2] = new Army.GPUAi { Army = -1, Position = new Vector2(20, 9), CurrentSound = new Vector2(4, ThreadManager.CurrentSoundId) };
         ThreadManager.LocalAiBuffer.SetData(ais);
         var counts = new int[500];
         counts[ThreadManager.LakeID] = 460;
@@ -348,7 +349,8 @@ public class BattleExtrasTests : TestBase, IDisposable
         Assert.Equal(new Vector3(4, 3.5f, 6), voice.transform.position);
         Assert.Equal("hit", tm.Sources[0].clip.name);
         Assert.True(tm.Sources[0].isPlaying);
-        Assert.Null(tm.Sources[51].clip);
+        Assert.Equal("death", tm.Sources[51].clip.name);
+        Assert.Equal(40, tm.Sources[51].maxDistance);
 
         EngineLoop.Run(60);
         Assert.True(tm.Lake.isPlaying);

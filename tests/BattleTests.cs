@@ -54,7 +54,7 @@ public class BattleTests : TestBase
     [Fact]
     public void ArmiesSpawnInRanksAndTheScoresNameTheWinner()
     {
-        StartBattle(Row(BattleScene.ArmyPrefab("Spearmen"), 0, 9, 500, 450), Row(BattleScene.ArmyPrefab("Archers"), 1, 4, 500, 550));
+        StartBattle(Row(BattleScene.ArmyPrefab("Archers"), 1, 4, 500, 550), Row(BattleScene.ArmyPrefab("Spearmen"), 0, 9, 500, 450));
         var armies = ThreadManager.AllArmies;
         var spear = armies.Single(a => a.Team == 0);
         var archers = armies.Single(a => a.Team == 1);
