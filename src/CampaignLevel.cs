@@ -123,6 +123,8 @@ public class CampaignLevel : MonoBehaviour
 		{
 			Time.timeScale = 1;
 			CampaignActive = false;
+			allTriggers = null;
+			streamedPrefabs = null;
 		}
 	private void OnEnable ()
 		{
@@ -861,7 +863,7 @@ public class CampaignLevel : MonoBehaviour
 				}
 				if (!Cinematic.IsPlaying && ShowLinearObjectiveInstructions) {
 					objectivetimer += Time.deltaTime;
-					if (objectivetimer >= 4) {
+					if (objectivetimer >= 4 && currentobjective < Objectives.Count) {
 						// A large negative value stops the instruction prompt from repeating until
 						// an objective completes and resets the timer to 0.
 						objectivetimer = -9999.0f;
@@ -1035,8 +1037,7 @@ public class CampaignLevel : MonoBehaviour
 							TextPromp cmpeTm = new TextPromp ();
 							// The current objective moves to the one after the highest-indexed
 							// objective just completed. It can equal Objectives.Count after the
-							// last one. The instruction prompt at 778 would index past the end if
-							// its timer were still running then.
+							// last one.
 							currentobjective = i + 1;
 							cmpeTm.text = "Objective Complete: " + Objectives [i].ObjectiveName;
 							cmpeTm.FontSize = 28;

@@ -88,19 +88,15 @@ public class CampaignTests : TestBase
         return level;
     }
 
-    [Fact]
-    public void MenuShowsProgressAndLocksThenStartsTheChosenLevelWhoseArmiesSpawnInTheBattle()
+    static CampaignMenu Menu(params CampaignFull[] campaigns)
     {
-        PlayerPrefs.SetInt("Birdslevelunlocked 0", 1);
-        var birds = Campaign("Birds", "Ambush", "Siege", "Last Stand");
-        var goblins = Campaign("Goblins", "Raid");
         CampaignMenu menu = null;
         EngineLoop.Build(() =>
         {
             menu = new GameObject("Campaigns").AddComponent<CampaignMenu>();
             var first = Ui<Button>("Campaign");
             first.transform.SetParent(menu.transform);
-            menu.AllMainCampaigns = new List<CampaignFull> { birds, goblins };
+            menu.AllMainCampaigns = new List<CampaignFull>(campaigns);
             menu.CampaignSelect = new List<Button> { first };
             menu.LevelSelect = new[] { Ui<Button>("L1"), Ui<Button>("L2"), Ui<Button>("L3") };
             menu.MissionTitle = Ui<Text>("Title");
@@ -113,6 +109,16 @@ public class CampaignTests : TestBase
             menu.BattmeMen = EngineLoop.NewPrefab("BattleMenu").AddComponent<BattleMenu>();
         });
         EngineLoop.Run(1);
+        return menu;
+    }
+
+    [Fact]
+    public void MenuShowsProgressAndLocksThenStartsTheChosenLevelWhoseArmiesSpawnInTheBattle()
+    {
+        PlayerPrefs.SetInt("Birdslevelunlocked 0", 1);
+        var birds = Campaign("Birds", "Ambush", "Siege", "Last Stand");
+        var goblins = Campaign("Goblins", "Raid");
+        var menu = Menu(birds, goblins);
         Assert.Equal("Goblins", menu.CampaignSelect[1].GetComponent<Text>().text);
         Assert.Equal("Levels Completed: 1/3", menu.Progress.text);
         Assert.Equal(new[] { true, true, false }, System.Array.ConvertAll(menu.LevelSelect, b => b.interactable));
@@ -132,6 +138,11 @@ public class CampaignTests : TestBase
 
         birds.Levels[1].ArmiesToSpawn.Add(new BattleMenu.ArmySpawnSettings { ArmyTospawn = BattleScene.ArmyPrefab("Orcs"), Team = 1, Amount = 6, Spacing = 2, RankShape = 1, WorldPosition = new Vector3(500, 0, 560) });
         birds.Levels[1].ArmiesToSpawn.Add(new BattleMenu.ArmySpawnSettings { ArmyTospawn = BattleScene.ArmyPrefab("Knights"), Team = 0, Amount = 4, Spacing = 2, RankShape = 1, WorldPosition = new Vector3(480, 0, 450), Orders = 1 });
+        birds.Levels[1].AllTriggers.Add(Trigger());
+        birds.Levels[0].ArmiesToSpawn.AddRange(birds.Levels[1].ArmiesToSpawn);
+        var enter = Trigger();
+        enter.OnTriggerEnter = new CampaignLevel.ObjectEnter { Enable = true, ArmyEnter = true, AreaRadius = 10 };
+        birds.Levels[0].AllTriggers.AddRange(new[] { Trigger(), enter });
         SceneManager.RegisterScene("SiegeMap", BattleScene.Build);
         menu.StartCampaign();
         EngineLoop.Run(20);
@@ -146,6 +157,15 @@ public class CampaignTests : TestBase
         Assert.Equal(new[] { 1, 0 }, ThreadManager.Teams.ConvertAll(t => t.TeamNumber));
         Assert.Equal(10, Army.AllGpuAi.Count);
         Assert.DoesNotContain(Errors, e => e.Contains("Campaign") || e.Contains("FlyCam") || e.Contains("Army"));
+
+        // Once the second level's triggers are live (past 25 frames), replaying the first starts from its own.
+        EngineLoop.Run(10);
+        menu = Menu(birds);
+        SceneManager.RegisterScene("AmbushMap", BattleScene.Build);
+        menu.StartCampaign();
+        EngineLoop.Run(60);
+        Assert.Equal("Ambush", Object.FindObjectOfType<CampaignLevel>().MissionName);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -162,6 +182,7 @@ public class CampaignTests : TestBase
         var score = Trigger();
         score.OnPointsComplete = new CampaignLevel.OnPointsComplete { Enable = true, RequiredPoints = 99, DisplayPoints = true, PointHeader = "Gold:" };
         var level = Level(timer, hill, score);
+        level.ShowLinearObjectiveInstructions = true;
         level.Objectives.Add(new CampaignLevel.Objective { ObjectiveName = "Hold", ObjectivePointsRequired = 1 });
         level.Objectives.Add(new CampaignLevel.Objective { ObjectiveName = "Hill", ObjectivePointsRequired = 1 });
         var gate = new GameObject("gate").AddComponent<GateOpen>();
