@@ -57,7 +57,11 @@ public class AnimationManager : MonoBehaviour
 
     void Update()
     {
-		
+		if (getAnimationData) GetAnimationData();
+		if (undoGet) UndoGet();
+		if (copyAnimationData) CopyAnimationData();
+		if (undoCopy) UndoCopy();
+		if (checkOffsetBones) CheckOffsetBones();
     }
 
 	/// <summary>
@@ -93,13 +97,13 @@ public class AnimationManager : MonoBehaviour
 			Debug.Log("animationSets was null, so we made a new one");
 			// A new one-element array only holds index 0, so targetAnimationSet must be 0 on this
 			// path.
-			animationSets = new CharacterAnimations[1];
+			animationSets = new CharacterAnimations[] { new CharacterAnimations() };
 			animationSets[targetAnimationSet].GetAnimationSet(GetComponent<CharacterSetup3>().MeshData, armyData, head, noHead);
 		}
 		else if (animationSets.Length == 0)
 		{
 			Debug.Log("animationSets.length was 0, so we made a new one");
-			animationSets = new CharacterAnimations[1];
+			animationSets = new CharacterAnimations[] { new CharacterAnimations() };
 			animationSets[targetAnimationSet].GetAnimationSet(GetComponent<CharacterSetup3>().MeshData, armyData, head, noHead);
 		}
 		else
@@ -315,6 +319,8 @@ public class AnimationManager : MonoBehaviour
 		public string name;
 		public HandPrefab handType;
 		public AnimationType[] stateAnimations = new AnimationType[Enum.GetValues(typeof(CharacterAnimState)).Length];
+
+		public CharacterAnimations() { }
 
 		/// <summary>
 		/// name and handType are copied, but the stateAnimations array is shared with the source.

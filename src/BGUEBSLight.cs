@@ -44,9 +44,9 @@ public class BGUEBSLight : MonoBehaviour {
 
 		if (Application.isPlaying) {
 			if (RandomizeSoftnessOverTime) {
-				// Lerp only approaches the goal, so a new goal is picked only once Softness
-				// exactly equals it.
-				if (softgoal != Softness) {	Softness = Mathf.Lerp (Softness, softgoal, Time.deltaTime * randomchangeSpeed); } 
+				// Lerp only approaches the goal, so a new goal is picked once Softness is within
+				// 0.1 of it.
+				if (Mathf.Abs (softgoal - Softness) > 0.1f) {	Softness = Mathf.Lerp (Softness, softgoal, Time.deltaTime * randomchangeSpeed); } 
 				else { softgoal = Random.value * 20f; }
 			}
 		}

@@ -27,11 +27,11 @@ public class FeatherWiggle : MonoBehaviour
     void Update()
     {
 
-        if (Vector3.Distance(transform.eulerAngles, rnd) > 0.1f)
+        if (Quaternion.Angle(transform.rotation, Quaternion.Euler(rnd)) > 0.1f)
         {
             // Eases toward the goal angles, capped at 1 so a long frame lands on the goal instead
             // of overshooting it.
-            transform.eulerAngles = Vector3.Lerp(transform.eulerAngles, rnd, Mathf.Min(1, Time.deltaTime * speed));
+            transform.rotation = Quaternion.Lerp(transform.rotation, Quaternion.Euler(rnd), Mathf.Min(1, Time.deltaTime * speed));
         }
         else
         {

@@ -53,6 +53,7 @@ public class LodProcedural : MonoBehaviour {
 
 	List<SkinnedMeshRenderer> tsm;
 	List<CharacterModSetup.Priority> lastpri;
+	List<CharacterModSetup.MeshProps> allmesh;
 	Vector3 face;
 	public void Awake()
 	{
@@ -91,7 +92,7 @@ public class LodProcedural : MonoBehaviour {
 				{
 					LodToGenerate[i].Distance *= size;
 				}
-				var allmesh = new List<CharacterModSetup.MeshProps>();
+				allmesh = new List<CharacterModSetup.MeshProps>();
 				for (int i = 0; i < cm.AllMeshes.Length; i++)
 				{
 
@@ -381,16 +382,16 @@ public class LodProcedural : MonoBehaviour {
 			offtoremove = 1;
 			if (HasPriority)
 			{
-				// Indexing cm.AllMeshes by i assumes this array lines up with the LOD's renderer
-				// array. Null renderers are never removed from cm.AllMeshes itself.
-				if (cm.AllMeshes[i].RenderPriority == CharacterModSetup.Priority.None)
+				// allmesh holds the mod's meshes less those without a renderer or mesh, so it lines
+				// up with the LOD's renderer array.
+				if (allmesh[i].RenderPriority == CharacterModSetup.Priority.None)
 				{
 					// Lower priority raises the drop threshold: None multiplies it by 100, Low by
 					// 5.
 					offtoremove=100;
 					Debug.Log("priority is low, culling.. ");
 				}
-				if (cm.AllMeshes[i].RenderPriority == CharacterModSetup.Priority.Low)
+				if (allmesh[i].RenderPriority == CharacterModSetup.Priority.Low)
 				{
 					offtoremove = 5;
 				}
@@ -652,7 +653,7 @@ public class LodProcedural : MonoBehaviour {
 					var Scl = Mathf.Max(1, charmod.collisionSettings.CollisionHeight*.55f);
 					
 					ob.transform.localScale *= Scl;
-					SkinnedMeshRenderer[] Rnd = ob.GetComponentsInChildren<SkinnedMeshRenderer>();
+					SkinnedMeshRenderer[] Rnd = ob.GetComponentsInChildren<SkinnedMeshRenderer>(true);
 					for (int j = 0; j < Rnd.Length; j++)
 					{
 						

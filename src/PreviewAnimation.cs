@@ -51,9 +51,8 @@ public bool TestInPlay;
 			if (!Application.isPlaying || TestInPlay)
 			{
 				doneplay = true;
-				// AnimationFrame is passed as the normalized time, so 0 is the start and 1 the end
-				// of the clip.
-				Anim.Play(rend.MeshData.Animations[AnimationIndex].Clip.name, 0, AnimationFrame);
+				// AnimationFrame counts the clip's KeyFrames, so frame 3 of 6 is half way through.
+				Anim.Play(rend.MeshData.Animations[AnimationIndex].Clip.name, 0, (float)AnimationFrame / rend.MeshData.Animations[AnimationIndex].KeyFrames);
 				Anim.Update(Time.deltaTime);
 
 				if (rend.MeshData.Animations[AnimationIndex].OtherOffsets.Length != 0)

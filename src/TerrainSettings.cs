@@ -602,10 +602,9 @@ public class TerrainSettings : MonoBehaviour
 
 
                 wtimer += Time.deltaTime;
-                // wtimer is never reset, so after the first half second a new goal speed is picked
-                // every frame.
                 if (wtimer > 0.5f)
                 {
+                    wtimer = 0;
                     // Squaring the random value keeps most gusts near windSpeed, and few reach the
                     // full variation.
                     curgoalspeed = windSpeed + Mathf.Pow(Random.value, 2) * windSpeedVary;

@@ -90,18 +90,52 @@ public class AnimationTests : TestBase, System.IDisposable
         setup.MeshData = new CharacterSetup3.CharacterMesh { Animations = new CharacterSetup3.AnimationData[2] };
         for (int i = 0; i < 2; i++)
         {
-            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i },
+            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i }, KeyFrames = 6,
                 OtherOffsets = new[] { new CharacterSetup3.OffSets { Limb = limb, OffsetRotation = new Vector3(0, 15, 0) } } };
         }
+        var clip1 = setup.MeshData.Animations[1].Clip;
+        clip1.SetCurve("Head", typeof(Transform), "localPosition.z", AnimationCurve.Linear(0, 0, 1, 1));
+        anim.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { clip1 } };
         var preview = go.AddComponent<PreviewAnimation>();
         preview.TestAnimation = true;
         preview.AnimationIndex = 1;
+        preview.AnimationFrame = 3;
         EngineLoop.EditStep();
         Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("clip1"));
+        Assert.Equal(0.5f, limb.localPosition.z, 1);
         Assert.Equal(15f, limb.eulerAngles.y, 2);
         preview.TestAnimation = false;
         EngineLoop.EditStep();
         Assert.True(anim.GetCurrentAnimatorStateInfo(0).IsName("clip0"));
+    }
+
+    [Fact]
+    public void AnimationManagerButtonsFillASetFromTheMeshDataAndUndoIt()
+    {
+        EngineLoop.EditMode = true;
+        var army = EngineLoop.NewPrefab("Army").AddComponent<Army>();
+        army.Animations = new Army.AnimationList { Idle = new[] { 0 }, Attacks = new[] { 1 }, ChargeAttacks = new int[0], Deaths = new[] { 2 } };
+        var go = new GameObject("Unit");
+        var setup = go.AddComponent<CharacterSetup3>();
+        setup.MeshData.Animations = new CharacterSetup3.AnimationData[4];
+        for (int i = 0; i < 4; i++)
+        {
+            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i }, KeyFrames = 5, OtherOffsets = new CharacterSetup3.OffSets[0] };
+        }
+        var manager = go.AddComponent<AnimationManager>();
+        manager.armyData = army;
+        manager.noHead = true;
+        manager.getAnimationData = true;
+        EngineLoop.EditStep();
+        var set = Assert.Single(manager.animationSets);
+        Assert.False(manager.getAnimationData);
+        Assert.Equal("clip3", set.stateAnimations[(int)CharacterAnimState.Run].animations[0].clip.name);
+        Assert.Equal("clip2", set.stateAnimations[(int)CharacterAnimState.Death].animations[0].clip.name);
+        manager.getAnimationData = manager.undoGet = true;
+        EngineLoop.EditStep();
+        Assert.Equal(2, manager.animationSets.Length);
+        Assert.False(manager.undoGet);
+        Assert.Empty(Errors);
     }
 
     [Fact]
@@ -268,16 +302,19 @@ public class AnimationTests : TestBase, System.IDisposable
         Random.InitState(3);
         var feather = new GameObject("Feather").AddComponent<FeatherWiggle>();
         feather.transform.eulerAngles = new Vector3(10, 90, 30);
-        float most = 0, moved = 0;
+        var flat = new GameObject("Flat").AddComponent<FeatherWiggle>();
+        float most = 0, moved = 0, flatMost = 0;
         for (int i = 0; i < 240; i++)
         {
             EngineLoop.Step();
             float d = Quaternion.Angle(feather.transform.rotation, Quaternion.Euler(10, 90, 30));
             most = Mathf.Max(most, d);
             moved += d;
+            flatMost = Mathf.Max(flatMost, Quaternion.Angle(flat.transform.rotation, Quaternion.identity));
         }
         Assert.True(moved > 1);
         Assert.InRange(most, 0.1f, 3f);
+        Assert.InRange(flatMost, 0.1f, 3f);
     }
 
     [Fact]

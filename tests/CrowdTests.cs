@@ -149,17 +149,26 @@ public class CrowdTests : TestBase, System.IDisposable
         var go = Soldier(out var body);
         Object.DestroyImmediate(go.GetComponent<CharacterRenderer3>());
         var mod = go.AddComponent<CharacterModSetup>();
-        mod.AllMeshes = new[] { new CharacterModSetup.MeshProps { Skinned = body } };
+        mod.AllMeshes = new[] { new CharacterModSetup.MeshProps { RenderPriority = CharacterModSetup.Priority.None }, new CharacterModSetup.MeshProps { Skinned = body } };
         var lod = go.AddComponent<LodProcedural>();
         lod.LodToGenerate = new List<LodProcedural.LodSettings>
         {
             new LodProcedural.LodSettings { GoalTris = 1000, Distance = 10 },
             new LodProcedural.LodSettings { GoalTris = 12, Distance = 40 },
             new LodProcedural.LodSettings { GoalTris = 4, Distance = 90 },
+            new LodProcedural.LodSettings { GoalTris = 150, Distance = 150, UseLowPolyDude = true },
+            new LodProcedural.LodSettings { Distance = 300, IsSprite = true },
         };
+        var low = EngineLoop.NewPrefab("LowBody");
+        var lowSkin = EngineLoop.NewPrefab("Low", low.transform).AddComponent<SkinnedMeshRenderer>();
+        lowSkin.sharedMesh = Grid(2, 1);
+        lowSkin.gameObject.AddComponent<GenerateLowTex>().enabled = false;
+        var board = EngineLoop.NewPrefab("Board").AddComponent<SkinnedMeshRenderer>();
+        board.sharedMaterial = new Material(Shader.Find("Standard"));
+        (lod.otherSettings.LowPolyHuman, lod.otherSettings.SpriteOb) = (low, board.gameObject);
         lod.Awake();
         var lods = go.GetComponent<CharacterSetup3>().MeshData.Lods;
-        Assert.Equal(3, lods.Length);
+        Assert.Equal(5, lods.Length);
         Assert.Same(body, lods[0].SkinnedMeshes[0]);
         Assert.Equal(32, body.sharedMesh.triangles.Length / 3);
         int Tris(int i) => lods[i].SkinnedMeshes.Sum(s => s.sharedMesh.triangles.Length / 3);
@@ -168,5 +177,7 @@ public class CrowdTests : TestBase, System.IDisposable
         Assert.Equal((10f, 40f), (lods[1].MinRenderDist, lods[1].MaxRenderDist));
         Assert.True(lods[2].ShadowCaster);
         Assert.Equal(Tris(2), lod.LodToGenerate[2].TrisAfter);
+        Assert.Equal((90f, 150f, go.transform), (lods[3].MinRenderDist, lods[3].MaxRenderDist, lods[3].SkinnedMeshes[0].transform.parent.parent));
+        Assert.Same(lods[4].SkinnedMeshes[0], lods[3].SkinnedMeshes[0].GetComponent<GenerateLowTex>().Billboard);
     }
 }

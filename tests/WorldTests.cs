@@ -381,12 +381,22 @@ public class WorldTests : TestBase
         NavGrid.PointLights = new List<PointLightTwoD>();
         var torch = new GameObject("Torch").AddComponent<PointLightTwoD>();
         torch.transform.position = new Vector3(4, 0, 9);
+        var flicker = new GameObject("Flicker").AddComponent<BGUEBSLight>();
+        flicker.RandomizeSoftnessOverTime = true;
 
         EngineLoop.Step();
 
         Assert.Equal((Color.yellow, 2.2f), (sun.color, sun.Intensity));
         Assert.Same(torch, Assert.Single(NavGrid.PointLights));
         Assert.Equal(new Vector3(4, 0, 9), torch.Settings.Position);
+        EngineLoop.Run(300);
+        float lo = 20, hi = 0;
+        for (int i = 0; i < 300; i++)
+        {
+            EngineLoop.Step();
+            (lo, hi) = (Mathf.Min(lo, flicker.Softness), Mathf.Max(hi, flicker.Softness));
+        }
+        Assert.True(hi - lo > 1);
     }
 
     [Fact]
@@ -535,6 +545,16 @@ public class WorldTests : TestBase
         Assert.Equal(80f * (5f / 5.5f * 0.8f + 0.2f), t.detailObjectDistance, 3);
         Assert.Equal(6f, t.heightmapPixelError);
         Assert.True(ts.TerrainMat.GetVector("windblowoffset").x > 0);
+        float last = ts.TerrainMat.GetFloat("WindDustIntensity"), step = 0;
+        int turns = 0;
+        for (int i = 0; i < 120; i++)
+        {
+            EngineLoop.Step();
+            float now = ts.TerrainMat.GetFloat("WindDustIntensity");
+            turns += (now - last) * step < 0 ? 1 : 0;
+            (step, last) = (now != last ? now - last : step, now);
+        }
+        Assert.InRange(turns, 0, 4);
         Input.SetKey(KeyCode.G, true);
         EngineLoop.Step();
         Assert.False(t.materialTemplate.IsKeywordEnabled("FANCY_STUFF_ON"));
