@@ -121,15 +121,13 @@ public class BGSerializer : MonoBehaviour
 	{
 		string result = "";
 		List<BGSerializer.SerializableField> list = new List<BGSerializer.SerializableField>();
-		// Fields are read from CampaignLevel whatever type is passed, so ClassObject must be a
-		// CampaignLevel; a null field value throws on ToString.
-		FieldInfo[] fields = typeof(CampaignLevel).GetFields(BindingFlags.Instance | BindingFlags.Public);
+		FieldInfo[] fields = ClassObject.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
 		foreach (FieldInfo fieldInfo in fields)
 		{
 			list.Add(new BGSerializer.SerializableField
 			{
 				fieldName = fieldInfo.Name,
-				fieldValue = fieldInfo.GetValue(ClassObject).ToString(),
+				fieldValue = fieldInfo.GetValue(ClassObject)?.ToString(),
 				fieldType = fieldInfo.FieldType.ToString()
 			});
 		}

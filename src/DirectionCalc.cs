@@ -56,7 +56,7 @@ public class DirectionCalc : MonoBehaviour
 
     public static Vector3 GetInputDirection(int index)
     {
-        return directionInputs[index];
+        return directionInputs[index - 1];
     }
 
     static float closest;
@@ -87,7 +87,7 @@ public class DirectionCalc : MonoBehaviour
                 closest = Mathf.Abs(Speed - speedLevels[i]);
             }
         }
-        found += (sp * Precision);
+        found += (sp * Precision) + 1;
         return (byte)found;
     }
 }

@@ -253,7 +253,7 @@ public class LoadMods : MonoBehaviour
                                 string MapIm = SearchPath + "/mapimage - " + lines[0] + ".png";
                                 Debug.LogError("map image is " + MapIm);
                                 Texture2D loadim = LoadPNG(MapIm);
-                                ma2.MapImage = loadim;
+                                ma2.MapImage = loadim != null ? loadim : ma2.MapImage;
                                 ma2.SubFolderDirectory = SearchPath;
                                 StreamReader sr2 = new StreamReader(finfo.FullName);
                                 if (sr2 == null)
@@ -343,7 +343,7 @@ public class LoadMods : MonoBehaviour
                                         {
                                             // If the first line was not animset it is already in
                                             // testread, so it is used here before any new read.
-                                            if (!foundanimset)
+                                            if (foundanimset || i > 0)
                                             {
                                                 testread = sr.ReadLine();
                                             }

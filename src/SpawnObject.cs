@@ -128,7 +128,7 @@ public class SpawnObject : MonoBehaviour
             SendSpawns.Clear();
             for (int j = multi; j < Mathf.Min(AllSpawns.Count, multi + 200); j++)
             {
-                AllSpawns[j].info[1] = (ushort)(AllSpawns[j].nv.OwnerId - 1);
+                AllSpawns[j].info[1] = (ushort)AllSpawns[j].nv.OwnerId;
                 for (int k = 0; k < AllSpawns[j].info.Length; k++)
                 {
                     SendSpawns.Add(AllSpawns[j].info[k]);

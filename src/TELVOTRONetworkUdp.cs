@@ -27,7 +27,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
     public bool BuildIsClient;
     public static bool IsServer;
 
-    [NonSerialized] public string JoinIp;
+    public string JoinIp = "127.0.0.1";
     [NonSerialized] public string LocalIp;
     private float pingtimer;
     private float ftimer;

@@ -271,6 +271,10 @@ public class TELVOTRONetworking : MonoBehaviour
                     {
                         l = true;
                         e = stream.Read(bytes, 0, 2);
+                        if (e == 0)
+                        {
+                            break;
+                        }
                         FullMSgLength = GetLength(bytes[0], bytes[1]);
                         TotalMessagesRecieved++;
 

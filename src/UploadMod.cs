@@ -47,6 +47,7 @@ public class UploadMod : MonoBehaviour
         if (Directory.Exists(url))
         {
             string[] files = GetFileNames(url);
+            IsMap = false;
             foreach (string file in files)
             {
                 Debug.Log(file);
@@ -54,8 +55,6 @@ public class UploadMod : MonoBehaviour
                 // than five characters throw here.
                 if (file[0] == 'M' && file[1] == 'A' && file[2] == 'P' && file[3] == 'M' && file[4] == 'O')
                 {
-                    // Static and only ever set to true, so it stays set for later uploads in the
-                    // same session.
                     IsMap = true;
                     Debug.Log("IS A MAP MOD!!!");
                 }

@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LapinerTools.Steam.UI;
 using LapinerTools.uMyGUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // Mods and workshop: finding and loading character and map mods, map images, uploads.
 public class ModTests : TestBase
@@ -38,7 +40,7 @@ public class ModTests : TestBase
 
     static Text NewText(string name) => new GameObject(name).AddComponent<Text>();
 
-    // The main menu object that carries BattleMenu and LoadMods, as the menu scene has it.
+    // The main menu object that carries BattleMenu and LoadMods, as the menu scene has it (without armies: the whole menu scene).
     (BattleMenu, LoadMods) MenuWithMods(Army[] armies)
     {
         var prefabs = new Army[2];
@@ -53,12 +55,20 @@ public class ModTests : TestBase
         {
             var blank = new GameObject("BlankMaps").AddComponent<MapListing>();
             blank.Maps.Add(new TerrainSettings.MapCreate());
-            blank.Maps.Add(new TerrainSettings.MapCreate { GridCorner = new Vector3(2, 0, 3), GridSize = 500, TerrainSize = 800 });
-            var go = new GameObject("BattleMenu");
-            bm = go.AddComponent<BattleMenu>();
+            blank.Maps.Add(new TerrainSettings.MapCreate { GridCorner = new Vector3(2, 0, 3), GridSize = 500, TerrainSize = 800, MapImage = new Texture2D(8, 8) });
+            if (armies == null)
+            {
+                MenuScene.Build();
+                bm = Object.FindObjectOfType<BattleMenu>();
+            }
+            else
+            {
+                bm = new GameObject("BattleMenu").AddComponent<BattleMenu>();
+                bm.Maps = new GameObject("Maps").AddComponent<MapListing>();
+                bm.Armies = armies;
+            }
             bm.enabled = false;
-            bm.Maps = new GameObject("Maps").AddComponent<MapListing>();
-            bm.Armies = armies;
+            var go = bm.gameObject;
             lm = go.AddComponent<LoadMods>();
             lm.BaseModArmy = prefabs;
             lm.BlankMap = blank;
@@ -77,7 +87,7 @@ public class ModTests : TestBase
     [Fact]
     public void ModFoldersAddMapAndUnitToTheBattleMenu()
     {
-        string chars = ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "animset=2\nhp=250\nattrange=1,5\nunitwidth=0.6\nprojectile=-1\n");
+        string chars = ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "animset=2\nhp=250\nattrange=1,5\nunitwidth=0.6\nprojectile=-1\n", "MODDATA-Orc.bgmod", "hp=400\nunitwidth=0.6\n");
         string maps = ModFolder("ModMapTest", "MAPMODDATA-Isle.bgmod", "size=1000\ntersize=900\nMapCornerX=10\n");
         File.WriteAllBytes(Path.Combine(assets, "ModMapTest", "mapimage - Isle.png"), new Texture2D(4, 2).EncodeToPNG());
 
@@ -87,13 +97,29 @@ public class ModTests : TestBase
         Assert.Equal(("Isle", "BlankMap", maps, 1000, 900f), (map.MapName, map.SceneName, map.SubFolderDirectory, map.GridSize, map.TerrainSize));
         Assert.Equal(12f, map.GridCorner.x);
         Assert.Equal(4, map.MapImage.width);
-        var unit = Assert.Single(bm.Armies);
+        var unit = bm.Armies.Single(a => a.name == "Knight");
         Assert.Equal(("Knight", "Knight", "Knight", "Modded Units", chars), (unit.name, unit.PrefabName, unit.BattleUnitSetting.UnitName, unit.BattleUnitSetting.UnitCategory, unit.SubFolder));
         Assert.Equal((250, 1.5f, 1, 6f), (unit.MaxHealth, unit.AttackRange, unit.GridSpace, unit.HitForce));
         Assert.Equal(1f / 1.2f, unit.Animations.RunSpeedMult, 4);
-        Assert.Equal("Mods Active: 1", lm.ModsactiveLabel.text);
+        var orc = bm.Armies.Single(a => a.name == "Orc");
+        Assert.Equal((400, 6f), (orc.MaxHealth, orc.HitForce));
+        Assert.Equal("Mods Active: 2", lm.ModsactiveLabel.text);
         Assert.True(lm.ErrorWindow.gameObject.activeSelf);
         Assert.Contains("Steam was not initialized", lm.ErrorText.text);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void MapModWithoutItsImageTakesTheTemplateImageAndTheMenuStillStarts()
+    {
+        ModFolder("ModMapTest", "MAPMODDATA-Dune.bgmod", "size=1000\n");
+        var (bm, _) = MenuWithMods(null);
+
+        bm.enabled = true;
+        EngineLoop.Step();
+
+        Assert.Equal(new[] { "Desert", "Dune" }, bm.MapSelect.options.Select(o => o.text));
+        Assert.Equal(8, bm.MapSprites[1].texture.width);
         Assert.Empty(errors);
     }
 
@@ -263,7 +289,6 @@ public class ModTests : TestBase
     // The upload menu: a folder path field, the new-item and update popups, the error panel.
     UploadMod UploadMenu(string folder)
     {
-        UploadMod.IsMap = false;
         var go = new GameObject("Upload");
         go.AddComponent<SteamWorkshopUploadNewItemExamplePopup>();
         var up = go.AddComponent<UploadMod>();
@@ -300,6 +325,12 @@ public class ModTests : TestBase
         ui.Upload();
         Assert.Equal("Error", TextPopup().Header);
         Assert.Contains("not signed in", TextPopup().Body);
+        up.inpt.text = ModFolder("Unit", "MODDATA-Knight.bgmod", "hp=1");
+        up.UpdateString(false);
+        title.text = "Knight";
+        new GameObject("Fix").AddComponent<UploadMapNameCorrect>().text = title;
+        EngineLoop.Step();
+        Assert.Equal("Knight", title.text);
     }
 
     [Fact]

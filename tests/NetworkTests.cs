@@ -57,16 +57,22 @@ public class NetworkTests : TestBase
         TELVOTRONetworkUdp.MyPlayerId = 0;
         TELVOTRONetworkUdp n = null;
         NetworkViewTELVOTRO view = null;
+        var prefab = EngineLoop.NewPrefab("soldier");
+        prefab.AddComponent<NetworkViewTELVOTRO>();
         EngineLoop.Build(() =>
         {
             n = new GameObject("net").AddComponent<TELVOTRONetworkUdp>();
             n.Port = port;
-            n.JoinIp = "127.0.0.1";
             n.DisconnectClientTime = 1;
             new GameObject("gui").AddComponent<GuiServerStuff>();
             var go = new GameObject("rpcview");
             view = go.AddComponent<NetworkViewTELVOTRO>();
             go.AddComponent<TestRpc>();
+            var spawner = new GameObject("spawner");
+            spawner.AddComponent<NetworkViewTELVOTRO>();
+            var so = spawner.AddComponent<SpawnObject>();
+            so.ObjectsToLoad = new[] { prefab };
+            so.ExtraObjectsToSpawn = new Vector2[0];
         });
         net = n;
         return view;
@@ -84,6 +90,7 @@ public class NetworkTests : TestBase
         GUI.Release(null);
         Assert.True(TELVOTRONetworkUdp.Online && TELVOTRONetworkUdp.IsServer);
         view.RPC("Yoyo", "buffered", NetworkViewTELVOTRO.SendType.EveryoneBuffered);
+        Assert.True(Pump(() => GameObject.Find("PLAYER 0 ob 0") != null));
         var server = new IPEndPoint(IPAddress.Loopback, port);
         using (var a = Peer())
         using (var b = Peer())
@@ -93,6 +100,8 @@ public class NetworkTests : TestBase
             var replay = Expect(a, p => p[0] == 14);
             Assert.Equal("buffered", Encoding.UTF8.GetString(replay, 5, replay.Length - 5));
             a.Send(new byte[] { 100, replay[4], 199, 0 }, 4, server);
+            var spawns = Expect(a, p => p[0] == 13 && p[1] == 1 && p[3] == 4);
+            Assert.Equal(new ushort[] { 0, 0, 2 }, Enumerable.Range(0, 3).Select(i => BitConverter.ToUInt16(spawns, 5 + 2 * i)));
 
             Send(a, server, 12, 0, 3, 0, Encoding.UTF8.GetBytes("yo"));
             Assert.Equal(new byte[] { 100, 0, 199, 0 }, Expect(a, p => p[0] == 100));
@@ -170,6 +179,24 @@ public class NetworkTests : TestBase
             Assert.True(Pump(() => Vector3.Distance(other.transform.position, new Vector3(314.5996f, 21.38672f, 472.3145f)) < 0.01f
                 && Mathf.Abs(other.transform.eulerAngles.y - 90) < 0.5f, 60));
             Assert.Equal(5, other.GetComponent<TransformToAi>().MyAi);
+
+            byte walk = 0;
+            for (int f = 0; f < 30; f++)
+            {
+                mine.transform.position += Vector3.forward * 1.2f / 60;
+                EngineLoop.Step();
+                Thread.Sleep(2);
+                while (server.Available > 0)
+                {
+                    var ep = new IPEndPoint(IPAddress.Any, 0);
+                    var p = server.Receive(ref ep);
+                    walk = p[0] == 2 && p[1] == 2 && p[3] == 4 ? p[8] : walk;
+                }
+            }
+            float z = other.transform.position.z;
+            Send(server, client[0], 3, 1, 4, 0, new byte[] { 1, 0, 0, walk, 64 });
+            Assert.True(Pump(() => other.transform.position.z > z + 0.3f, 120));
+            Assert.Equal(Vector3.forward, other.GetComponent<TransformSync>().MoveDirection);
         }
         ThirdPersoncam.AiId = -1;
     }
@@ -293,6 +320,8 @@ public class NetworkTests : TestBase
                 shown.Clear();
                 Assert.True(Pump(() => shown.Contains("Bytes Per Second: 2"), 150));
             }
+            Assert.True(Pump(() => shown.Contains("Bytes Per Second: 0"), 150));
+            Assert.Equal(4, TELVOTRONetworking.TotalBytesRecieved);
         }
         GUI.Drawn = null;
     }

@@ -85,6 +85,9 @@ public class SmallScriptTests : TestBase, IDisposable
         Assert.DoesNotContain(logs, l => l.Contains("found is -99999") || l.StartsWith("Exception"));
         Assert.Null(GameObject.Find("yoyoyoyoyoyo"));
         Assert.Contains("\"y\":2", BGSerializer.SaveObject(new Vector3(1, 2, 3)));
+        string fields = BGSerializer.SerializeClass(new TerrainSettings.MapCreate { MapName = "Isle" });
+        Assert.Contains("{\"fieldName\":\"MapName\",\"fieldValue\":\"Isle\",\"fieldType\":\"System.String\"}", fields);
+        Assert.Contains("{\"fieldName\":\"SceneName\",\"fieldValue\":\"\",", fields);
     }
 
     [Fact]
