@@ -121,6 +121,7 @@ public static class BattleScene
         ui.gameObject.AddComponent<MenuFunctions>();
         var t = ui.transform;
         ui.mainMenu = Ui<Image>("MainMenu", t).gameObject;
+        ui.inventoryHeader = Ui<Image>("InventoryHeader", t).gameObject;
         ui.toggleSprintToggle = Ui<Toggle>("Sprint", t).transform as RectTransform;
         ui.toggleWalkToggle = Ui<Toggle>("Walk", t).transform as RectTransform;
         ui.invertYToggle = Ui<Toggle>("InvertY", t).transform as RectTransform;

@@ -195,6 +195,8 @@ public class InputManager
         SetControllerType();
         SetDefaultControllerMoveAxes();
         InitializeAll();
+        // Fresh bindings hold no controller, so the next ControllerCheck loads the connected one's.
+        lastController = ControllerName.None;
     }
 
     /// <summary>
@@ -258,6 +260,7 @@ public class InputManager
                     break;
             }
             SetDefaultControllerMoveAxes();
+            UpdateMovementInputs(false);
             MenuManager.UpdateAllInputText();
         }
         lastController = controller;
@@ -350,6 +353,10 @@ public class InputManager
                 moveHorizontalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
                 menuVerticalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
                 menuHorizontalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
+                freeMoveVerticalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
+                freeMoveHorizontalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
+                rtsMoveVerticalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
+                rtsMoveHorizontalControllerDefault = new InputDualKeyAxis(KeyCode.None, KeyCode.None);
                 break;
             case ControllerName.Xbone:
                 // MoveForwards is the positive side and MoveBackwards the negative side. Likewise
@@ -358,24 +365,40 @@ public class InputManager
                 moveHorizontalControllerDefault = CreateDualInputAxis(XBoneCharacterDefaults, (int)CharacterInputNames.MoveRight, (int)CharacterInputNames.MoveLeft);
                 menuVerticalControllerDefault = CreateDualInputAxis(XBoneMenuDefaults, (int)MenuInputNames.MenuUp, (int)MenuInputNames.MenuDown);
                 menuHorizontalControllerDefault = CreateDualInputAxis(XBoneMenuDefaults, (int)MenuInputNames.MenuRight, (int)MenuInputNames.MenuLeft);
+                freeMoveVerticalControllerDefault = CreateDualInputAxis(XBoneFreeCamDefaults, (int)FreeCameraInputNames.MoveForwards, (int)FreeCameraInputNames.MoveBackwards);
+                freeMoveHorizontalControllerDefault = CreateDualInputAxis(XBoneFreeCamDefaults, (int)FreeCameraInputNames.MoveRight, (int)FreeCameraInputNames.MoveLeft);
+                rtsMoveVerticalControllerDefault = CreateDualInputAxis(XBoneRtsCamDefaults, (int)RTSCameraInputNames.MoveForwards, (int)RTSCameraInputNames.MoveBackwards);
+                rtsMoveHorizontalControllerDefault = CreateDualInputAxis(XBoneRtsCamDefaults, (int)RTSCameraInputNames.MoveRight, (int)RTSCameraInputNames.MoveLeft);
                 break;
             case ControllerName.PS4:
                 moveVerticalControllerDefault = CreateDualInputAxis(PS4CharacterDefaults, (int)CharacterInputNames.MoveForwards, (int)CharacterInputNames.MoveBackwards);
                 moveHorizontalControllerDefault = CreateDualInputAxis(PS4CharacterDefaults, (int)CharacterInputNames.MoveRight, (int)CharacterInputNames.MoveLeft);
                 menuVerticalControllerDefault = CreateDualInputAxis(PS4MenuDefaults, (int)MenuInputNames.MenuUp, (int)MenuInputNames.MenuDown);
                 menuHorizontalControllerDefault = CreateDualInputAxis(PS4MenuDefaults, (int)MenuInputNames.MenuRight, (int)MenuInputNames.MenuLeft);
+                freeMoveVerticalControllerDefault = CreateDualInputAxis(PS4FreeCamDefaults, (int)FreeCameraInputNames.MoveForwards, (int)FreeCameraInputNames.MoveBackwards);
+                freeMoveHorizontalControllerDefault = CreateDualInputAxis(PS4FreeCamDefaults, (int)FreeCameraInputNames.MoveRight, (int)FreeCameraInputNames.MoveLeft);
+                rtsMoveVerticalControllerDefault = CreateDualInputAxis(PS4RtsCamDefaults, (int)RTSCameraInputNames.MoveForwards, (int)RTSCameraInputNames.MoveBackwards);
+                rtsMoveHorizontalControllerDefault = CreateDualInputAxis(PS4RtsCamDefaults, (int)RTSCameraInputNames.MoveRight, (int)RTSCameraInputNames.MoveLeft);
                 break;
             case ControllerName.SwitchPro:
                 moveVerticalControllerDefault = CreateDualInputAxis(SwitchProCharacterDefaults, (int)CharacterInputNames.MoveForwards, (int)CharacterInputNames.MoveBackwards);
                 moveHorizontalControllerDefault = CreateDualInputAxis(SwitchProCharacterDefaults, (int)CharacterInputNames.MoveRight, (int)CharacterInputNames.MoveLeft);
                 menuVerticalControllerDefault = CreateDualInputAxis(SwitchProMenuDefaults, (int)MenuInputNames.MenuUp, (int)MenuInputNames.MenuDown);
                 menuHorizontalControllerDefault = CreateDualInputAxis(SwitchProMenuDefaults, (int)MenuInputNames.MenuRight, (int)MenuInputNames.MenuLeft);
+                freeMoveVerticalControllerDefault = CreateDualInputAxis(SwitchProFreeCamDefaults, (int)FreeCameraInputNames.MoveForwards, (int)FreeCameraInputNames.MoveBackwards);
+                freeMoveHorizontalControllerDefault = CreateDualInputAxis(SwitchProFreeCamDefaults, (int)FreeCameraInputNames.MoveRight, (int)FreeCameraInputNames.MoveLeft);
+                rtsMoveVerticalControllerDefault = CreateDualInputAxis(SwitchProRtsCamDefaults, (int)RTSCameraInputNames.MoveForwards, (int)RTSCameraInputNames.MoveBackwards);
+                rtsMoveHorizontalControllerDefault = CreateDualInputAxis(SwitchProRtsCamDefaults, (int)RTSCameraInputNames.MoveRight, (int)RTSCameraInputNames.MoveLeft);
                 break;
             default:
                 moveVerticalControllerDefault = CreateDualInputAxis(OtherCharacterDefaults, (int)CharacterInputNames.MoveForwards, (int)CharacterInputNames.MoveBackwards);
                 moveHorizontalControllerDefault = CreateDualInputAxis(OtherCharacterDefaults, (int)CharacterInputNames.MoveRight, (int)CharacterInputNames.MoveLeft);
                 menuVerticalControllerDefault = CreateDualInputAxis(OtherMenuDefaults, (int)MenuInputNames.MenuUp, (int)MenuInputNames.MenuDown);
                 menuHorizontalControllerDefault = CreateDualInputAxis(OtherMenuDefaults, (int)MenuInputNames.MenuRight, (int)MenuInputNames.MenuLeft);
+                freeMoveVerticalControllerDefault = CreateDualInputAxis(OtherFreeCamDefaults, (int)FreeCameraInputNames.MoveForwards, (int)FreeCameraInputNames.MoveBackwards);
+                freeMoveHorizontalControllerDefault = CreateDualInputAxis(OtherFreeCamDefaults, (int)FreeCameraInputNames.MoveRight, (int)FreeCameraInputNames.MoveLeft);
+                rtsMoveVerticalControllerDefault = CreateDualInputAxis(OtherRtsCamDefaults, (int)RTSCameraInputNames.MoveForwards, (int)RTSCameraInputNames.MoveBackwards);
+                rtsMoveHorizontalControllerDefault = CreateDualInputAxis(OtherRtsCamDefaults, (int)RTSCameraInputNames.MoveRight, (int)RTSCameraInputNames.MoveLeft);
                 break;
         }
     }
@@ -982,6 +1005,33 @@ public class InputManager
         XBoneMenuDefaults[(int)MenuInputNames.NextTab] = XBoneMapping[(int)XBoneInputNames.RT];
         XBoneMenuDefaults[(int)MenuInputNames.PreviousSort] = XBoneMapping[(int)XBoneInputNames.LB];
         XBoneMenuDefaults[(int)MenuInputNames.NextSort] = XBoneMapping[(int)XBoneInputNames.RB];
+
+        XBoneFreeCamDefaults = new InputKey[Enum.GetNames(typeof(FreeCameraInputNames)).Length];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.MoveForwards] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Up];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.MoveBackwards] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Down];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.MoveRight] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Right];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.MoveLeft] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Left];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.MoveUp] = XBoneMapping[(int)XBoneInputNames.LT];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.MoveDown] = XBoneMapping[(int)XBoneInputNames.RT];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.LookVertical] = CreateDualInputAxis(XBoneMapping, (int)XBoneInputNames.Right_Joystick_Up, (int)XBoneInputNames.Right_Joystick_Down);
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.LookHorizontal] = CreateDualInputAxis(XBoneMapping, (int)XBoneInputNames.Right_Joystick_Right, (int)XBoneInputNames.Right_Joystick_Left);
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.FastFly] = XBoneMapping[(int)XBoneInputNames.L3];
+        XBoneFreeCamDefaults[(int)FreeCameraInputNames.SlowFly] = XBoneMapping[(int)XBoneInputNames.B];
+
+        XBoneRtsCamDefaults = new InputKey[Enum.GetNames(typeof(RTSCameraInputNames)).Length];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.MoveForwards] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Up];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.MoveBackwards] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Down];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.MoveRight] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Right];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.MoveLeft] = XBoneMapping[(int)XBoneInputNames.Left_Joystick_Left];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.Select] = XBoneMapping[(int)XBoneInputNames.A];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.Order] = XBoneMapping[(int)XBoneInputNames.X];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.CursorVertical] = CreateDualInputAxis(XBoneMapping, (int)XBoneInputNames.Right_Joystick_Up, (int)XBoneInputNames.Right_Joystick_Down);
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.CursorHorizontal] = CreateDualInputAxis(XBoneMapping, (int)XBoneInputNames.Right_Joystick_Right, (int)XBoneInputNames.Right_Joystick_Left);
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.ZoomOut] = XBoneMapping[(int)XBoneInputNames.LT];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.ZoomIn] = XBoneMapping[(int)XBoneInputNames.RT];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.FastFly] = XBoneMapping[(int)XBoneInputNames.L3];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.SlowFly] = XBoneMapping[(int)XBoneInputNames.B];
+        XBoneRtsCamDefaults[(int)RTSCameraInputNames.FreeLook] = XBoneMapping[(int)XBoneInputNames.R3];
     }
 
     private static void SetDefaultPS3()
@@ -1020,6 +1070,33 @@ public class InputManager
         PS4MenuDefaults[(int)MenuInputNames.NextTab] = PS4Mapping[(int)PS4InputNames.R2];
         PS4MenuDefaults[(int)MenuInputNames.PreviousSort] = PS4Mapping[(int)PS4InputNames.L1];
         PS4MenuDefaults[(int)MenuInputNames.NextSort] = PS4Mapping[(int)PS4InputNames.R1];
+
+        PS4FreeCamDefaults = new InputKey[Enum.GetNames(typeof(FreeCameraInputNames)).Length];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.MoveForwards] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Up];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.MoveBackwards] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Down];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.MoveRight] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Right];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.MoveLeft] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Left];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.MoveUp] = PS4Mapping[(int)PS4InputNames.L2];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.MoveDown] = PS4Mapping[(int)PS4InputNames.R2];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.LookVertical] = CreateDualInputAxis(PS4Mapping, (int)PS4InputNames.Right_Joystick_Up, (int)PS4InputNames.Right_Joystick_Down);
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.LookHorizontal] = CreateDualInputAxis(PS4Mapping, (int)PS4InputNames.Right_Joystick_Right, (int)PS4InputNames.Right_Joystick_Left);
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.FastFly] = PS4Mapping[(int)PS4InputNames.L3];
+        PS4FreeCamDefaults[(int)FreeCameraInputNames.SlowFly] = PS4Mapping[(int)PS4InputNames.O];
+
+        PS4RtsCamDefaults = new InputKey[Enum.GetNames(typeof(RTSCameraInputNames)).Length];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.MoveForwards] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Up];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.MoveBackwards] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Down];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.MoveRight] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Right];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.MoveLeft] = PS4Mapping[(int)PS4InputNames.Left_Joystick_Left];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.Select] = PS4Mapping[(int)PS4InputNames.X];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.Order] = PS4Mapping[(int)PS4InputNames.Square];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.CursorVertical] = CreateDualInputAxis(PS4Mapping, (int)PS4InputNames.Right_Joystick_Up, (int)PS4InputNames.Right_Joystick_Down);
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.CursorHorizontal] = CreateDualInputAxis(PS4Mapping, (int)PS4InputNames.Right_Joystick_Right, (int)PS4InputNames.Right_Joystick_Left);
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.ZoomOut] = PS4Mapping[(int)PS4InputNames.L2];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.ZoomIn] = PS4Mapping[(int)PS4InputNames.R2];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.FastFly] = PS4Mapping[(int)PS4InputNames.L3];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.SlowFly] = PS4Mapping[(int)PS4InputNames.O];
+        PS4RtsCamDefaults[(int)RTSCameraInputNames.FreeLook] = PS4Mapping[(int)PS4InputNames.R3];
     }
 
     private static void SetDefaultSwitchPro()
@@ -1053,6 +1130,33 @@ public class InputManager
         SwitchProMenuDefaults[(int)MenuInputNames.NextTab] = SwitchProMapping[(int)SwitchProInputNames.ZR];
         SwitchProMenuDefaults[(int)MenuInputNames.PreviousSort] = SwitchProMapping[(int)SwitchProInputNames.L];
         SwitchProMenuDefaults[(int)MenuInputNames.NextSort] = SwitchProMapping[(int)SwitchProInputNames.R];
+
+        SwitchProFreeCamDefaults = new InputKey[Enum.GetNames(typeof(FreeCameraInputNames)).Length];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.MoveForwards] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Up];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.MoveBackwards] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Down];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.MoveRight] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Right];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.MoveLeft] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Left];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.MoveUp] = SwitchProMapping[(int)SwitchProInputNames.ZL];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.MoveDown] = SwitchProMapping[(int)SwitchProInputNames.ZR];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.LookVertical] = CreateDualInputAxis(SwitchProMapping, (int)SwitchProInputNames.Right_Joystick_Up, (int)SwitchProInputNames.Right_Joystick_Down);
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.LookHorizontal] = CreateDualInputAxis(SwitchProMapping, (int)SwitchProInputNames.Right_Joystick_Right, (int)SwitchProInputNames.Right_Joystick_Left);
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.FastFly] = SwitchProMapping[(int)SwitchProInputNames.L3];
+        SwitchProFreeCamDefaults[(int)FreeCameraInputNames.SlowFly] = SwitchProMapping[(int)SwitchProInputNames.A];
+
+        SwitchProRtsCamDefaults = new InputKey[Enum.GetNames(typeof(RTSCameraInputNames)).Length];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.MoveForwards] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Up];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.MoveBackwards] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Down];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.MoveRight] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Right];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.MoveLeft] = SwitchProMapping[(int)SwitchProInputNames.Left_Joystick_Left];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.Select] = SwitchProMapping[(int)SwitchProInputNames.B];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.Order] = SwitchProMapping[(int)SwitchProInputNames.Y];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.CursorVertical] = CreateDualInputAxis(SwitchProMapping, (int)SwitchProInputNames.Right_Joystick_Up, (int)SwitchProInputNames.Right_Joystick_Down);
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.CursorHorizontal] = CreateDualInputAxis(SwitchProMapping, (int)SwitchProInputNames.Right_Joystick_Right, (int)SwitchProInputNames.Right_Joystick_Left);
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.ZoomOut] = SwitchProMapping[(int)SwitchProInputNames.ZL];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.ZoomIn] = SwitchProMapping[(int)SwitchProInputNames.ZR];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.FastFly] = SwitchProMapping[(int)SwitchProInputNames.L3];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.SlowFly] = SwitchProMapping[(int)SwitchProInputNames.A];
+        SwitchProRtsCamDefaults[(int)RTSCameraInputNames.FreeLook] = SwitchProMapping[(int)SwitchProInputNames.R3];
     }
 
     private static void SetDefaultOther()
@@ -1119,11 +1223,13 @@ public class InputManager
     }
 
     /// <summary>
-    /// Runs once per frame. It handles remap and rebind capture first, then always updates the
-    /// global actions, then either the menu actions or the actions of the one active mode.
+    /// Runs once per frame. It re-detects the controller and handles remap and rebind capture
+    /// first, then always updates the global actions, then either the menu actions or the actions
+    /// of the one active mode.
     /// </summary>
     public static void UpdateAll(float deltaTime)
     {
+        ControllerCheck();
         CheckInputs(deltaTime);
 
         for(int i = 0; i < AllGlobalInputs.Length; i++)
@@ -1139,6 +1245,14 @@ public class InputManager
             }
             menuVertical.UpdateCheck(deltaTime);
             menuHorizontal.UpdateCheck(deltaTime);
+            if (AllMenuInputs[(int)MenuInputNames.PreviousTab].checkDown)
+            {
+                MenuManager.PreviousTab();
+            }
+            else if (AllMenuInputs[(int)MenuInputNames.NextTab].checkDown)
+            {
+                MenuManager.NextTab();
+            }
         }
         else
         {
@@ -1202,6 +1316,8 @@ public class InputManager
             {
                 AllCharacterInputs[i].ResetCheck();
             }
+            moveVertical.ResetCheck();
+            moveHorizontal.ResetCheck();
         }
     }
 
@@ -1224,6 +1340,8 @@ public class InputManager
             {
                 AllFreeCamInputs[i].ResetCheck();
             }
+            freeMoveVertical.ResetCheck();
+            freeMoveHorizontal.ResetCheck();
         }
     }
 
@@ -1235,6 +1353,8 @@ public class InputManager
             {
                 AllRTSCamInputs[i].ResetCheck();
             }
+            rtsMoveVertical.ResetCheck();
+            rtsMoveHorizontal.ResetCheck();
         }
     }
 
@@ -2371,9 +2491,6 @@ public class InputManager
                             input.key2 = null;
                             break;
                         case ControllerName.Xbone:
-                            // The Xbox One, PS4 and Switch Pro free-camera and RTS default tables
-                            // are never assigned anywhere in this class, so these branches index a
-                            // null array.
                             input.key2 = XBoneFreeCamDefaults[(int)Enum.Parse(typeof(FreeCameraInputNames), input.name)];
                             break;
                         case ControllerName.PS4:

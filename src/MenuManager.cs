@@ -39,6 +39,7 @@ public static class MenuManager {
         SetupCustomizeMenu();
 
         defaultCustomButtonColor = UIManager.UI.customizeButton.GetComponent<Image>().color;
+        defaultHeaderColor = UIManager.UI.inventoryHeader.GetComponent<Image>().color;
     }
 
 

@@ -6,11 +6,12 @@ using Xunit;
 
 public class InputTests : TestBase, System.IDisposable
 {
-    // A menu left open outlives the scene (a static) and would hold every later test's input.
+    // A menu left open outlives the scene (a static) and would hold every later test's input; so does a pad's type.
     void System.IDisposable.Dispose()
     {
         Dispose();
         typeof(MenuManager).GetProperty("MenuOpen").GetSetMethod(true).Invoke(null, new object[] { false });
+        typeof(InputManager).GetField("controller", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, InputManager.ControllerName.None);
     }
 
     static T Ui<T>(string name, bool prefab = false) where T : Component
@@ -43,6 +44,13 @@ public class InputTests : TestBase, System.IDisposable
             var ui = new GameObject("UI").AddComponent<UIManager>();
             mf = ui.gameObject.AddComponent<MenuFunctions>();
             ui.mainMenu = new GameObject("mainMenu");
+            ui.menuWindow = new GameObject("menuWindow");
+            ui.inventoryParent = new GameObject("inventory");
+            ui.statsParent = new GameObject("stats");
+            ui.inventoryHeader = Ui<Image>("inventoryHeader").gameObject;
+            ui.statsHeader = Ui<Image>("statsHeader").gameObject;
+            ui.inventoryHeader.AddComponent<Button>();
+            ui.statsHeader.AddComponent<Button>();
             ui.customInputMenu = new GameObject("customInputMenu", typeof(RectTransform));
             ui.customInputMatchWindow = new GameObject("matchWindow");
             ui.customInputMatchText = Ui<Text>("matchText");
@@ -170,8 +178,11 @@ public class InputTests : TestBase, System.IDisposable
     {
         var mf = Options();
         var ui = UIManager.UI;
+        Input.SetKey(KeyCode.W, true);
         Tap(KeyCode.Escape);
         Assert.True(MenuManager.MenuOpen && ui.mainMenu.activeSelf);
+        Assert.Equal(0f, InputManager.freeMoveVertical.Check());
+        Input.SetKey(KeyCode.W, false);
         Assert.Equal(0.05f, Time.timeScale);
         mf.OpenCustomizeMenu();
         Assert.True(ui.customInputMenu.activeSelf && !ui.mainMenu.activeSelf);
@@ -222,16 +233,57 @@ public class InputTests : TestBase, System.IDisposable
             Tap(KeyCode.JoystickButton0 + i % 20);
         }
         Assert.False(ui.remapParent.activeSelf || InputManager.remappingController);
+        Assert.Equal("Detected Controllers:\nPad", ui.controllerList.text);
         Assert.True(Selects(KeyCode.JoystickButton12));
 
         EngineLoop.Reset();
         Input.SetJoystickNames("Pad");
         mf = Options();
         Tap(KeyCode.Escape);
+        Assert.True(Selects(KeyCode.JoystickButton12));
         mf.RestoreDefaultController();
         Assert.True(Selects(KeyCode.JoystickButton12));
         mf.RestoreDefaultMapping();
         Assert.False(Selects(KeyCode.JoystickButton12));
         Assert.True(Selects(KeyCode.JoystickButton0));
+    }
+
+    [Fact]
+    public void EachPadPluggedInFliesTheCameraWithItsStickOpensTheMenuWithStartAndRestoresItsDefaults()
+    {
+        Input.SetJoystickNames("Pad");
+        var mf = Options();
+        // The type comes from the name's length: other, Xbox One, PS4, Switch Pro; then that pad's Start.
+        foreach (var (pad, start) in new[] { ("Pad", 7), ("Controller (Xbox One For Windows)", 7), ("Wireless Controller", 9), ("Pro Contr", 9) })
+        {
+            Input.SetJoystickNames(pad);
+            Input.SetAxis("Y Axis", 1);
+            EngineLoop.Step();
+            Assert.Equal(1f, InputManager.freeMoveVertical.Check());
+            Input.SetAxis("Y Axis", 0);
+            Tap(KeyCode.JoystickButton0 + start);
+            Assert.True(MenuManager.MenuOpen);
+            mf.RestoreDefaultController();
+            mf.CloseMainMenu();
+            Input.SetAxis("Y Axis", 1);
+            EngineLoop.Step();
+            Assert.Equal(1f, InputManager.freeMoveVertical.Check());
+            Input.SetAxis("Y Axis", 0);
+        }
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ShiftKeysStepThroughTheMenuTabsAndALeftTabKeepsItsHeaderColour()
+    {
+        Options();
+        var ui = UIManager.UI;
+        MenuManager.OpenInventory(); // no key opens a tab in a battle; a calling class does
+        Tap(KeyCode.RightShift);
+        Assert.True(ui.statsParent.activeSelf && !ui.inventoryParent.activeSelf);
+        Assert.Equal(Color.white, ui.inventoryHeader.GetComponent<Image>().color);
+        Tap(KeyCode.LeftShift);
+        Assert.True(ui.inventoryParent.activeSelf && !ui.statsParent.activeSelf);
+        Assert.Equal(Color.white, ui.statsHeader.GetComponent<Image>().color);
     }
 }
