@@ -55,6 +55,10 @@ public class BattleTests : TestBase
     public void ArmiesSpawnInRanksAndTheScoresNameTheWinner()
     {
         StartBattle(Row(BattleScene.ArmyPrefab("Spearmen"), 0, 9, 500, 450), Row(BattleScene.ArmyPrefab("Archers"), 1, 4, 500, 550));
+        // The battle camera's lighting composite runs as the camera renders: the sun and fog reach its passes.
+        var fx = Camera.main.GetComponent<UEBSTwoLighting>();
+        Assert.Equal(-fx.Sun.transform.forward, (Vector3)fx.ApplyLight.GetVector("SunDir"));
+        Assert.Equal((1f, 1f), (fx.FogMult, Shader.GetGlobalFloat("fogmlt")));
         var armies = ThreadManager.AllArmies;
         var spear = armies.Single(a => a.Team == 0);
         var archers = armies.Single(a => a.Team == 1);

@@ -342,6 +342,7 @@ public class CameraTests : TestBase, System.IDisposable
         var maker = go.AddComponent<CiniMaker>();
         maker.Song = AudioClip.Create("song", 44100 * 60, 1, 44100, false);
         maker.CamAnimation = new AnimationClip { name = "flyover" };
+        maker.CamAnimation.SetCurve("", typeof(Transform), "localPosition.y", AnimationCurve.Linear(0, 10, 10, 30));
         maker.TimeScale = 0.5f;
         maker.Pec1 = p1;
         maker.Pec2 = p2;
@@ -354,6 +355,7 @@ public class CameraTests : TestBase, System.IDisposable
         Assert.True(go.GetComponent<Animation>()["flyover"].enabled);
         Assert.Equal(0.5f, Time.timeScale);
         Frame(115);
+        Assert.Equal(10 + 2 * go.GetComponent<Animation>()["flyover"].time, go.transform.position.y, 3);
         Assert.True(p2.localPosition.y > 0);
         Assert.Equal(0, p1.localPosition.y);
     }

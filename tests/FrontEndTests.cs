@@ -125,9 +125,16 @@ public class FrontEndTests : TestBase, IDisposable
         Assert.Equal("1", row.Space.text);
 
         var drag = row.ArmyUi.GetComponent<ClickDrag>();
-        Input.SetMousePosition(new Vector3(200, 150, 0));
+        // A marker that the mouse drags holds a collider over its rect, seen by a camera that looks at the canvas.
+        drag.gameObject.AddComponent<BoxCollider>().size = row.ArmyUi.rect.size;
+        Camera.main.orthographic = true;
+        Camera.main.orthographicSize = Screen.height / 2f;
+        Camera.main.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
+        Input.SetMousePosition(row.ArmyUi.position);
         Input.SetMouseButton(0, true);
-        drag.OnMouseDrag();
+        EngineLoop.Step();
+        Input.SetMousePosition(new Vector3(200, 150, 0));
+        EngineLoop.Step();
         Assert.Equal(200, row.ArmyUi.position.x, 2);
         Assert.Equal(150, row.ArmyUi.position.y, 2);
         Input.SetMouseButton(0, false);

@@ -124,6 +124,9 @@ public class SmallScriptTests : TestBase, IDisposable
         Assert.Equal(Vector3.one, pin.transform.position);
         Assert.Equal(new byte[] { 0, 0, 0x80, 0x3F }, bytes.bytes);
         Assert.Equal(target.position, frag.transform.position);
+        GUI.Slide(new Vector2(60, 44), 0.25f);
+        EngineLoop.Run(2);
+        Assert.Equal(0.25f, Time.timeScale);
     }
 
     [Fact]

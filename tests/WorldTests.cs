@@ -57,11 +57,6 @@ public class WorldTests : TestBase
         return r;
     }
 
-    // The engine calls an image effect's OnRenderImage when its camera renders.
-    static void RenderImage(MonoBehaviour fx, int w, int h) =>
-        fx.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.NonPublic)
-            .Invoke(fx, new object[] { new RenderTexture(w, h, 0), new RenderTexture(w, h, 0) });
-
     [Fact]
     public void FarPropSwapsToItsCubeImpostorAndBack()
     {
@@ -275,7 +270,9 @@ public class WorldTests : TestBase
         Near(fwd, Shader.GetGlobalVector("bgsundir"));
         Assert.Equal(2f, fx.ShadowSoftness);
         fx.transform.eulerAngles = new Vector3(0, 90, 0);
-        RenderImage(fx, 64, 32);
+        Screen.width = 64;
+        Screen.height = 32;
+        EngineLoop.Step();
         Assert.Equal(new Color(2, 1, 0.5f, 2), fx.ApplyLight.GetColor("SunCol"));
         Near(-fwd, Shader.GetGlobalVector("SunDir"));
         Assert.Equal(1, fx.ApplyLight.GetInt("SSS"));
@@ -399,8 +396,6 @@ public class WorldTests : TestBase
         ao.PostGi = true;
         EngineLoop.Step();
 
-        RenderImage(ao, 32, 16);
-
         Assert.Equal(1, Shader.GetGlobalInt("BGPostGi"));
         Assert.Equal((32, 16), (ao.Ao.width, ao.Ao.height));
         Assert.Equal(32f, ao.material3.GetFloat("AoSamps"));
@@ -416,6 +411,7 @@ public class WorldTests : TestBase
     {
         var fx = LitCamera(Vector3.zero, Vector3.forward);
         fx.MainProb = null;
+        fx.enabled = false;
         var w = new TimeOfDayUEBStwo.Weather { Day = Look(Color.white, rain), Sunset = Look(Color.red, rain), Night = Look(Color.blue, rain) };
         w.Day.SkyMat.SetTexture("_Tex", new Texture2D(2, 2));
         var tod = new GameObject("TimeOfDay").AddComponent<TimeOfDayUEBStwo>();

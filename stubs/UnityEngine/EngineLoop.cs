@@ -20,6 +20,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour.InvokeEntry> invokes = new List<MonoBehaviour.InvokeEntry>();
         static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         static int suspend;
+        static GameObject mouseDown;
         internal static bool playing = true;
 
         // Length of one frame in seconds, before Time.timeScale (default 1/60).
@@ -84,10 +85,19 @@ namespace UnityEngine
                 Coroutine.Resume(Coroutine.Phase.Fixed);
             }
             RunStarts();
+            SendMouseEvents();
             Phase(m => m.Update, false);
             MonoBehaviour.RunInvokes();
             Coroutine.Resume(Coroutine.Phase.Update);
+            foreach (var c in Snapshot())
+            {
+                if (c is Animation a && c.m_live && !c.m_destroyed)
+                {
+                    a.Sample();
+                }
+            }
             Phase(m => m.LateUpdate, false);
+            RenderImages();
             Phase(m => m.OnGUI, false);
             Rendering.AsyncGPUReadback.Complete();
             Coroutine.Resume(Coroutine.Phase.EndOfFrame);
@@ -151,6 +161,7 @@ namespace UnityEngine
         public static void Reset()
         {
             suspend = 0;
+            mouseDown = null;
             pending.Clear();
             foreach (var t in roots.ToArray())
             {
@@ -260,6 +271,37 @@ namespace UnityEngine
                 if (mi != null)
                 {
                     Messages.Call(c, mi);
+                }
+            }
+        }
+
+        // The left button's press picks the collider under the mouse (seen from the main camera); while it stays down, its object gets OnMouseDrag each frame.
+        static void SendMouseEvents()
+        {
+            var cam = Camera.main;
+            if (Input.GetMouseButtonDown(0))
+            {
+                mouseDown = cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit, cam.farClipPlane, cam.cullingMask) ? hit.collider.gameObject : null;
+            }
+            else if (!Input.GetMouseButton(0))
+            {
+                mouseDown = null;
+            }
+            else if (mouseDown)
+            {
+                mouseDown.SendMessage("OnMouseDrag", SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        // Each enabled camera renders: the enabled scripts on it get OnRenderImage with the frame and a target of the camera's size.
+        static void RenderImages()
+        {
+            foreach (var c in Snapshot())
+            {
+                var mi = Messages.Of(c.GetType()).OnRenderImage;
+                if (mi != null && c.m_live && c.m_started && !c.m_destroyed && c.GetComponent<Camera>() is Camera cam && cam.enabled)
+                {
+                    Messages.Call(c, mi, new object[] { new RenderTexture(cam.pixelWidth, cam.pixelHeight, 24), new RenderTexture(cam.pixelWidth, cam.pixelHeight, 0) });
                 }
             }
         }

@@ -11,7 +11,7 @@ namespace UnityEngine
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, Messages> cache = new Dictionary<Type, Messages>();
 
-        public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit;
+        public MethodInfo Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnRenderImage, OnGUI, OnDisable, OnDestroy, OnApplicationQuit;
         public bool editMode, frame;
 
         public static Messages Of(Type t)
@@ -28,13 +28,14 @@ namespace UnityEngine
                         FixedUpdate = Find(t, "FixedUpdate"),
                         Update = Find(t, "Update"),
                         LateUpdate = Find(t, "LateUpdate"),
+                        OnRenderImage = Find(t, "OnRenderImage", typeof(RenderTexture), typeof(RenderTexture)),
                         OnGUI = Find(t, "OnGUI"),
                         OnDisable = Find(t, "OnDisable"),
                         OnDestroy = Find(t, "OnDestroy"),
                         OnApplicationQuit = Find(t, "OnApplicationQuit"),
                         editMode = t.IsDefined(typeof(ExecuteInEditMode), true) || t.IsDefined(typeof(ExecuteAlways), true)
                     };
-                    m.frame = m.Start != null || m.FixedUpdate != null || m.Update != null || m.LateUpdate != null || m.OnGUI != null;
+                    m.frame = m.Start != null || m.FixedUpdate != null || m.Update != null || m.LateUpdate != null || m.OnRenderImage != null || m.OnGUI != null || t == typeof(Animation);
                     cache[t] = m;
                 }
                 return m;
@@ -45,11 +46,11 @@ namespace UnityEngine
             t == typeof(Object) || t == typeof(Component) || t == typeof(Behaviour) || t == typeof(MonoBehaviour)
             || t == typeof(ScriptableObject) || t == typeof(object);
 
-        public static MethodInfo Find(Type t, string name)
+        public static MethodInfo Find(Type t, string name, params Type[] args)
         {
             for (; t != null && !IsCoreBase(t); t = t.BaseType)
             {
-                var m = t.GetMethod(name, Flags, null, Type.EmptyTypes, null);
+                var m = t.GetMethod(name, Flags, null, args, null);
                 if (m != null)
                 {
                     return m;

@@ -1,4 +1,4 @@
-// Stand-in for part of the game engine (UnityEngine): the legacy Animation component and its states (time kept, no pose sampling).
+// Stand-in for part of the game engine (UnityEngine): the legacy Animation component and its states (time kept; the loop poses the transforms from the enabled states' clips).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -84,6 +84,18 @@ namespace UnityEngine
                 states.Add(s = new AnimationState { name = newName });
             }
             s.clip = clip;
+        }
+
+        // The engine samples the enabled states' clips onto the transforms each frame after Update.
+        internal void Sample()
+        {
+            foreach (var s in states)
+            {
+                if (s.enabled)
+                {
+                    s.clip?.Sample(transform, s.time);
+                }
+            }
         }
 
         public bool Play()

@@ -2,7 +2,9 @@
 // Nothing is drawn. Host API (not in the engine):
 //   GUI.Press(label)  arms a press: the next GUI.Button/RepeatButton call whose text equals label returns true, and
 //                     the press is then cleared (one press per call to Press; pressing twice arms two calls).
-//   GUI.Release(label) drops that armed press (null: all of them), e.g. between tests.
+//   GUI.Release(label) drops that armed press (null: all of them, and armed drags), e.g. between tests.
+//   GUI.Slide(point, value) arms a drag: the next GUI.HorizontalSlider call whose rect holds point returns value
+//                     (clamped to its range), and the drag is then cleared.
 //   GUI.Drawn         if set, is called with the rect and text of every Label, Box, Button and Window call.
 // Otherwise buttons return false; sliders give back their value (clamped to the range).
 using System;
@@ -63,6 +65,7 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
 
         private static readonly List<string> pressed = new List<string>();
+        private static readonly List<KeyValuePair<Vector2, float>> slid = new List<KeyValuePair<Vector2, float>>();
         private static GUISkin s_Skin;
 
         public static Action<Rect, string> Drawn;
@@ -72,11 +75,17 @@ namespace UnityEngine
             pressed.Add(label);
         }
 
+        public static void Slide(Vector2 point, float value)
+        {
+            slid.Add(new KeyValuePair<Vector2, float>(point, value));
+        }
+
         public static void Release(string label)
         {
             if (label == null)
             {
                 pressed.Clear();
+                slid.Clear();
             }
             else
             {
@@ -130,6 +139,13 @@ namespace UnityEngine
 
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
         {
+            int i = enabled ? slid.FindIndex(p => position.Contains(p.Key)) : -1;
+            if (i >= 0)
+            {
+                value = slid[i].Value;
+                slid.RemoveAt(i);
+                changed = true;
+            }
             return Mathf.Clamp(value, Mathf.Min(leftValue, rightValue), Mathf.Max(leftValue, rightValue));
         }
 
