@@ -1,6 +1,8 @@
 // Builds the battle map scene ("DesertMap"): the objects its scripts look up, with the placeholders a scene assigns.
 using System.Collections.Generic;
 using HorizonBasedAmbientOcclusion;
+using KinematicCharacterController;
+using KinematicCharacterController.Examples;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 using UnityEngine.UI;
@@ -36,9 +38,12 @@ public static class BattleScene
         fx.BounceProcess = new ComputeShader();
         cam.AddComponent<Selectionrender>();
         RtsCamera(cam);
+        cam.AddComponent<ThirdPersoncam>();
 
         var library = EngineLoop.NewPrefab("SoundLibrary").AddComponent<ThreadManager>();
-        library.BoundsRight = EngineLoop.NewPrefab("Bounds").AddComponent<MeshRenderer>().gameObject.transform;
+        var bounds = EngineLoop.NewPrefab("Bounds").AddComponent<MeshRenderer>();
+        bounds.sharedMaterial = new Material(Shader.Find("Bounds"));
+        library.BoundsRight = bounds.transform;
         library.Lake = library.gameObject.AddComponent<AudioSource>();
         library.TimeOfDay = EngineLoop.NewPrefab("TimeOfDay").AddComponent<TimeOfDayUEBStwo>();
         library.TimeOfDay.Rain = EngineLoop.NewPrefab("Rain", library.TimeOfDay.transform).AddComponent<ParticleSystem>();
@@ -50,12 +55,16 @@ public static class BattleScene
             new ThreadManager.GodPower { Unlocked = true, GodPowerName = "Nuke", SpawnOb = Power("Nuke", false), CoolDown = 10, MaxSpawnDist = 300 },
             new ThreadManager.GodPower { Unlocked = true, GodPowerName = "Twister", SpawnOb = Power("Twister", true), ActiveDuringHoldClick = true }
         };
-        library.AllSoundLibraries = new[] { new ThreadManager.SoundSection() };
+        library.AllSoundLibraries = new[] { new ThreadManager.SoundSection { LibraryName = "Default", IdleDialog = Clips("Idle"), AttackDialog = Clips("Attack"), SwingFire = Clips("SwingFire"), HitMelee = Clips("HitMelee"), DeathSounds = Clips("Death") } };
         library.Floody = EngineLoop.NewPrefab("Flood");
         var tm = new GameObject("THREADMANAGE").AddComponent<ThreadManager>();
         tm.SoundLibraryRef = library;
         tm.srcetest = EngineLoop.NewPrefab("Source").AddComponent<AudioSource>();
-        tm.Lake = tm.CrowdSource = tm.CrowdSmallSource = tm.GunfightSource = tm.SwordfightSource = tm.gameObject.AddComponent<AudioSource>();
+        tm.Lake = tm.gameObject.AddComponent<AudioSource>();
+        tm.CrowdSource = tm.gameObject.AddComponent<AudioSource>();
+        tm.CrowdSmallSource = tm.gameObject.AddComponent<AudioSource>();
+        tm.GunfightSource = tm.gameObject.AddComponent<AudioSource>();
+        tm.SwordfightSource = tm.gameObject.AddComponent<AudioSource>();
 
         var nav = new GameObject("NavGrid").AddComponent<NavGrid>();
         nav.NavGpu = new ComputeShader();
@@ -64,6 +73,8 @@ public static class BattleScene
         nav.Walkable = ~0;
 
         var player = new GameObject("Player").AddComponent<ExamplePlayer>();
+        player.characterPrefab = Character();
+        player.damagePrefab = Ui<Text>("Damage", null);
         var hud2 = Ui<Canvas>("HUD", player.transform).transform;
         Ui<Image>("FillBar", Ui<Text>("Health", hud2).transform);
         Ui<Text>("Kills", hud2);
@@ -71,6 +82,23 @@ public static class BattleScene
         Ui<Text>("AmmoCount", hud2);
         Ui<Image>("ForwardDamageIndicator", hud2);
         player.menuCanvas = MenuCanvas();
+    }
+
+    static AudioClip[] Clips(string name) => new[] { AudioClip.Create(name, 44100, 1, 44100, false) };
+
+    // The Player's character prefab for a possessed unit: motor, controller, combat, animator, follow point and its camera.
+    static GameObject Character()
+    {
+        var ch = EngineLoop.NewPrefab("Character");
+        ch.AddComponent<KinematicCharacterMotor>();
+        var ecc = ch.AddComponent<ExampleCharacterController>();
+        ch.AddComponent<CombatController>();
+        ch.AddComponent<CharacterAnimator>();
+        ecc.CameraFollowPoint = EngineLoop.NewPrefab("Follow", ch.transform).transform;
+        ecc.CameraFollowPoint.localPosition = new Vector3(0, 1.6f, 0);
+        ecc.MeshRoot = EngineLoop.NewPrefab("Mesh", ch.transform).transform;
+        EngineLoop.NewPrefab("Camera", ch.transform).AddComponent<Camera>().gameObject.AddComponent<ExampleCharacterCamera>();
+        return ch;
     }
 
     static GameObject Power(string name, bool twister)

@@ -70,9 +70,9 @@ public class CombatController : MonoBehaviour
         range = weap.attackRange;
         projSpeed = weap.projSpeed;
 
-        if (weap.projectile != null)
+        ranged = weap.projectile != null;
+        if (ranged)
         {
-            ranged = true;
             projectile = weap.projectile;
             projSpawnHeight = weap.projSpawnHeight;
             accuracy = weap.accuracy;

@@ -434,7 +434,7 @@ public class ExamplePlayer : MonoBehaviour
 		Army army = ThreadManager.AllArmies[posAI.Army];
 		CharacterSetup3 component = army.CharacterMesh.GetComponent<CharacterSetup3>();
 		iKTest = gameObject.AddComponent<IKTest>();
-		Transform[] componentsInChildren = gameObject.GetComponentsInChildren<Transform>();
+		Transform[] componentsInChildren = gameObject.GetComponentsInChildren<Transform>(true);
 		Transform transform = null;
 		Transform transform2 = null;
 		// Camera head bone: the FPS alternate head position wins over the mesh head bone, and a

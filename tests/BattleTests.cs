@@ -73,7 +73,7 @@ public class BattleTests : TestBase
         var drawn = new List<string>();
         GUI.Drawn = (r, t) => drawn.Add(t);
         int n = Army.GpuArmies.Count;
-        GpuCounts((spear.MyArmyIndex, 4), (spear.MyArmyIndex + n, 7), (archers.MyArmyIndex, 2), (archers.MyArmyIndex + n, 1));
+        GpuCounts((spear.MyArmyIndex, 4), (spear.MyArmyIndex + n, 7), (archers.MyArmyIndex, 2), (archers.MyArmyIndex + n, 1), (ThreadManager.LakeID, 460));
         Assert.Equal((4, 7), (spear.TotalKills, spear.Dead));
         Assert.Contains("Team 1.  Total Kills: 4. Troops remaining: 7", drawn);
         Assert.Contains("Team 2.  Total Kills: 2. Troops remaining: 1", drawn);
@@ -86,6 +86,9 @@ public class BattleTests : TestBase
         Assert.True(ThreadManager.BattleOver);
         Assert.Contains("Team 1 (Spearmen) Won!", drawn);
         Assert.Equal(2, ThreadManager.Teams.Single(t => t.TeamNumber == 0).TotalLost);
+        // The lake's sound, on its own source, swells with the lake cells the GPU counted.
+        EngineLoop.Run(60);
+        Assert.InRange(Object.FindObjectOfType<ThreadManager>().Lake.volume, 0.2f, 0.231f);
     }
 
     [Fact]

@@ -4,13 +4,14 @@ using System.Runtime.Serialization;
 using KinematicCharacterController;
 using KinematicCharacterController.Examples;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 public class PossessionTests : TestBase, System.IDisposable
 {
     ExamplePlayer player;
-    Army army;
+    Vector3 at;
 
     void System.IDisposable.Dispose()
     {
@@ -21,89 +22,51 @@ public class PossessionTests : TestBase, System.IDisposable
         Dispose();
     }
 
-    static Text HudText(Transform parent, string name)
+    static void Press(KeyCode key)
     {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent);
-        return go.AddComponent<Text>();
+        Input.SetKey(key, true);
+        EngineLoop.Step();
+        Input.SetKey(key, false);
+        EngineLoop.Run(2);
     }
 
-    // The battle's pieces that possession reads: ground, THREADMANAGE, the unit's army and the Player.
-    void Battle(int health = 80)
+    // The battle map as the menu starts it (one army of the unit, default weather); setup gets the army prefab and its
+    // character prefab before the battle loads.
+    void Battle(System.Action<Army, GameObject> setup = null)
     {
-        var ground = GameObject.CreatePrimitive(PrimitiveType.Cube);
-        ground.transform.position = new Vector3(0, -0.5f, 0);
-        ground.transform.localScale = new Vector3(200, 1, 200);
+        var prefab = BattleScene.ArmyPrefab("Knights");
+        var ch = Resources.Load<GameObject>(prefab.PrefabName);
+        var head = EngineLoop.NewPrefab("Head", ch.transform).transform;
+        head.localPosition = new Vector3(0, 1.5f, 0.3f);
+        head.gameObject.AddComponent<SphereCollider>();
+        ch.GetComponent<CharacterSetup3>().MeshData.HeadBone = head;
+        setup?.Invoke(prefab, ch);
+        BattleMenu.ArmiesToSpawn = new List<BattleMenu.ArmySpawnSettings> { new BattleMenu.ArmySpawnSettings { ArmyTospawn = prefab, Amount = 4, Spacing = 2, RankShape = 1, WorldPosition = new Vector3(500, 0, 450) } };
+        BattleMenu.weather = 0;
+        SceneManager.RegisterScene("DesertMap", BattleScene.Build);
+        SceneManager.LoadScene("DesertMap");
+        EngineLoop.Run(20);
+        player = Object.FindObjectOfType<ExamplePlayer>();
+    }
 
-        EngineLoop.Build(() =>
-        {
-            var tm = new GameObject("THREADMANAGE").AddComponent<ThreadManager>();
-            tm.srcetest = new GameObject("src").AddComponent<AudioSource>();
-            tm.enabled = false;
-        });
-        ThreadManager.RayQue = new List<ThreadManager.GpuRay>();
-        ThreadManager.LocalPlayerCollision = new GameObject("Local collision").transform;
-        ThreadManager.LocalPlayerCollision.gameObject.AddComponent<TestGridToCpu>();
-
-        var unit = EngineLoop.NewPrefab("Unit");
-        var setup = unit.AddComponent<CharacterSetup3>();
-        var render = unit.AddComponent<CharacterRenderer3>();
-        var avatar = EngineLoop.NewPrefab("Avatar");
-        avatar.AddComponent<Animator>();
-        render.EmptyPlayerAvatar = avatar;
-        army = EngineLoop.NewPrefab("Army").AddComponent<Army>();
-        army.CharacterMesh = render;
-        setup.MeshData = new CharacterSetup3.CharacterMesh { Animations = new CharacterSetup3.AnimationData[6] };
-        setup.PlayerCameraSettings = new CharacterSetup3.FpsStuff();
-        for (int i = 0; i < 6; i++)
-        {
-            var clip = new AnimationClip { name = "clip" + i };
-            clip.SetCurve("", typeof(Transform), "x", AnimationCurve.Linear(0, 0, 1, 1));
-            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = clip, KeyFrames = 10, OtherOffsets = new CharacterSetup3.OffSets[0] };
-        }
-        army.Animations = new Army.AnimationList { Idle = new[] { 0 }, Attacks = new[] { 4 }, ChargeAttacks = new[] { 4 }, Deaths = new[] { 5 } };
-        Army.AiCompute = Resources.Load<ComputeShader>("AiCompute");
-        army.MaxHealth = 100;
-        ThreadManager.AllArmies = new List<Army> { army };
-
-        var character = EngineLoop.NewPrefab("Character");
-        character.AddComponent<KinematicCharacterMotor>();
-        var ecc = character.AddComponent<ExampleCharacterController>();
-        character.AddComponent<CombatController>();
-        character.AddComponent<CharacterAnimator>();
-        ecc.CameraFollowPoint = new GameObject("Follow").transform;
-        ecc.CameraFollowPoint.SetParent(character.transform);
-        ecc.CameraFollowPoint.localPosition = new Vector3(0, 1.6f, 0);
-        ecc.MeshRoot = new GameObject("Mesh").transform;
-        ecc.MeshRoot.SetParent(character.transform);
-        var cam = new GameObject("Camera");
-        cam.transform.SetParent(character.transform);
-        cam.AddComponent<Camera>();
-        cam.AddComponent<ExampleCharacterCamera>();
-
-        var hud = EngineLoop.NewPrefab("HUD");
-        hud.AddComponent<Canvas>();
-        var hp = HudText(hud.transform, "Health");
-        new GameObject("FillBar").AddComponent<Image>().transform.SetParent(hp.transform);
-        HudText(hud.transform, "Kills");
-        HudText(hud.transform, "WeaponName");
-        HudText(hud.transform, "AmmoCount");
-        new GameObject("ForwardDamageIndicator").AddComponent<Image>().transform.SetParent(hud.transform);
-
-        EngineLoop.Build(() =>
-        {
-            player = new GameObject("Player").AddComponent<ExamplePlayer>();
-            player.characterPrefab = character;
-            player.damagePrefab = EngineLoop.NewPrefab("Damage").AddComponent<Text>();
-            player.menuCanvas = EngineLoop.NewPrefab("Menu");
-            Object.Instantiate(hud).transform.SetParent(player.transform);
-        });
-        InputManager.ForcedStart();
-
-        ThirdPersoncam.ControledAi = new Army.GPUAi { Health = health, Army = 0 };
-        ThirdPersoncam.PossesedAiStartPosition = new Vector3(5, 0, 5);
-        ThirdPersoncam.AiId = 3;
-        ThirdPersoncam.AiPossesed = true;
+    // Looks at the first soldier and presses F twice: in between, the GPU's pick along the view (kernel 9's
+    // answer to the first press) and its copy of the controlled unit, grounded, are written as the GPU writes them.
+    void Possess(int health = 100)
+    {
+        var ai = new Army.GPUAi[1];
+        Army.AllAi.GetData(ai);
+        ai[0].Health = health;
+        ai[0].Height = 0;
+        var cam = Camera.main.transform;
+        at = new Vector3(ai[0].Position.x, ai[0].Height, ai[0].Position.y);
+        cam.position = at + new Vector3(0, 10, -20);
+        cam.LookAt(at);
+        Press(KeyCode.F);
+        var tpc = cam.GetComponent<ThirdPersoncam>();
+        tpc.DebugBuff.SetData(new[] { default, ai[0] });
+        tpc.RememberSelected.SetData(new[] { 0 });
+        ThreadManager.LocalAiBuffer.SetData(ai);
+        Press(KeyCode.F);
     }
 
     void NoErrors()
@@ -124,19 +87,19 @@ public class PossessionTests : TestBase, System.IDisposable
     }
 
     [Fact]
-    public void PossessingAUnitSpawnsItsCharacterAndReleasingItReturnsToTheFreeCamera()
+    public void FOverAUnitSpawnsItsCharacterAndFAgainReturnsToTheFreeCamera()
     {
         Battle();
+        Possess();
         EngineLoop.Run(3);
         var c = ExamplePlayer.Character;
         var cam = player.CharacterCamera;
-        Assert.Equal(new Vector3(5, 0, 5), c.transform.position);
+        Assert.Equal(at, c.transform.position);
         Assert.True(cam.Camera.enabled);
         Assert.Same(c.transform, ThreadManager.LocalPlayerCollision.GetComponent<TestGridToCpu>().ObjectFollow);
         Assert.True(c.GetComponentInChildren<BGAnimator>() != null);
-        new GameObject("Main").AddComponent<Camera>().tag = "MainCamera";
-        ThirdPersoncam.AiPossesed = false;
-        EngineLoop.Run(2);
+        Assert.False(c.GetComponentInChildren<SphereCollider>(true).enabled);
+        Press(KeyCode.F);
         Assert.True(c == null);
         Assert.Null(ExamplePlayer.Character);
         Assert.False(cam.Camera.enabled);
@@ -144,9 +107,10 @@ public class PossessionTests : TestBase, System.IDisposable
     }
 
     [Fact]
-    public void ScrollingInTakesTheCameraFromThirdToFirstPerson()
+    public void ScrollingInTakesTheCameraFromThirdToFirstPersonWithTheBodyUnderIt()
     {
         Battle();
+        Possess();
         EngineLoop.Run(3);
         var cam = player.CharacterCamera.transform;
         var head = ExamplePlayer.Character.CameraFollowPoint;
@@ -154,6 +118,8 @@ public class PossessionTests : TestBase, System.IDisposable
         Input.SetAxis("Mouse ScrollWheel", 0.1f);
         EngineLoop.Run(60);
         Assert.True((cam.position - head.position).magnitude < 0.01f);
+        var headBone = ExamplePlayer.Character.GetComponentsInChildren<Transform>().Single(t => t.name == "Head");
+        Assert.True((cam.position - headBone.position).magnitude < 0.05f);
         Input.SetAxis("Mouse ScrollWheel", 0);
         Input.SetAxis("Mouse X", 90);
         EngineLoop.Run(1);
@@ -165,6 +131,7 @@ public class PossessionTests : TestBase, System.IDisposable
     public void TheCharacterWalksJogsAndSprintsAtTheUnitsSpeeds()
     {
         Battle();
+        Possess();
         EngineLoop.Run(3);
         var c = ExamplePlayer.Character;
         Assert.InRange(Speed(KeyCode.None), 3.4f, 3.8f);
@@ -185,6 +152,7 @@ public class PossessionTests : TestBase, System.IDisposable
     public void AJumpLiftsTheCharacterAndGravityBringsItBack()
     {
         Battle();
+        Possess();
         EngineLoop.Run(3);
         var c = ExamplePlayer.Character;
         var inputs = new PlayerCharacterInputs { JumpDown = true, CameraRotation = Quaternion.identity };
@@ -199,16 +167,24 @@ public class PossessionTests : TestBase, System.IDisposable
     [Fact]
     public void TheHudShowsHealthKillsAndRisingDamageNumbers()
     {
-        Battle(80);
+        Battle();
+        Possess(80);
         EngineLoop.Run(3);
         var hud = player.GetComponentInChildren<Canvas>();
         Assert.NotNull(hud);
         var hp = hud.transform.Find("Health");
         Assert.Equal("80 / 100", hp.GetComponent<Text>().text);
         Assert.Equal(0.8f, hp.Find("FillBar").GetComponent<Image>().fillAmount, 3);
-        ThreadManager.PlayerKillsTotal = 4;
-        ThreadManager.PlayerDamageTotal += 30;
-        ThirdPersoncam.ControledAi.Health = 50;
+        var tm = GameObject.Find("THREADMANAGE").GetComponent<ThreadManager>();
+        var counts = new int[500];
+        Army.KillCounts.GetData(counts);
+        counts[tm.playerKslot] = 4;
+        counts[tm.playerDslot] = 30;
+        Army.KillCounts.SetData(counts);
+        var ai = new Army.GPUAi[1];
+        ThreadManager.LocalAiBuffer.GetData(ai);
+        ai[0].Health = 50;
+        ThreadManager.LocalAiBuffer.SetData(ai);
         EngineLoop.Run(31);
         Assert.Equal("Kills: 4", hud.transform.Find("Kills").GetComponent<Text>().text);
         Assert.Equal("50 / 100", hp.GetComponent<Text>().text);
@@ -222,19 +198,34 @@ public class PossessionTests : TestBase, System.IDisposable
     }
 
     [Fact]
-    public void AMeleeSwingCastsADamageRayAlongTheView()
+    public void AThirdPersonMeleeSwingCastsADamageRayForwardAlongTheView()
     {
-        Battle();
-        army.Damage = 25;
+        Battle((a, ch) => a.Damage = 25);
+        Possess();
         EngineLoop.Run(3);
+        Click(0);
+        Assert.Equal(CharacterState.Attack, ExamplePlayer.Character.CurrentCharacterState);
+        EngineLoop.Run(100);
+        Assert.Equal(25, LastRay().Damage);
+        Assert.True(Vector3.Dot(LastRay().Direction, player.CharacterCamera.transform.forward) > 0.9f);
+        Assert.Equal(CharacterState.Default, ExamplePlayer.Character.CurrentCharacterState);
+        NoErrors();
+    }
+
+    // The last damage ray the battle handed to the GPU.
+    static ThreadManager.GpuRay LastRay()
+    {
+        var ray = new ThreadManager.GpuRay[1];
+        GameObject.Find("THREADMANAGE").GetComponent<ThreadManager>().GpuRays.GetData(ray);
+        return ray[0];
+    }
+
+    static void Click(int frames)
+    {
         Input.SetMouseButton(0, true);
         EngineLoop.Run(1);
         Input.SetMouseButton(0, false);
-        Assert.Equal(CharacterState.Attack, ExamplePlayer.Character.CurrentCharacterState);
-        EngineLoop.Run(100);
-        Assert.Equal(25, ThreadManager.RayQue.Single().Damage);
-        Assert.Equal(CharacterState.Default, ExamplePlayer.Character.CurrentCharacterState);
-        NoErrors();
+        EngineLoop.Run(frames);
     }
 
     static WeaponHandler Handler(WeaponType type)
@@ -248,29 +239,28 @@ public class PossessionTests : TestBase, System.IDisposable
     [Fact]
     public void TheGunFiresReloadsTakesAPickupAndSwitchesToAnUnlockedWeapon()
     {
-        Battle();
-        var proj = EngineLoop.NewPrefab("Bullet").AddComponent<ProjectileSettings>();
-        proj.ProjRun = Resources.Load<ComputeShader>("ProjRun");
-        army.Projectile = proj;
         var rifle = new SimpleWeapon((SimpleWeapon)FormatterServices.GetUninitializedObject(typeof(SimpleWeapon))) { equipTime = 0.3f, reloadSounds = new AudioClip[0], name = "Rifle", ranged = true, useAmmo = true, handlerPrefab = Handler(WeaponType.Gun_Rifle),
             attackDuration = 0.1f, reloadDuration = 0.5f, magazineCapacity = 5, currentMagazine = 5, fireAmount = 1, ammo = new AmmunitionVariant((AmmoType)0, 12) { maxAmmo = 15 } };
-        var sword = new SimpleWeapon(rifle) { name = "Sword", useAmmo = false, projectile = null, handlerPrefab = Handler(WeaponType.Melee_One_Handed) };
-        var lib = army.gameObject.AddComponent<ItemLibrary>();
-        lib.AllSimpleWeapons = new[] { rifle, sword };
-        lib.AllAmmo = new[] { new AmmunitionType() };
-        var anims = army.CharacterMesh.EmptyPlayerAvatar.AddComponent<AnimationManager>();
-        anims.weaponAttach = anims.transform;
-        anims.weaponObjects = new GameObject[0];
-        anims.animationSets = new AnimationManager.CharacterAnimations[0];
+        var sword = new SimpleWeapon(rifle) { name = "Sword", useAmmo = false, projectile = null, handlerPrefab = Handler(WeaponType.Melee_One_Handed), damage = 30, attackRange = 1 };
+        Battle((a, ch) =>
+        {
+            a.Projectile = a.BloodParticle; // a projectile type as the scene's blood is one
+            var lib = a.gameObject.AddComponent<ItemLibrary>();
+            lib.AllSimpleWeapons = new[] { rifle, sword };
+            lib.AllAmmo = new[] { new AmmunitionType() };
+            var anims = ch.AddComponent<AnimationManager>();
+            anims.weaponAttach = anims.transform;
+            anims.weaponObjects = new GameObject[0];
+            anims.animationSets = new AnimationManager.CharacterAnimations[0];
+        });
+        Possess();
         EngineLoop.Run(3);
         var hud = player.GetComponentInChildren<Canvas>().transform;
         Assert.Equal("Rifle", hud.Find("WeaponName").GetComponent<Text>().text);
         Assert.Equal("5 / 12", hud.Find("AmmoCount").GetComponent<Text>().text);
-        Input.SetMouseButton(0, true);
-        EngineLoop.Run(1);
-        Input.SetMouseButton(0, false);
-        EngineLoop.Run(20);
+        Click(20);
         Assert.Equal("4 / 11", hud.Find("AmmoCount").GetComponent<Text>().text);
+        Assert.Contains(ExamplePlayer.Character.GetComponentsInChildren<AudioSource>(), s => s.isPlaying);
         Input.SetKey(KeyCode.R, true);
         EngineLoop.Run(40);
         Input.SetKey(KeyCode.R, false);
@@ -285,6 +275,8 @@ public class PossessionTests : TestBase, System.IDisposable
         EngineLoop.Run(40);
         Assert.Equal("Sword", hud.Find("WeaponName").GetComponent<Text>().text);
         Assert.False(hud.Find("AmmoCount").GetComponent<Text>().enabled);
+        Click(40);
+        Assert.Equal(30, LastRay().Damage);
         Input.SetKey(KeyCode.Alpha1, true);
         EngineLoop.Run(40);
         Assert.Equal("5 / 15", hud.Find("AmmoCount").GetComponent<Text>().text);
@@ -294,21 +286,18 @@ public class PossessionTests : TestBase, System.IDisposable
     [Fact]
     public void AFourLeggedUnitDrivesAsAVehicleWhoseTurretFollowsTheView()
     {
-        Battle();
-        var render = army.CharacterMesh;
-        render.FourLegs = true;
-        render.MeshData.HeadBone = new GameObject("Turret").transform;
-        new GameObject("Turret").transform.SetParent(render.EmptyPlayerAvatar.transform);
+        Battle((a, ch) => ch.GetComponent<CharacterRenderer3>().FourLegs = true);
+        Possess();
         EngineLoop.Run(3);
         var c = ExamplePlayer.Character;
-        var turret = c.GetComponentsInChildren<Transform>().Single(t => t.name == "Turret");
+        var turret = c.GetComponentsInChildren<Transform>().Single(t => t.name == "Head");
         Input.SetAxis("Mouse X", 90);
         EngineLoop.Run(1);
         Input.SetAxis("Mouse X", 0);
         Input.SetKey(KeyCode.W, true);
         EngineLoop.Run(60);
-        Assert.True(c.transform.position.z > 6);
-        Assert.Equal(5f, c.transform.position.x, 1);
+        Assert.True(c.transform.position.z > at.z + 1);
+        Assert.Equal(at.x, c.transform.position.x, 1);
         Assert.True(Vector3.Angle(turret.forward, Vector3.right) < 5);
         Input.SetKey(KeyCode.D, true);
         EngineLoop.Run(60);

@@ -150,7 +150,7 @@ namespace KinematicCharacterController.Examples
             PlaceCamera();
             if (followCharacter != null)
             {
-                followCharacter.CombatCameraUpdate(transform.position, transform.forward, FirstPersonRatio());
+                followCharacter.CombatCameraUpdate(followTransform.position, transform.forward, FirstPersonRatio());
             }
         }
 

@@ -1578,7 +1578,7 @@ namespace KinematicCharacterController.Examples
             tempAnimator.animate = true;
             // The avatar's own colliders are switched off so they do not collide with the
             // character motor capsule.
-            Collider[] colliders = tempAnimator.GetComponentsInChildren<Collider>();
+            Collider[] colliders = tempAnimator.GetComponentsInChildren<Collider>(true);
             for (int i = 0; i < colliders.Length; i++)
             {
                 colliders[i].enabled = false;
