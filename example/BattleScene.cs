@@ -42,9 +42,8 @@ public static class BattleScene
         library.Lake = library.gameObject.AddComponent<AudioSource>();
         library.TimeOfDay = EngineLoop.NewPrefab("TimeOfDay").AddComponent<TimeOfDayUEBStwo>();
         library.TimeOfDay.Rain = EngineLoop.NewPrefab("Rain", library.TimeOfDay.transform).AddComponent<ParticleSystem>();
-        var sky = new TimeOfDayUEBStwo.WeatherOne { SkyMat = new Material(Shader.Find("Skybox")) };
-        library.TimeOfDay.SkyMat = sky.SkyMat;
-        library.TimeOfDay.AllWeathers = new[] { new TimeOfDayUEBStwo.Weather { Day = sky, Sunset = sky, Night = sky } };
+        library.TimeOfDay.SkyMat = new Material(Shader.Find("Skybox"));
+        library.TimeOfDay.AllWeathers = new[] { Weather("Clear", 1.1f, 0), Weather("Cloudy", 0.6f, 0), Weather("Rain", 0.4f, 1) };
         library.Powers = new[]
         {
             new ThreadManager.GodPower { Unlocked = true, GodPowerName = "Nuke", SpawnOb = Power("Nuke", false), CoolDown = 10, MaxSpawnDist = 300 },
@@ -71,6 +70,23 @@ public static class BattleScene
         Ui<Text>("AmmoCount", hud2);
         Ui<Image>("ForwardDamageIndicator", hud2);
         player.menuCanvas = MenuCanvas();
+    }
+
+    // The map-mod scene ("BlankMap"): the battle scene whose blank terrain LoadMapMod replaces; LoadMapMod runs
+    // ahead of NavGrid, so the mod map's grid reaches NavGrid.
+    public static void BlankMap()
+    {
+        var loader = new GameObject("MapModLoader").AddComponent<LoadMapMod>();
+        Build();
+        loader.grid = Object.FindObjectOfType<NavGrid>();
+        loader.blankterr = Object.FindObjectOfType<Terrain>();
+    }
+
+    // One weather of the time-of-day object, the same sky by day, at sunset and by night.
+    static TimeOfDayUEBStwo.Weather Weather(string type, float sun, float rain)
+    {
+        var w = new TimeOfDayUEBStwo.WeatherOne { SkyMat = new Material(Shader.Find("Skybox")), SunIntensity = sun, RainAmount = rain };
+        return new TimeOfDayUEBStwo.Weather { WeatherType = type, Day = w, Sunset = w, Night = w };
     }
 
     static GameObject Power(string name, bool twister)

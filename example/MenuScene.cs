@@ -16,6 +16,9 @@ public static class MenuScene
 
         var shots = EngineLoop.NewPrefab("Projectiles").transform;
         var arrow = EngineLoop.NewPrefab("Arrow", shots).AddComponent<ProjectileSettings>();
+        arrow.ProjRun = new ComputeShader();
+        arrow.ProjectileMesh = GameObject.CreatePrimitive(PrimitiveType.Capsule).GetComponent<MeshFilter>();
+        arrow.ProjectileMesh.transform.SetParent(arrow.transform);
         var blood = EngineLoop.NewPrefab("BloodVolume", shots).AddComponent<ProjectileSettings>();
         var maps = EngineLoop.NewPrefab("MapListing").AddComponent<MapListing>();
         maps.Maps = new List<TerrainSettings.MapCreate>();
@@ -25,7 +28,9 @@ public static class MenuScene
             GridSize = 1000, TerrainSize = 1000
         });
 
-        var bm = new GameObject("BattleMenu").AddComponent<BattleMenu>();
+        var menu = new GameObject("BattleMenu");
+        var mods = menu.AddComponent<LoadMods>();
+        var bm = menu.AddComponent<BattleMenu>();
         bm.Maps = maps;
         bm.Armies = new[] { NewArmy("Swordsman", "Infantry", null), NewArmy("Archer", "Ranged", arrow) };
         bm.BgCustomArmies = new[] { NewArmy("Militia", "Custom", null) };
@@ -45,6 +50,23 @@ public static class MenuScene
 
         var canvas = Ui<Canvas>("MainCanv", null).transform;
         bm.MainCanv = canvas;
+        mods.BaseModArmy = new[] { NewArmy("ModSet1", "Modded Units", null), NewArmy("ModSet2", "Modded Units", null) };
+        foreach (var a in mods.BaseModArmy)
+        {
+            a.gameObject.SetActive(false);
+        }
+        mods.BlankMap = EngineLoop.NewPrefab("BlankMaps").AddComponent<MapListing>();
+        mods.BlankMap.Maps = new List<TerrainSettings.MapCreate>(maps.Maps);
+        mods.BlankMap.Maps.Add(new TerrainSettings.MapCreate
+        {
+            MapName = "Blank", SceneName = "BlankMap", SubFolderDirectory = "", MapImage = new Texture2D(64, 64), GridSize = 1000, TerrainSize = 1000
+        });
+        mods.SoundLookUp = new[] { 0 };
+        mods.ErrorWindow = Ui<Image>("ModError", canvas).transform;
+        mods.ErrorWindow.gameObject.SetActive(false);
+        mods.ErrorText = Ui<Text>("ModErrorText", mods.ErrorWindow);
+        mods.NotInitialized = Ui<Text>("SteamStatus", canvas);
+        mods.ModsactiveLabel = Ui<Text>("ModsActive", canvas);
         bm.MainStart = Ui<Image>("MainStart", canvas).transform;
         var map = Ui<Image>("BattleMap", canvas).transform;
         bm.BattleMap = map;

@@ -15,6 +15,7 @@ public static class ExampleProgram
         int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
         SceneManager.RegisterScene("MenuMain", MenuScene.Build);
         SceneManager.RegisterScene("DesertMap", BattleScene.Build);
+        SceneManager.RegisterScene("BlankMap", BattleScene.BlankMap);
         SceneManager.LoadScene("MenuMain");
         EngineLoop.Run(200);
         var menu = Object.FindObjectOfType<BattleMenu>();

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-public class CampaignTests : TestBase
+public class CampaignTests : TestBase, System.IDisposable
 {
     readonly List<string> labels = new List<string>();
 
@@ -16,6 +16,13 @@ public class CampaignTests : TestBase
         CampaignLevel.streamedPrefabs = null;
         ThreadManager.Teams = null;
         typeof(MenuManager).GetProperty("MenuOpen").GetSetMethod(true).Invoke(null, new object[] { false });
+    }
+
+    // A test's teams stand in for a battle's, which its ThreadManager clears when it ends.
+    void System.IDisposable.Dispose()
+    {
+        Dispose();
+        ThreadManager.Teams = null;
     }
 
     static T Ui<T>(string name) where T : Component

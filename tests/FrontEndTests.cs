@@ -265,6 +265,8 @@ public class FrontEndTests : TestBase, IDisposable
         Click("AddArmy");
         bm.UnitUiList[1].Amount.text = "50";
         bm.UnitUiList[1].ArmyUi.anchoredPosition = new Vector2(600, 400);
+        bm.UnitUiList[1].Category.value = 1;
+        bm.Weather.value = 3;
         bm.EnableRts.isOn = true;
         bm.NoGore.isOn = true;
         EngineLoop.Step();
@@ -290,6 +292,9 @@ public class FrontEndTests : TestBase, IDisposable
         float volume = music.volume;
         EngineLoop.Step();
         Assert.True(music.volume < volume);
+        EngineLoop.Run(300);
+        Assert.Equal(10000f, Object.FindObjectOfType<TimeOfDayUEBStwo>().Rain.emissionRate);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
     [Fact]

@@ -1,14 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using LapinerTools.Steam.UI;
 using LapinerTools.uMyGUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // Mods and workshop: finding and loading character and map mods, map images, uploads.
-public class ModTests : TestBase
+public class ModTests : TestBase, IDisposable
 {
     readonly List<string> errors = new List<string>();
     readonly string assets;
@@ -38,40 +41,24 @@ public class ModTests : TestBase
 
     static Text NewText(string name) => new GameObject(name).AddComponent<Text>();
 
-    // The main menu object that carries BattleMenu and LoadMods, as the menu scene has it.
-    (BattleMenu, LoadMods) MenuWithMods(Army[] armies)
+    void IDisposable.Dispose()
     {
-        var prefabs = new Army[2];
-        for (int i = 0; i < 2; i++)
-        {
-            prefabs[i] = EngineLoop.NewPrefab("Base" + i).AddComponent<Army>();
-            prefabs[i].HitForce = i + 5;
-        }
-        BattleMenu bm = null;
-        LoadMods lm = null;
-        SceneManager.RegisterScene("MenuMain", () =>
-        {
-            var blank = new GameObject("BlankMaps").AddComponent<MapListing>();
-            blank.Maps.Add(new TerrainSettings.MapCreate());
-            blank.Maps.Add(new TerrainSettings.MapCreate { GridCorner = new Vector3(2, 0, 3), GridSize = 500, TerrainSize = 800 });
-            var go = new GameObject("BattleMenu");
-            bm = go.AddComponent<BattleMenu>();
-            bm.enabled = false;
-            bm.Maps = new GameObject("Maps").AddComponent<MapListing>();
-            bm.Armies = armies;
-            lm = go.AddComponent<LoadMods>();
-            lm.BaseModArmy = prefabs;
-            lm.BlankMap = blank;
-            var window = new GameObject("Error");
-            window.SetActive(false);
-            lm.ErrorWindow = window.transform;
-            lm.ErrorText = NewText("ErrorText");
-            lm.NotInitialized = NewText("Steam");
-            lm.ModsactiveLabel = NewText("ModsActive");
-        });
+        BattleMenu.ArmiesToSpawn = null;
+        BattleMenu.DidBattle = ThreadManager.NoGore = NavGrid.EnableRts = NavGrid.DisableRts = NavGrid.FitGridToArmies = FlyCam.PositionToArmy = false;
+        LoadMapMod.prefabName = LoadMapMod.subFolder = null;
+        Dispose();
+    }
+
+    // The main menu as the start builds it: LoadMods sits on the BattleMenu object.
+    (BattleMenu, LoadMods) Menu()
+    {
+        LogoCode.played = true;
+        SceneManager.RegisterScene("MenuMain", MenuScene.Build);
+        SceneManager.RegisterScene("BlankMap", BattleScene.BlankMap);
         SceneManager.LoadScene("MenuMain");
         EngineLoop.Step();
-        return (bm, lm);
+        var bm = Object.FindObjectOfType<BattleMenu>();
+        return (bm, bm.GetComponent<LoadMods>());
     }
 
     [Fact]
@@ -81,61 +68,58 @@ public class ModTests : TestBase
         string maps = ModFolder("ModMapTest", "MAPMODDATA-Isle.bgmod", "size=1000\ntersize=900\nMapCornerX=10\n");
         File.WriteAllBytes(Path.Combine(assets, "ModMapTest", "mapimage - Isle.png"), new Texture2D(4, 2).EncodeToPNG());
 
-        var (bm, lm) = MenuWithMods(new Army[0]);
+        var (bm, lm) = Menu();
 
-        var map = Assert.Single(bm.Maps.Maps);
+        Assert.Equal(new[] { "Desert", "Isle" }, bm.MapSelect.options.Select(o => o.text));
+        var map = bm.Maps.Maps[1];
         Assert.Equal(("Isle", "BlankMap", maps, 1000, 900f), (map.MapName, map.SceneName, map.SubFolderDirectory, map.GridSize, map.TerrainSize));
-        Assert.Equal(12f, map.GridCorner.x);
+        Assert.Equal(10f, map.GridCorner.x);
         Assert.Equal(4, map.MapImage.width);
-        var unit = Assert.Single(bm.Armies);
-        Assert.Equal(("Knight", "Knight", "Knight", "Modded Units", chars), (unit.name, unit.PrefabName, unit.BattleUnitSetting.UnitName, unit.BattleUnitSetting.UnitCategory, unit.SubFolder));
-        Assert.Equal((250, 1.5f, 1, 6f), (unit.MaxHealth, unit.AttackRange, unit.GridSpace, unit.HitForce));
+        var unit = bm.Armies.Single(a => a.name == "Knight");
+        Assert.Equal(("Knight", "Knight", "Modded Units", chars), (unit.PrefabName, unit.BattleUnitSetting.UnitName, unit.BattleUnitSetting.UnitCategory, unit.SubFolder));
+        Assert.Equal((250, 1.5f, 1), (unit.MaxHealth, unit.AttackRange, unit.GridSpace));
+        Assert.Same(lm.BaseModArmy[1].GpuAiCompute, unit.GpuAiCompute);
         Assert.Equal(1f / 1.2f, unit.Animations.RunSpeedMult, 4);
+        var row = bm.UnitUiList[0];
+        row.Category.value = row.Category.options.FindIndex(o => o.text == "Modded Units");
+        Assert.Equal(new[] { "Knight" }, row.Unit.options.Select(o => o.text));
         Assert.Equal("Mods Active: 1", lm.ModsactiveLabel.text);
         Assert.True(lm.ErrorWindow.gameObject.activeSelf);
         Assert.Contains("Steam was not initialized", lm.ErrorText.text);
+        EngineLoop.Run(5);
         Assert.Empty(errors);
     }
 
     [Fact]
     public void UnitModWithATakenNameIsRefusedWithAnError()
     {
-        ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "hp=250\nunitwidth=0.6\n");
-        var knight = EngineLoop.NewPrefab("Knight").AddComponent<Army>();
-        knight.PrefabName = "Knight";
+        ModFolder("ModCharacterTest", "MODDATA-SwordsmanCharacter.bgmod", "hp=250\nunitwidth=0.6\n");
 
-        var (bm, lm) = MenuWithMods(new[] { knight });
+        var (bm, lm) = Menu();
 
-        Assert.Same(knight, Assert.Single(bm.Armies));
-        Assert.Contains("Could not import character mod Knight", lm.ErrorText.text);
+        Assert.Equal(new[] { "Swordsman", "Archer", "Militia" }, bm.Armies.Select(a => a.BattleUnitSetting.UnitName));
+        Assert.Contains("Could not import character mod SwordsmanCharacter", lm.ErrorText.text);
         Assert.Equal("Mods Active: 0", lm.ModsactiveLabel.text);
     }
 
-    // The BlankMap scene as BattleMenu.StartBattle loads it for a map mod.
-    (LoadMapMod, Terrain, NavGrid) LoadBlankMap(string mapName, string folder)
+    // Picks the installed map mod "Isle" in the menu and starts a battle on it: BattleMenu loads "BlankMap".
+    LoadMapMod MapModBattle()
     {
-        LoadMapMod.prefabName = mapName;
-        LoadMapMod.subFolder = folder;
-        var grid = EngineLoop.NewPrefab("Grid").AddComponent<NavGrid>();
-        LoadMapMod loader = null;
-        Terrain blank = null;
-        SceneManager.RegisterScene("BlankMap", () =>
-        {
-            blank = new GameObject("Blank").AddComponent<Terrain>();
-            blank.transform.position = new Vector3(100, 0, 100);
-            loader = new GameObject("Loader").AddComponent<LoadMapMod>();
-            loader.grid = grid;
-            loader.blankterr = blank;
-        });
-        SceneManager.LoadScene("BlankMap");
-        EngineLoop.Step();
-        return (loader, blank, grid);
+        ModFolder("ModMapTest", "MAPMODDATA-Isle.bgmod", "size=1000\n");
+        File.WriteAllBytes(Path.Combine(assets, "ModMapTest", "mapimage - Isle.png"), new Texture2D(4, 4).EncodeToPNG());
+        var (bm, _) = Menu();
+        bm.MapSelect.value = 1;
+        bm.AddArmy();
+        bm.StartBattleButton.onClick.Invoke();
+        EngineLoop.Run(3);
+        Assert.Equal("BlankMap", SceneManager.GetActiveScene().name);
+        return Object.FindObjectOfType<LoadMapMod>();
     }
 
     [Fact]
-    public void MapModBundleReplacesTheBlankTerrain()
+    public void MapModBundleReplacesTheBlankTerrainAndSetsTheGrid()
     {
-        File.WriteAllText(Path.Combine(Dir, "Isle"), "bundle");
+        File.WriteAllText(Path.Combine(ModFolder("ModMapTest"), "Isle"), "bundle");
         var prefab = EngineLoop.NewPrefab("Isle");
         var setup = prefab.AddComponent<MapModSetup>();
         setup.MapSizeSquared = 1200;
@@ -153,12 +137,14 @@ public class ModTests : TestBase
         sun.shadows = LightShadows.Soft;
         EngineLoop.RegisterAsset("Isle", prefab);
 
-        var (loader, blank, grid) = LoadBlankMap("Isle", Dir);
+        var loader = MapModBattle();
 
         var map = loader.SpawnedPrefab;
-        Assert.False(blank.enabled);
-        Assert.Equal(new Vector3(100, 0, 100), map.transform.position);
-        Assert.Equal((1200, new Vector3(5, 0, 5)), (grid.Size, grid.transform.position));
+        Assert.False(loader.blankterr.enabled);
+        Assert.Equal((1200, new Vector3(5, 1500, 5)), (loader.grid.Size, loader.grid.transform.position));
+        // The grid's centre (605, 605) and size reach the bounds check.
+        Assert.True(NavGrid.CheckBounds(new Vector3(1150, 0, 58)));
+        Assert.False(NavGrid.CheckBounds(new Vector3(1160, 0, 605)));
         var lake = map.GetComponentInChildren<LiquidEmmitter>();
         Assert.True(lake.CreateLake && lake.Dynamic);
         Assert.Equal(new Color(0, 0, 1, 0.3f), lake.ColorClarity);
@@ -177,9 +163,9 @@ public class ModTests : TestBase
     [Fact]
     public void MissingMapBundleKeepsTheBlankTerrain()
     {
-        var (loader, blank, _) = LoadBlankMap("Gone", Dir);
+        var loader = MapModBattle();
 
-        Assert.True(blank.enabled);
+        Assert.True(loader.blankterr.enabled);
         Assert.Null(loader.SpawnedPrefab);
     }
 

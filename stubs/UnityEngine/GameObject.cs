@@ -342,7 +342,7 @@ namespace UnityEngine
             var go = new GameObject(type.ToString());
             var mesh = PrimitiveMesh(type);
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
-            go.AddComponent<MeshRenderer>();
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Default-Material" };
             switch (type)
             {
                 case PrimitiveType.Sphere:
