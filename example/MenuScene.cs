@@ -10,6 +10,10 @@ public static class MenuScene
     {
         var cam = new GameObject("Main Camera", typeof(Camera), typeof(AudioListener));
         cam.tag = "MainCamera";
+        // The camera looks straight at the overlay canvas, so the mouse's ray meets the army markers' colliders.
+        cam.GetComponent<Camera>().orthographic = true;
+        cam.GetComponent<Camera>().orthographicSize = Screen.height / 2f;
+        cam.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
         var limit = cam.AddComponent<AudioLimit>();
         limit.Goal = 0.8f;
         new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -129,6 +133,7 @@ public static class MenuScene
         row.ArmyUi.anchorMin = row.ArmyUi.anchorMax = Vector2.zero;
         row.ArmyUi.anchoredPosition = new Vector2(300, 500);
         row.ArmyUi.gameObject.AddComponent<ClickDrag>();
+        row.ArmyUi.gameObject.AddComponent<BoxCollider>().size = new Vector3(100, 100, 1);
         bm.UnitUiList.Add(row);
 
         bm.AllUnitBrowse = Drop("AllUnits", map);

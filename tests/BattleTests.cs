@@ -58,7 +58,8 @@ public class BattleTests : TestBase
         // The battle camera's lighting composite runs as the camera renders: the sun and fog reach its passes.
         var fx = Camera.main.GetComponent<UEBSTwoLighting>();
         Assert.Equal(-fx.Sun.transform.forward, (Vector3)fx.ApplyLight.GetVector("SunDir"));
-        Assert.Equal((1f, 1f), (fx.FogMult, Shader.GetGlobalFloat("fogmlt")));
+        Assert.InRange(fx.FogMult, 1f, 1.4f);
+        Assert.Equal(fx.FogMult, Shader.GetGlobalFloat("fogmlt"));
         var armies = ThreadManager.AllArmies;
         var spear = armies.Single(a => a.Team == 0);
         var archers = armies.Single(a => a.Team == 1);

@@ -27,6 +27,8 @@ public class FrontEndTests : TestBase, IDisposable
     void IDisposable.Dispose()
     {
         BattleMenu.ArmiesToSpawn = null;
+        BattleMenu.weather = 0;
+        BattleMenu.time = 0;
         BattleMenu.DidBattle = ThreadManager.NoGore = NavGrid.EnableRts = NavGrid.DisableRts = NavGrid.FitGridToArmies = FlyCam.PositionToArmy = false;
         LoadMapMod.prefabName = LoadMapMod.subFolder = null;
         Dispose();
@@ -125,11 +127,6 @@ public class FrontEndTests : TestBase, IDisposable
         Assert.Equal("1", row.Space.text);
 
         var drag = row.ArmyUi.GetComponent<ClickDrag>();
-        // A marker that the mouse drags holds a collider over its rect, seen by a camera that looks at the canvas.
-        drag.gameObject.AddComponent<BoxCollider>().size = row.ArmyUi.rect.size;
-        Camera.main.orthographic = true;
-        Camera.main.orthographicSize = Screen.height / 2f;
-        Camera.main.transform.position = new Vector3(Screen.width / 2f, Screen.height / 2f, -10);
         Input.SetMousePosition(row.ArmyUi.position);
         Input.SetMouseButton(0, true);
         EngineLoop.Step();
