@@ -38,7 +38,6 @@ public static class BattleScene
         fx.BounceProcess = new ComputeShader();
         cam.AddComponent<Selectionrender>();
         RtsCamera(cam);
-        cam.AddComponent<ThirdPersoncam>();
 
         var library = EngineLoop.NewPrefab("SoundLibrary").AddComponent<ThreadManager>();
         var bounds = EngineLoop.NewPrefab("Bounds").AddComponent<MeshRenderer>();
@@ -48,7 +47,7 @@ public static class BattleScene
         library.TimeOfDay = EngineLoop.NewPrefab("TimeOfDay").AddComponent<TimeOfDayUEBStwo>();
         library.TimeOfDay.Rain = EngineLoop.NewPrefab("Rain", library.TimeOfDay.transform).AddComponent<ParticleSystem>();
         library.TimeOfDay.SkyMat = new Material(Shader.Find("Skybox"));
-        library.TimeOfDay.AllWeathers = new[] { Weather("Clear", 1.1f, 0), Weather("Cloudy", 0.6f, 0), Weather("Rain", 0.4f, 1) };
+        library.TimeOfDay.AllWeathers = new[] { Weather("Clear", 1.1f, 0, 0), Weather("Cloudy", 0.6f, 0, 0.6f), Weather("Rain", 0.4f, 1, 0.8f) };
         library.Powers = new[]
         {
             new ThreadManager.GodPower { Unlocked = true, GodPowerName = "Nuke", SpawnOb = Power("Nuke", false), CoolDown = 10, MaxSpawnDist = 300 },
@@ -81,6 +80,10 @@ public static class BattleScene
         Ui<Text>("AmmoCount", hud2);
         Ui<Image>("ForwardDamageIndicator", hud2);
         player.menuCanvas = MenuCanvas();
+        player.attackLayers = ~0;
+        player.camOffsetManager.curves.recoil = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.2f, 1), new Keyframe(1, 0));
+        // The Player's Update runs before ThirdPersoncam's (script execution order), so a possession reads this frame's unit.
+        cam.AddComponent<ThirdPersoncam>();
     }
 
     static AudioClip[] Clips(string name) => new[] { AudioClip.Create(name, 44100, 1, 44100, false) };
@@ -110,11 +113,28 @@ public static class BattleScene
         loader.blankterr = Object.FindObjectOfType<Terrain>();
     }
 
-    // One weather of the time-of-day object, the same sky by day, at sunset and by night.
-    static TimeOfDayUEBStwo.Weather Weather(string type, float sun, float rain)
+    // One weather of the time-of-day object: its day, sunset and night looks, greyed by its clouds; each look's sky
+    // material holds its sky cube.
+    static TimeOfDayUEBStwo.Weather Weather(string type, float sun, float rain, float grey)
     {
-        var w = new TimeOfDayUEBStwo.WeatherOne { SkyMat = new Material(Shader.Find("Skybox")), SunIntensity = sun, RainAmount = rain };
-        return new TimeOfDayUEBStwo.Weather { WeatherType = type, Day = w, Sunset = w, Night = w };
+        TimeOfDayUEBStwo.WeatherOne Look(string time, float intensity, Color light, Color tint, Color top, Color horizon, Color ground)
+        {
+            Color Dull(Color c) => Color.Lerp(c, new Color(c.grayscale, c.grayscale, c.grayscale, 1), grey);
+            var sky = new Material(Shader.Find("Skybox/Cubemap"));
+            sky.SetTexture("_Tex", new Cubemap(64, TextureFormat.RGBA32, false) { name = type + time });
+            return new TimeOfDayUEBStwo.WeatherOne
+            {
+                SkyMat = sky, SunIntensity = intensity, RainAmount = rain, SunColor = Dull(light), CubeTint = Dull(tint),
+                SkyTop = Dull(top), SkyHorz = Dull(horizon), FogColor = Dull(horizon), Ground = Dull(ground)
+            };
+        }
+        return new TimeOfDayUEBStwo.Weather
+        {
+            WeatherType = type,
+            Day = Look("Day", sun, new Color(1, 0.96f, 0.88f), Color.white, new Color(0.38f, 0.56f, 0.85f), new Color(0.72f, 0.8f, 0.88f), new Color(0.42f, 0.38f, 0.32f)),
+            Sunset = Look("Sunset", sun * 0.7f, new Color(1, 0.6f, 0.32f), new Color(1, 0.78f, 0.66f), new Color(0.32f, 0.34f, 0.55f), new Color(0.9f, 0.58f, 0.4f), new Color(0.3f, 0.22f, 0.18f)),
+            Night = Look("Night", sun * 0.2f, new Color(0.55f, 0.65f, 0.95f), new Color(0.2f, 0.24f, 0.4f), new Color(0.03f, 0.05f, 0.12f), new Color(0.08f, 0.1f, 0.18f), new Color(0.03f, 0.03f, 0.05f))
+        };
     }
 
     static GameObject Power(string name, bool twister)
@@ -153,8 +173,8 @@ public static class BattleScene
             setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i }, KeyFrames = 10, OtherOffsets = new CharacterSetup3.OffSets[0] };
         }
         var render = ch.AddComponent<CharacterRenderer3>();
-        render.SkinCompute = new ComputeShader();
-        render.LodCompute = new ComputeShader();
+        render.SkinCompute = new ComputeShader { name = "GpuAcc" };
+        render.LodCompute = new ComputeShader { name = "ProcessLod" };
         EngineLoop.RegisterAsset(army.PrefabName, ch);
         return army;
     }

@@ -55,9 +55,14 @@ public static class MenuScene
         var canvas = Ui<Canvas>("MainCanv", null).transform;
         bm.MainCanv = canvas;
         mods.BaseModArmy = new[] { NewArmy("ModSet1", "Modded Units", null), NewArmy("ModSet2", "Modded Units", null) };
+        var lods = ModLods();
         foreach (var a in mods.BaseModArmy)
         {
             a.gameObject.SetActive(false);
+            a.IsMod = true;
+            a.StreamingAsset = true;
+            a.ModAnimationCopy = Resources.Load<GameObject>(a.PrefabName).GetComponent<CharacterSetup3>();
+            a.ModLodDefaultSettings = lods;
         }
         mods.BlankMap = EngineLoop.NewPrefab("BlankMaps").AddComponent<MapListing>();
         mods.BlankMap.Maps = new List<TerrainSettings.MapCreate>(maps.Maps);
@@ -240,6 +245,34 @@ public static class MenuScene
         army.BattleUnitSetting.UnitCategory = category;
         army.Projectile = shot;
         return army;
+    }
+
+    // The LOD levels a mod character gets: three crunched meshes, the low-poly body and its billboard.
+    static LodProcedural ModLods()
+    {
+        var lods = EngineLoop.NewPrefab("ModLodDefaults").AddComponent<LodProcedural>();
+        lods.LodToGenerate = new List<LodProcedural.LodSettings>
+        {
+            new LodProcedural.LodSettings { GoalTris = 4000, Distance = 15 },
+            new LodProcedural.LodSettings { GoalTris = 1500, Distance = 40 },
+            new LodProcedural.LodSettings { GoalTris = 500, Distance = 90 },
+            new LodProcedural.LodSettings { GoalTris = 150, Distance = 200, UseLowPolyDude = true },
+            new LodProcedural.LodSettings { Distance = 1000, IsSprite = true }
+        };
+        var body = EngineLoop.NewPrefab("LowPolyHuman");
+        body.AddComponent<Animator>();
+        var skin = EngineLoop.NewPrefab("LowBody", body.transform).AddComponent<SkinnedMeshRenderer>();
+        skin.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+        skin.sharedMaterial = new Material(Shader.Find("Standard"));
+        skin.gameObject.AddComponent<GenerateLowTex>().enabled = false;
+        var board = EngineLoop.NewPrefab("Billboard").AddComponent<SkinnedMeshRenderer>();
+        board.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right, Vector3.one }, triangles = new[] { 0, 1, 2, 2, 1, 3 } };
+        board.sharedMaterial = new Material(Shader.Find("Billboard"));
+        board.sharedMaterial.SetFloat("scl", 1);
+        lods.otherSettings.Humanoid = true;
+        lods.otherSettings.LowPolyHuman = body;
+        lods.otherSettings.SpriteOb = board.gameObject;
+        return lods;
     }
 
     static LogoCode.AnimKey Key(GameObject show, float length, GameObject[] enable, GameObject[] disable)

@@ -305,6 +305,30 @@ public class FrontEndTests : TestBase, IDisposable
     }
 
     [Fact]
+    public void ClearWeatherLightsTheBattleWithItsDayAndNightLooks()
+    {
+        var bm = Menu();
+        foreach (int hour in new[] { 12, 20 })
+        {
+            Click("AddArmy");
+            bm.Weather.value = 1;
+            bm.TimeMap.value = hour;
+            EngineLoop.Step();
+            Click(bm.StartBattleButton);
+            EngineLoop.Run(5);
+            var tod = Object.FindObjectOfType<TimeOfDayUEBStwo>();
+            var look = hour == 12 ? tod.AllWeathers[0].Day : tod.AllWeathers[0].Night;
+            var fx = Camera.main.GetComponent<UEBSTwoLighting>();
+            Assert.Equal((look.SunColor, look.FogColor), (fx.Sun.color, fx.FogColor));
+            Assert.True(fx.Sun.color.maxColorComponent > 0 && fx.FogColor.maxColorComponent > 0);
+            Assert.NotNull(RenderSettings.skybox.GetTexture("_Tex"));
+            Assert.Same(look.CubeM, RenderSettings.skybox.GetTexture("_Tex"));
+            bm = Restart();
+        }
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
     public void StartBattleNeedsArmiesOfTwoTeams()
     {
         var bm = Menu();

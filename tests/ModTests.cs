@@ -93,6 +93,38 @@ public class ModTests : TestBase, IDisposable
         Assert.Empty(errors);
     }
 
+    // A character mod as a modder exports it: a skinned rig with CharacterModSetup in a bundle named after the character.
+    [Fact]
+    public void CharacterModArmyFightsABuiltInUnitWithItsBundledCharacter()
+    {
+        ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "animset=1\nhp=250\nunitwidth=0.6\n");
+        File.WriteAllText(Path.Combine(assets, "ModCharacterTest", "Knight"), "bundle");
+        var rig = EngineLoop.NewPrefab("Knight");
+        rig.AddComponent<Animator>();
+        var hips = EngineLoop.NewPrefab("Hips", EngineLoop.NewPrefab("Armature", rig.transform).transform).transform;
+        var skin = EngineLoop.NewPrefab("Body", rig.transform).AddComponent<SkinnedMeshRenderer>();
+        skin.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
+        skin.sharedMaterials = new[] { new Material(Shader.Find("Standard")) };
+        skin.bones = new[] { hips };
+        skin.rootBone = hips;
+        var mod = rig.AddComponent<CharacterModSetup>();
+        mod.AllMeshes = new[] { new CharacterModSetup.MeshProps { Skinned = skin } };
+        mod.HeadBone = mod.RootBone = hips;
+        EngineLoop.RegisterAsset("Knight", rig);
+        SceneManager.RegisterScene("DesertMap", BattleScene.Build);
+        var (bm, _) = Menu();
+        bm.AddArmy();
+        var row = bm.UnitUiList[0];
+        row.Category.value = row.Category.options.FindIndex(o => o.text == "Modded Units");
+        bm.StartBattleButton.onClick.Invoke();
+        EngineLoop.Run(300);
+
+        var knights = Object.FindObjectsOfType<Army>().Single(a => a.PrefabName == "Knight");
+        Assert.NotNull(knights.CharacterMesh.GetComponent<CharacterModSetup>());
+        Assert.Equal(5, knights.CharacterMesh.MeshData.Lods.Length);
+        Assert.True(errors.Count == 0, string.Join("\n", errors));
+    }
+
     [Fact]
     public void MapModWithoutItsImageTakesTheTemplateImageAndTheMenuStillStarts()
     {

@@ -19,6 +19,8 @@ public class PossessionTests : TestBase, System.IDisposable
         ThirdPersoncam.AiId = -1;
         ExamplePlayer.Character = null;
         ThreadManager.PlayerKillsTotal = ThreadManager.PlayerDamageTotal = 0;
+        BattleMenu.ArmiesToSpawn = null;
+        BattleMenu.DidBattle = NavGrid.EnableRts = NavGrid.DisableRts = NavGrid.FitGridToArmies = FlyCam.PositionToArmy = false;
         Dispose();
     }
 
@@ -103,6 +105,57 @@ public class PossessionTests : TestBase, System.IDisposable
         Assert.True(c == null);
         Assert.Null(ExamplePlayer.Character);
         Assert.False(cam.Camera.enabled);
+        NoErrors();
+    }
+
+    // F over the first unit of an army: the GPU's pick along the view (kernel 9's answer) and its copy of the unit, as
+    // the GPU writes them; the first press of a battle makes the pick's buffers and finds nothing.
+    void PossessFirstOf(int army)
+    {
+        var all = new Army.GPUAi[Army.AllAi.count];
+        Army.AllAi.GetData(all);
+        int id = System.Array.FindIndex(all, a => a.Army == army && a.Health > 0);
+        var ai = all[id];
+        ai.Height = 0;
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(ai.Position.x, 10, ai.Position.y - 20);
+        cam.LookAt(new Vector3(ai.Position.x, 0, ai.Position.y));
+        var tpc = cam.GetComponent<ThirdPersoncam>();
+        if (tpc.DebugBuff == null)
+        {
+            Press(KeyCode.F);
+        }
+        tpc.DebugBuff.SetData(new[] { default, ai });
+        tpc.RememberSelected.SetData(new[] { id });
+        ThreadManager.LocalAiBuffer.SetData(new[] { ai });
+        Press(KeyCode.F);
+    }
+
+    [Fact]
+    public void TheSecondPossessionBuildsTheNewUnitAndItsShotKicksTheView()
+    {
+        LogoCode.played = true;
+        SceneManager.RegisterScene("MenuMain", MenuScene.Build);
+        SceneManager.RegisterScene("DesertMap", BattleScene.Build);
+        SceneManager.LoadScene("MenuMain");
+        EngineLoop.Run(2);
+        var bm = Object.FindObjectOfType<BattleMenu>();
+        bm.AddArmy();
+        bm.UnitUiList[1].Category.value = 1;
+        bm.StartBattleButton.onClick.Invoke();
+        EngineLoop.Run(20);
+        player = Object.FindObjectOfType<ExamplePlayer>();
+        var archers = ThreadManager.AllArmies.FindIndex(a => a.BattleUnitSetting.UnitName == "Archer");
+
+        PossessFirstOf(1 - archers);
+        Assert.NotNull(ExamplePlayer.Character);
+        Press(KeyCode.F);
+        Assert.Null(ExamplePlayer.Character);
+        PossessFirstOf(archers);
+        EngineLoop.Run(3);
+        Assert.Contains(ExamplePlayer.Character.GetComponentsInChildren<Transform>(), t => t.name.StartsWith("ArcherCharacter"));
+        Click(0);
+        Assert.True(EngineLoop.RunUntil(() => player.CharacterCamera.DynamicOffset.x < 0, 120));
         NoErrors();
     }
 

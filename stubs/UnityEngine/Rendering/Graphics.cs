@@ -71,7 +71,7 @@ namespace UnityEngine.Rendering
 
     public enum LightProbeUsage { Off, BlendProbes }
 
-    public enum TextureDimension { Tex2D, Tex3D, Tex2DArray }
+    public enum TextureDimension { Tex2D, Tex3D, Tex2DArray, Cube }
 
     public enum ReflectionProbeMode { Baked, Realtime, Custom }
 

@@ -217,6 +217,15 @@ namespace UnityEngine
     {
     }
 
+    public sealed class Cubemap : Texture
+    {
+        public Cubemap(int width, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = height = Math.Max(1, width);
+            dimension = TextureDimension.Cube;
+        }
+    }
+
     public class RenderTexture : Texture
     {
         internal Color contents = new Color(0f, 0f, 0f, 0f);
