@@ -74,7 +74,8 @@ public class AllPost : MonoBehaviour
 				WorldPos.Create ();
 			}
 			if (WorldPos.width != Camera.main.pixelWidth || WorldPos.height != Camera.main.pixelHeight) {
-				WorldPos = new RenderTexture (Screen.width, Screen.height, 1, RenderTextureFormat.ARGBFloat);
+				WorldPos.Release ();
+				WorldPos = new RenderTexture (Camera.main.pixelWidth, Camera.main.pixelHeight, 1, RenderTextureFormat.ARGBFloat);
 				WorldPos.useMipMap = true;
 				WorldPos.autoGenerateMips = true;
 				Debug.Log ("texture created");
@@ -210,8 +211,7 @@ public class AllPost : MonoBehaviour
 
 			sr = 0;
 
-		// Defaults to Ao so the final material still gets a texture when sampling is off or
-		// BlurPasses is zero.
+		// Defaults to Ao so the final material still gets a texture when sampling is off.
 		CurrentAo = Ao;
 		Camera cam = Camera.main;
 
@@ -256,6 +256,7 @@ public class AllPost : MonoBehaviour
 			// Raw AO goes into AoCopy. The blur then alternates between the two buffers: an odd
 			// pass count ends in Ao and an even one ends in AoCopy.
 			Graphics.Blit (source, AoCopy, material3);
+			CurrentAo = AoCopy;
 			material4.SetTexture ("WorldPos", WorldPos);
 			material4.SetFloat ("first", 1f);
 			for(int i = 0; i < BlurPasses;i++){
