@@ -443,7 +443,7 @@ public class Army : MonoBehaviour
                 // StreamingAssets, and the first asset in the bundle is taken as the character.
                 AssetBundle lodedasset = AssetBundle.LoadFromFile(Application.streamingAssetsPath + "/" + prefabname);
                 GameObject testobj = lodedasset.LoadAsset<GameObject>(lodedasset.GetAllAssetNames()[0]);
-                Instantiate(testobj);
+                testobj = Instantiate(testobj);
                 newcharacter.Loaded = testobj.GetComponent<CharacterRenderer3>();
             }
             else
@@ -699,11 +699,11 @@ public class Army : MonoBehaviour
                                 // A mesh with fewer than two bone weights is treated as unskinned,
                                 // so bone distance is zeroed on all its materials.
                                 bool cancompute = false;
-                                if (modset.AllMeshes[i].Skinned.sharedMesh.boneWeights == null)
+                                if (modset.AllMeshes[i].Skinned != null && modset.AllMeshes[i].Skinned.sharedMesh.boneWeights == null)
                                 {
                                     cancompute = true;
                                 }
-                                else if (modset.AllMeshes[i].Skinned.sharedMesh.boneWeights.Length < 2)
+                                else if (modset.AllMeshes[i].Skinned != null && modset.AllMeshes[i].Skinned.sharedMesh.boneWeights.Length < 2)
                                 {
                                     cancompute = true;
                                 }
@@ -749,6 +749,7 @@ public class Army : MonoBehaviour
                             {
                                 charecterify.MeshData.Lods[0].SkinnedMeshes[i] = modset.AllMeshes[i].Skinned;
                             }
+                            charecterify.MeshData.Lods[0].SkinnedMeshes = System.Array.FindAll(charecterify.MeshData.Lods[0].SkinnedMeshes, s => s != null);
 
                             charecterify.MeshData.Animations = ModAnimationCopy.MeshData.Animations;
                             charecterify.MeshData.FallAnimation = ModAnimationCopy.MeshData.FallAnimation;
@@ -1505,9 +1506,9 @@ public class Army : MonoBehaviour
         AiCompute.SetInt("OrderCancel", order);
         AiCompute.SetBool("CancelOrder", true);
         AiCompute.SetBuffer(4, "KillCounts", KillCounts);
-        // GlobalTotalAi / 32 is integer division, so CeilToInt gets a whole number. 100 AI give 3
-        // groups.
-        AiCompute.Dispatch(4, Mathf.CeilToInt(GlobalTotalAi / 32), 1, 1);
+        // GlobalTotalAi / 32f is rounded up by CeilToInt, so the remainder gets a group. 100 AI
+        // give 4 groups.
+        AiCompute.Dispatch(4, Mathf.CeilToInt(GlobalTotalAi / 32f), 1, 1);
     }
     static int renderstateres;
     public static void SelectAi(int team, int orderid, Vector2 BoxPos, Vector2 BoxScale)
@@ -1536,7 +1537,7 @@ public class Army : MonoBehaviour
         AiCompute.SetVector("boxscale", BoxScale);
         AiCompute.SetVector("Dimension", new Vector2(Screen.width, Screen.height));
         AiCompute.SetFloat("nearrend", Camera.main.nearClipPlane);
-        AiCompute.Dispatch(4, Mathf.CeilToInt(GlobalTotalAi / 32), 1, 1);
+        AiCompute.Dispatch(4, Mathf.CeilToInt(GlobalTotalAi / 32f), 1, 1);
     }
 
 
@@ -2126,7 +2127,7 @@ public class Army : MonoBehaviour
                 GpuAiCompute.SetInt("TotalAddId", Projectile.CounterSlot);
 
                 GpuAiCompute.SetBuffer(18, "KillCounts", KillCounts);
-                GpuAiCompute.SetBuffer(18, "ProjectileAdd", ProjectilesAdd);
+                GpuAiCompute.SetBuffer(18, "ProjectileAdd", Projectile.ProjectilesAdd);
                 GpuAiCompute.SetBuffer(18, "RandomValues", ThreadManager.RandomValBuffer);
                 GpuAiCompute.SetBuffer(18, "army", AllArmies);
                 GpuAiCompute.SetBuffer(18, "aigroup", MyAi);

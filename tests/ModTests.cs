@@ -94,8 +94,11 @@ public class ModTests : TestBase, IDisposable
     }
 
     // A character mod as a modder exports it: a skinned rig with CharacterModSetup in a bundle named after the character.
-    [Fact]
-    public void CharacterModArmyFightsABuiltInUnitWithItsBundledCharacter()
+    // The second case adds an entry without a renderer, which the mod setup's null checks allow.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void CharacterModArmyFightsABuiltInUnitWithItsBundledCharacter(bool emptyMeshEntry)
     {
         ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "animset=1\nhp=250\nunitwidth=0.6\n");
         File.WriteAllText(Path.Combine(assets, "ModCharacterTest", "Knight"), "bundle");
@@ -108,7 +111,7 @@ public class ModTests : TestBase, IDisposable
         skin.bones = new[] { hips };
         skin.rootBone = hips;
         var mod = rig.AddComponent<CharacterModSetup>();
-        mod.AllMeshes = new[] { new CharacterModSetup.MeshProps { Skinned = skin } };
+        mod.AllMeshes = emptyMeshEntry ? new[] { new CharacterModSetup.MeshProps { Skinned = skin }, new CharacterModSetup.MeshProps() } : new[] { new CharacterModSetup.MeshProps { Skinned = skin } };
         mod.HeadBone = mod.RootBone = hips;
         EngineLoop.RegisterAsset("Knight", rig);
         SceneManager.RegisterScene("DesertMap", BattleScene.Build);
