@@ -196,10 +196,11 @@ public class BGAnimator: MonoBehaviour
         if (noSpineIK)
         {
             this.useSpineIK1 = false;
+            spineIK = null;
         }
         else
         {
-            // Spine IK is built once. The flag depends on whether its Start succeeds.
+            // Spine IK is built when missing. The flag depends on whether its Start succeeds.
             if (spineIK == null)
             {
                 spineIK = new SpineIK();
