@@ -108,7 +108,7 @@ public class BGGISettings : MonoBehaviour
 			px[i] = new Color(rnd.x,rnd.y,rnd.z,Random.value);
 		}	
 		// Replaces the reference without destroying the previous texture.
-		Noise = new Texture2D(NoiseRes,NoiseRes, TextureFormat.ARGBHalf,true);
+		Noise = new Texture2D(NoiseRes,NoiseRes, TextureFormat.RGBAHalf,true);
 		Noise.filterMode = FilterMode.Trilinear;
 		Noise.SetPixels(px);
 		Noise.Apply();
@@ -332,7 +332,7 @@ public class BGGISettings : MonoBehaviour
                 // Kept disabled so it renders only through the explicit Render calls below.
                 TopCam.enabled = false;
             }
-            TopCam.clearFlags = CameraClearFlags.Nothing;
+            TopCam.clearFlags = CameraClearFlags.SolidColor;
 			Shader.SetGlobalFloat("bgpass",0);
             if(blk == null)
 			{
@@ -456,7 +456,8 @@ public class BGGISettings : MonoBehaviour
 				top.filterMode = FilterMode.Point;
 				top.Create();
 			}else
-				if(top.width != TopCam.targetTexture.width){
+				if(top.width != CamRes){
+				top.Release();
 				top = new RenderTexture(CamRes,CamRes, 1, RenderTextureFormat.ARGB32);
 				top.useMipMap = false;
 				top.filterMode = FilterMode.Point;

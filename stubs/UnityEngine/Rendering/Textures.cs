@@ -8,7 +8,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGBA32, ARGB32, RGB24, RG16, ARGBHalf, RGBAHalf, RGBAFloat, DXT1, DXT5 }
+    public enum TextureFormat { RGBA32, ARGB32, RGB24, RG16, RGBAHalf, RGBAFloat, DXT1, DXT5 }
 
     public enum RenderTextureFormat { Default, ARGB32, ARGBHalf, ARGBFloat, RG16, RGFloat, RHalf, R8, R16, RInt }
 
