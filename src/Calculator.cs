@@ -27,6 +27,7 @@ public class Calculator : MonoBehaviour
         BigInteger operand = 0;
         char lastOperator = '+';
         bool multiplying = false;
+        BigInteger term = 0;
 
         foreach (string token in tokens)
         {
@@ -38,12 +39,15 @@ public class Calculator : MonoBehaviour
             {
                 if (multiplying)
                 {
-                    result = PerformOperation(result, operand, '*');
+                    BigInteger product = term * operand;
+                    result = result - term + product;
+                    term = product;
                     multiplying = false;
                 }
                 else
                 {
                     result = PerformOperation(result, operand, lastOperator);
+                    term = lastOperator == '-' ? -operand : operand;
                 }
             }
             else if (token[0] == '*')
@@ -75,7 +79,7 @@ public class Calculator : MonoBehaviour
             case '*':
                 return num1 * num2;
             default:
-                return 0;
+                throw new ArgumentException("Unsupported operator: " + op);
         }
     }
 }

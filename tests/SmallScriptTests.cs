@@ -26,13 +26,13 @@ public class SmallScriptTests : TestBase, IDisposable
     }
 
     [Fact]
-    public void CalculatorLogsTheLeftToRightResultOfBigNumbers()
+    public void CalculatorLogsTheResultOfBigNumbersWithMultiplicationFirst()
     {
         var calc = new GameObject("calc").AddComponent<Calculator>();
         calc.userinput = "99999999999999999999 + 1 * 3 - 5";
         calc.Calculate = true;
         EngineLoop.Run(1);
-        Assert.Contains("Log: Result: 299999999999999999995", logs);
+        Assert.Contains("Log: Result: 99999999999999999997", logs);
         Assert.False(calc.Calculate);
     }
 
