@@ -501,12 +501,12 @@ public class CameraOffsetManager
             {
                 // Before a copy that shares the same state is stacked, the existing entry is moved
                 // onto its own timer at the same point. Otherwise both would follow one clip, and
-                // the old one would be removed when the state stops. Example: length 2, speed 1.5,
-                // normalized time 0.4 gives a duration of 3 and a timer of 1.2.
+                // the old one would be removed when the state stops. Example: length 2, speed 0.5,
+                // normalized time 0.4 gives a duration of 4 and a timer of 1.6.
                 if (addCamOffsets[editingIndex].animLinked)
                 {
                     addCamOffsets[editingIndex].animLinked = false;
-                    addCamOffsets[editingIndex].playDuration = addCamOffsets[editingIndex].myState.length * addCamOffsets[editingIndex].myState.speed;
+                    addCamOffsets[editingIndex].playDuration = addCamOffsets[editingIndex].myState.length / addCamOffsets[editingIndex].myState.speed;
                     addCamOffsets[editingIndex].playTimer = addCamOffsets[editingIndex].prevNormalizedTime * addCamOffsets[editingIndex].playDuration;
                 }
 
@@ -543,7 +543,7 @@ public class CameraOffsetManager
                 if (addCamOffsets[editingIndex].animLinked)
                 {
                     addCamOffsets[editingIndex].animLinked = false;
-                    addCamOffsets[editingIndex].playDuration = addCamOffsets[editingIndex].myState.length * addCamOffsets[editingIndex].myState.speed;
+                    addCamOffsets[editingIndex].playDuration = addCamOffsets[editingIndex].myState.length / addCamOffsets[editingIndex].myState.speed;
                     addCamOffsets[editingIndex].playTimer = addCamOffsets[editingIndex].prevNormalizedTime * addCamOffsets[editingIndex].playDuration;
                 }
 
@@ -581,7 +581,7 @@ public class CameraOffsetManager
                 if (addCamOffsets[editingIndex].animLinked)
                 {
                     addCamOffsets[editingIndex].animLinked = false;
-                    addCamOffsets[editingIndex].playDuration = addCamOffsets[editingIndex].myState.length * addCamOffsets[editingIndex].myState.speed;
+                    addCamOffsets[editingIndex].playDuration = addCamOffsets[editingIndex].myState.length / addCamOffsets[editingIndex].myState.speed;
                     addCamOffsets[editingIndex].playTimer = addCamOffsets[editingIndex].prevNormalizedTime * addCamOffsets[editingIndex].playDuration;
                 }
 
