@@ -682,7 +682,7 @@ public class CharacterAnimator : BGAnimationController
 				torsoAnimationInt = -1;
 				CrossfadeTorsoOffsets();
 				loopMode = LoopType.Loop;
-				if (speedIsDuration)
+				if (speedIsDuration && newAnim != null)
 				{
 					playSpeed = newAnim.length / playSpeed;
 				}
@@ -697,7 +697,7 @@ public class CharacterAnimator : BGAnimationController
 				torsoAnimationInt = -1;
 				CrossfadeTorsoOffsets();
 				loopMode = LoopType.Loop;
-				if (speedIsDuration)
+				if (speedIsDuration && newAnim != null)
 				{
 					playSpeed = newAnim.length / playSpeed;
 				}
@@ -712,7 +712,7 @@ public class CharacterAnimator : BGAnimationController
 				torsoAnimationInt = -1;
 				CrossfadeTorsoOffsets();
 				loopMode = LoopType.None;
-				if (speedIsDuration)
+				if (speedIsDuration && newAnim != null)
 				{
 					playSpeed = newAnim.length / playSpeed;
 				}
