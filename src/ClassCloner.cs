@@ -32,13 +32,13 @@ public static class ClassCloner
             return default(T);
         }
 
-        // T needs a parameterless constructor; without one this call throws.
-        T clonedObj = Activator.CreateInstance<T>();
+        // The source's runtime type needs a parameterless constructor; without one this call throws.
+        object clonedObj = Activator.CreateInstance(source.GetType());
 
         BindingFlags bindingFlags 
             = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-        FieldInfo[] fields = source.GetType().GetFields(bindingFlags);
+        FieldInfo[] fields = GetAllFields(source.GetType(), bindingFlags);
 
         foreach (FieldInfo field in fields)
         {
@@ -71,6 +71,16 @@ public static class ClassCloner
             }
         }
 
-        return clonedObj;
+        return (T)clonedObj;
+    }
+
+    private static FieldInfo[] GetAllFields(Type type, BindingFlags bindingFlags)
+    {
+        var allFields = new System.Collections.Generic.List<FieldInfo>();
+        for (Type current = type; current != null; current = current.BaseType)
+        {
+            allFields.AddRange(current.GetFields(bindingFlags | BindingFlags.DeclaredOnly));
+        }
+        return allFields.ToArray();
     }
 }
