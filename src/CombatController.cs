@@ -164,10 +164,13 @@ public class CombatController : MonoBehaviour
 
             else
             {
-                // Melee casts from one unit above the unit's origin. It needs the army-based
-                // Initialize, since that is what sets myArmy.
+                // Melee casts from one unit above the unit's origin. The splash flag is only set
+                // when the army-based Initialize has set myArmy.
                 ThreadManager.GpuRayCastGlobal(transform.position + Vector3.up, attackDirection, range, damage, team); 
-                myArmy.PlayerSplash = true;
+                if (myArmy != null)
+                {
+                    myArmy.PlayerSplash = true;
+                }
             }
         }
     }
