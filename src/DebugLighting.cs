@@ -71,23 +71,28 @@ public class DebugLighting : MonoBehaviour {
                 nt.enableRandomWrite = true;
                 nt.filterMode = FilterMode.Point;
 				nt.Create ();
-                destcopy = new RenderTexture(resx, resy, destination.depth, destination.format);
+                destcopy = new RenderTexture(resx, resy, destination != null ? destination.depth : source.depth, destination != null ? destination.format : source.format);
                 
-            } else if (nt.width != Screen.width || nt.height != Screen.height) {
+            } else if (nt.width != resx || nt.height != resy) {
+				nt.Release ();
+				Destroy (nt);
+				if (destcopy != null) {
+					destcopy.Release ();
+					Destroy (destcopy);
+				}
 				nt = new RenderTexture (resx, resy, 1, RenderTextureFormat.ARGBFloat);
                 nt.enableRandomWrite = true;
                 nt.filterMode = FilterMode.Point;
                 nt.Create ();
-                destcopy = new RenderTexture(resx, resy, destination.depth, destination.format);
+                destcopy = new RenderTexture(resx, resy, destination != null ? destination.depth : source.depth, destination != null ? destination.format : source.format);
 
 			}
             // Jitter of at most ±0.0005 per axis, renewed every frame.
             mattest.SetVector("rand",new Vector2( (Random.value - 0.5f) * 0.001f , (Random.value - 0.5f) * 0.001f ));
-			// The order matters: the debug pass is rendered, copied into nt, the destination is
-			// reset to the source, and then matwrite overlays the copy.
-			Graphics.Blit (source,destination,mattest);
+			// The order matters: the debug pass is rendered into nt, the destination is
+			// reset to the source, and then matwrite overlays nt.
 
-            Graphics.CopyTexture (destination,nt);
+            Graphics.Blit (source,nt,mattest);
 
             matwrite.SetTexture("ALT",nt);
             
