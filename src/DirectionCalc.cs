@@ -42,7 +42,7 @@ public class DirectionCalc : MonoBehaviour
         //generate list of directions from bytes
         transform.eulerAngles = Vector3.zero;
         ByteDirections = new Vector3[byte.MaxValue];
-        StepAmount = 360 / byte.MaxValue;            
+        StepAmount = 360f / byte.MaxValue;            
         for (int i = 0; i < byte.MaxValue; i++)
         {
             transform.eulerAngles = startingeuler;
