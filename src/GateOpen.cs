@@ -57,11 +57,11 @@ public class GateOpen : MonoBehaviour
 				}
 				transform.position += Vector3.up * MoveUpSpeed * Time.deltaTime;
 				dst = Vector3.Distance(transform.position, spos);
-				// Needs Obstacle to be found before the gate lifts by ObstacleRemoveDist,
-				// otherwise this throws.
+				// Obstacle is hidden once it has been found and the gate has lifted by
+				// ObstacleRemoveDist.
 				if (dst >= ObstacleRemoveDist)
 				{
-					if (Obstacle.activeInHierarchy)
+					if (Obstacle != null && Obstacle.activeInHierarchy)
 					{
 						Obstacle.SetActive(false);
 					}

@@ -149,6 +149,17 @@ public class BattleExtrasTests : TestBase, IDisposable
     }
 
     [Fact]
+    public void GateStillRisesWhenNoStreamedObstacleIsFound()
+    {
+        CampaignLevel.allTriggers = new List<CampaignLevel.Trigger> { new CampaignLevel.Trigger { TriggerDone = true } };
+        var gate = new GameObject("gate").AddComponent<GateOpen>();
+        gate.MoveUpSpeed = 60;
+        gate.OpenHeight = 5;
+        EngineLoop.Run(12);
+        Assert.Equal(6, gate.transform.position.y, 3);
+    }
+
+    [Fact]
     public void SupplyCrateFallsLandsDropsChuteOpensLatchShowsTimerAndExpires()
     {
         Ground();
