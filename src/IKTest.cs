@@ -245,10 +245,10 @@ public class IKTest : MonoBehaviour
                             else
                                 sprintTimer = Mathf.Min(sprintTimer + Time.deltaTime, sprintDuration);
                             float sprintMult = sprintTimer / sprintDuration;
-                            // The head is set back to full scale first, so that
+                            // The head is set back to its original scale first, so that
                             // headTransform.position is measured from an unshrunk head.
                             if (scaleHead && hasNeck)
-                                neckBone.localScale = Vector3.one;
+                                neckBone.localScale = originalHeadScale;
                             if (fpCamRatio == 1f)
                             {
                                 //hide the body and cancel other stuff
