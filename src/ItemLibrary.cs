@@ -27,8 +27,8 @@ public class ItemLibrary : MonoBehaviour
     {
         Army army = GetComponent<Army>();
         int first = 0;
-        // Throws if the army component is missing and any weapon from index first onward has a
-        // projectile, because army.Team is read there.
+        // If the army component is missing, the projectiles are still cloned but their team is
+        // left unset.
         if (army != null && army.Projectile != null)
         {
             //the first weapon always uses the army's own projectile
@@ -42,7 +42,8 @@ public class ItemLibrary : MonoBehaviour
                 // Each weapon receives its own clone, so setting the team changes that copy and
                 // leaves the shared asset untouched.
                 AllSimpleWeapons[i].projectile = Instantiate(AllSimpleWeapons[i].projectile);
-                AllSimpleWeapons[i].projectile.TeamSplashTest = army.Team;
+                if (army != null)
+                    AllSimpleWeapons[i].projectile.TeamSplashTest = army.Team;
             }
         }
     }
