@@ -225,6 +225,7 @@ public class PossessionTests : TestBase, System.IDisposable
         EngineLoop.Run(3);
         var hud = player.GetComponentInChildren<Canvas>();
         Assert.NotNull(hud);
+        Assert.Equal(0f, hud.transform.Find("ForwardDamageIndicator").GetComponent<Image>().color.a);
         var hp = hud.transform.Find("Health");
         Assert.Equal("80 / 100", hp.GetComponent<Text>().text);
         Assert.Equal(0.8f, hp.Find("FillBar").GetComponent<Image>().fillAmount, 3);

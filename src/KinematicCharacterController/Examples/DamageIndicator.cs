@@ -94,6 +94,7 @@ namespace KinematicCharacterController.Examples
         public void ZeroTimer()
         {
             timer = 0.0f;
+            image.color = new Color(image.color.r, image.color.g, image.color.b, 0.0f);
         }
     }
 
