@@ -196,7 +196,8 @@ namespace KinematicCharacterController.Examples
                     break;
                 case CharacterState.Ragdoll:
                     // In ragdoll the camera is forced to third person. The flags differ from the
-                    // death lock, and the get-up branch in StandardUpdate releases it.
+                    // death lock, and the get-up branch in StandardUpdate or a vehicle's ragdoll
+                    // exit releases it.
                     camera.LockThirdPerson(true, true);
 
                     break;
@@ -235,6 +236,10 @@ namespace KinematicCharacterController.Examples
                             // camera unlocks and motion resumes after 1.2 s.
                             stateDuration = 1.2f;
                             bodyState = Animate(0, CharacterAnimState.GetUp, 1.5f, crossfadeTime, false, true, true);
+                    }
+                    else if (toState != CharacterState.Dead)
+                    {
+                        camera.LockThirdPerson(false, true);
                     }
                     break;
             }
@@ -1839,7 +1844,7 @@ namespace KinematicCharacterController.Examples
                 }
 
                 // The left weapon supplies the scope target only when the right weapon has none.
-                if (weapObjectRight && !weapObjectRight.scopeCamPos)
+                if (!weapObjectRight || !weapObjectRight.scopeCamPos)
                 {
                     myIK.SetScopeTarget(weapObjectLeft.scopeCamPos);
                 }
@@ -2067,7 +2072,7 @@ namespace KinematicCharacterController.Examples
         {
             // The turret's rest rotation relative to the avatar is stored once. UpdateRotation
             // reapplies it after aiming.
-            turretRotation = turret.rotation * Quaternion.Inverse(avatar.rotation);
+            turretRotation = Quaternion.Inverse(avatar.rotation) * turret.rotation;
         }
 
         private void SetupMuzzleFlash(Army army, CharacterSetup3 charSetup, GameObject avatar)
