@@ -38,12 +38,12 @@ public class LoadMapMod : MonoBehaviour {
 
         // The static name is used once and then cleared; the static subfolder is not cleared and
         // carries over to later loads.
-        if(prefabName != "")
+        if(!string.IsNullOrEmpty(prefabName))
         {
             PrefabName = prefabName;
             prefabName = "";
         }
-        if (subFolder != "")
+        if (!string.IsNullOrEmpty(subFolder))
         {
             SubFolder = subFolder;
         }
