@@ -176,8 +176,8 @@ public class LodProcedural : MonoBehaviour {
 
 								}
 								// If the first pass still misses the goal, each mesh gets up to
-								// two more passes. These compare index count, which is three times
-								// the triangle count, against GoalTris, and reuse the ratio from
+								// two more passes. These compare the mesh's triangle count
+								// against GoalTris, and reuse the ratio from
 								// the original total.
 								if (LodToGenerate[i].TrisAfter > LodToGenerate[i].GoalTris)
 								{
@@ -191,7 +191,7 @@ public class LodProcedural : MonoBehaviour {
 											tnums = LodToGenerate[i].Rends[j].sharedMesh.triangles.Length;
 											if (tnums > 20)
 											{
-												if (tnums > LodToGenerate[i].GoalTris)
+												if (tnums / 3 > LodToGenerate[i].GoalTris)
 												{
 													secondcrunch++;
 												
@@ -551,6 +551,8 @@ public class LodProcedural : MonoBehaviour {
 		spc.Render();
 		texturefinal.ReadPixels(new Rect(0, 0, 128, 128), 0, 0, true);
 		texturefinal.Apply();
+		spc.targetTexture = null;
+		Destroy(cgo);
 		return texturefinal;
 	}
 
