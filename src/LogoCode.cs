@@ -90,7 +90,7 @@ public class LogoCode : MonoBehaviour
             {
                 curftimer += Time.deltaTime;
                 CurrentPlay += Time.deltaTime;
-                if (Keys[CurrentFrame].MoveObject.magnitude>0.01f)
+                if (Keys[CurrentFrame].MoveObject.magnitude>0.01f && Keys[CurrentFrame].ObjectToEnable!=null)
                 {
                     Keys[CurrentFrame].ObjectToEnable.transform.position += Keys[CurrentFrame].MoveObject* Time.deltaTime;
                 }

@@ -100,6 +100,17 @@ public class FrontEndTests : TestBase, IDisposable
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
+    // A key that only moves its object for the burn sweep has nothing to enable.
+    [Fact]
+    public void AnIntroKeyWithNothingToEnablePlaysThrough()
+    {
+        Menu(true);
+        Get<LogoCode>("IntroCredit").Keys[0].ObjectToEnable = null;
+        var menu = Get<Canvas>("MainCanv").gameObject;
+        Assert.True(EngineLoop.RunUntil(() => menu.activeSelf, 240));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
     [Fact]
     public void BattleSetupPicksMapWorldRowsAndMovesMarkers()
     {
