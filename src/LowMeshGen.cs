@@ -54,9 +54,9 @@ public class LowMeshGen : MonoBehaviour
         if (Restore)
         {
             Restore = false;
-            // If nothing was generated yet, BackUp is null and the renderer is left without a
+            // If nothing was generated yet, BackUp is null and the renderer keeps its current
             // mesh.
-            this.gameObject.GetComponent<SkinnedMeshRenderer>().sharedMesh = BackUp;
+            if (BackUp != null) this.gameObject.GetComponent<SkinnedMeshRenderer>().sharedMesh = BackUp;
         }
     }
 }

@@ -180,6 +180,10 @@ public class ToolTests : TestBase, IDisposable
         smr.sharedMesh = high;
         var low = go.AddComponent<LowMeshGen>();
         low.LowPoly = Strip(1);
+        // Restore before anything was generated keeps the mesh.
+        low.Restore = true;
+        EngineLoop.EditStep();
+        Assert.Same(high, smr.sharedMesh);
         low.GenerateLow = true;
         EngineLoop.EditStep();
         low.GenerateLow = true;
