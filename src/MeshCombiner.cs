@@ -67,6 +67,16 @@ public class MeshCombiner : MonoBehaviour
 
 	private void CombineAll()
 	{
+		if (this.NewMeshes != null)
+		{
+			for (int p = 0; p < this.NewMeshes.Count; p++)
+			{
+				if (this.NewMeshes[p] != null)
+				{
+					UnityEngine.Object.DestroyImmediate(this.NewMeshes[p]);
+				}
+			}
+		}
 		this.NewMeshes = new List<GameObject>();
 		this.PreviousMeshCount = 0;
 		this.CombinedMeshCount = 0;

@@ -71,6 +71,10 @@ public class ToolTests : TestBase, IDisposable
         var mesh = merged.GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(12, mesh.triangles.Length);
         Assert.Equal(6f, mesh.vertices.Max(p => p.x));
+        // Combining again replaces the combined set instead of combining it too.
+        mc.CombineNow = true;
+        EngineLoop.EditStep();
+        Assert.Equal(12, root.transform.Find("CombinedMesh0").GetComponent<MeshFilter>().sharedMesh.triangles.Length);
         mc.Restore = true;
         EngineLoop.EditStep();
         Assert.Null(root.transform.Find("CombinedMesh0"));
