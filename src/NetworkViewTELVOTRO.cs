@@ -350,8 +350,18 @@ public class NetworkViewTELVOTRO : MonoBehaviour
         {
             for (int i = (int)ObjectId; i < TELVOTRONetworkUdp.NetworkViews.Count; i++)
             {
-                TELVOTRONetworkUdp.NetworkViews[i].OwnerId--;
                 TELVOTRONetworkUdp.NetworkViews[i].ObjectId--;
+            }
+        }
+        // once the leaver's last view is gone, players after it move down one id
+        if (!TELVOTRONetworkUdp.NetworkViews.Exists(v => v.OwnerId == OwnerId))
+        {
+            for (int i = 0; i < TELVOTRONetworkUdp.NetworkViews.Count; i++)
+            {
+                if (TELVOTRONetworkUdp.NetworkViews[i].OwnerId > OwnerId)
+                {
+                    TELVOTRONetworkUdp.NetworkViews[i].OwnerId--;
+                }
             }
         }
     }

@@ -117,6 +117,25 @@ public class NetworkTests : TestBase
         GUI.Drawn = null;
     }
 
+    // The views of a leaving player go as the host tells everyone; only later players move down one id.
+    [Fact]
+    public void ALeaversViewsGoAndOnlyLaterPlayersOwnerIdsMoveDownOnce()
+    {
+        TELVOTRONetworkUdp.IsServer = false;
+        TELVOTRONetworkUdp.NetworkViews = new List<NetworkViewTELVOTRO>();
+        uint[] owners = { 0, 1, 1, 2, 0 };
+        var v = new NetworkViewTELVOTRO[owners.Length];
+        for (int i = 0; i < owners.Length; i++)
+        {
+            v[i] = new GameObject("v" + i).AddComponent<NetworkViewTELVOTRO>();
+            v[i].OwnerId = owners[i];
+        }
+        v[1].DestroyTelvotroNow(1);
+        v[2].DestroyTelvotroNow(1);
+        Assert.Equal(new uint[] { 0, 1, 0 }, new[] { v[0].OwnerId, v[3].OwnerId, v[4].OwnerId });
+        Assert.Equal(new uint[] { 0, 1, 2 }, new[] { v[0].ObjectId, v[3].ObjectId, v[4].ObjectId });
+    }
+
     [Fact]
     public void JoinerGetsItsIdSpawnsPlayersAndFollowsTheirSyncedTransforms()
     {
