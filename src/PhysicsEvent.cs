@@ -178,7 +178,8 @@ public class PhysicsEvent : MonoBehaviour
             // Volumes fall linearly to zero over KillTime seconds; a KillTime of 0 gives infinity
             // here and empties the volume at once.
             srce.volume -= Time.deltaTime * (1/KillTime);
-            srce3.volume -= Time.deltaTime * (1/KillTime);
+            if (srce3 != null)
+                srce3.volume -= Time.deltaTime * (1/KillTime);
             // With ShrinkOnRelease the object shrinks at 6 per second each frame after KillTime
             // and is destroyed once scale is 0.01 or less.
             if(ktimer >= KillTime)
@@ -262,7 +263,7 @@ public class PhysicsEvent : MonoBehaviour
             srce2.volume = newvol;
         }
 
-        if (!NoSound && !Kill)
+        if (!NoSound && !Kill && srce3 != null)
         {
             // Pitch follows time scale so slow motion also slows the sound.
             srce.pitch = Time.timeScale;
