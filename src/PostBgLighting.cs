@@ -26,13 +26,15 @@ public class PostBgLighting : MonoBehaviour {
         if(rt == null)
         {
             // All three targets follow the main camera's pixel size and are recreated on resize;
-            // the old ones are not released.
+            // the old ones are released first.
             rt = new RenderTexture(Camera.main.pixelWidth,Camera.main.pixelHeight,1,RenderTextureFormat.ARGB32);
             rt.useMipMap = true;
             rt.Create();
         }else
         if(rt.width != Camera.main.pixelWidth || rt.height != Camera.main.pixelHeight)
         {
+            cam.targetTexture = null;
+            rt.Release();
             rt = new RenderTexture(Camera.main.pixelWidth, Camera.main.pixelHeight, 1, RenderTextureFormat.ARGB32);
             rt.useMipMap = true;
             rt.Create();
@@ -45,6 +47,7 @@ public class PostBgLighting : MonoBehaviour {
         }
         else if (rt2.width != Camera.main.pixelWidth || rt2.height != Camera.main.pixelHeight)
         {
+            rt2.Release();
             rt2 = new RenderTexture(Camera.main.pixelWidth, Camera.main.pixelHeight, 1, RenderTextureFormat.ARGB32);
             rt2.useMipMap = true;
             rt2.Create();
@@ -57,6 +60,7 @@ public class PostBgLighting : MonoBehaviour {
         }
         else if (rt3.width != Camera.main.pixelWidth || rt3.height != Camera.main.pixelHeight)
         {
+            rt3.Release();
             rt3 = new RenderTexture(Camera.main.pixelWidth, Camera.main.pixelHeight, 1, RenderTextureFormat.ARGB32);
             rt3.useMipMap = true;
             rt3.Create();

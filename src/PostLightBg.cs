@@ -156,6 +156,7 @@ public class PostLightBg : MonoBehaviour
         else {
             // Depth history is reallocated whenever the main camera's pixel size changes.
             if (LastDepth.width != Camera.main.pixelWidth || LastDepth.height != Camera.main.pixelHeight) { 
+                LastDepth.Release();
                 LastDepth = new RenderTexture((int)Camera.main.pixelWidth, (int)Camera.main.pixelHeight, 1, RenderTextureFormat.RHalf);
                 LastDepth.enableRandomWrite = true;
                 LastDepth.Create();
