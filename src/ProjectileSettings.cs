@@ -404,7 +404,7 @@ public class ProjectileSettings : MonoBehaviour
                 {
                     // Frames are sampled evenly over the bake time. With the defaults that is 4 /
                     // 15, about 0.267 seconds between frames.
-                    frametimer = AnimBakeTime / AnimFrames;
+                    frametimer += AnimBakeTime / AnimFrames;
                     comb = new CombineInstance[AnimatedObjects.Length];
                     Matrix4x4 localToWorld = Matrix4x4.identity;
                     for (int i = 0; i < comb.Length; i++)
@@ -430,10 +430,10 @@ public class ProjectileSettings : MonoBehaviour
                     }
                     fcounter++;
                 }
-                // The bake ends on whichever comes first, the time limit or the frame count. The
+                // The bake ends once every frame has been sampled. The
                 // buffer is uploaded once at that point, and simulation and drawing stay blocked
                 // until then.
-                if (animtime > AnimBakeTime || fcounter >= AnimFrames)
+                if (fcounter >= AnimFrames)
                 {
 
                     bakenow = false;
@@ -481,7 +481,7 @@ public class ProjectileSettings : MonoBehaviour
                             // One thread group per 64 pool entries, so a pool of 2,000,000
                             // dispatches 31,250 groups. Kernel 5 runs once here, after the buffers
                             // are pooled and before the per-frame kernels use them.
-                            ProjRun.Dispatch(5, Mathf.CeilToInt(PoolCount / 64), 1, 1);
+                            ProjRun.Dispatch(5, Mathf.CeilToInt(PoolCount / 64f), 1, 1);
                         }
                     }
                     // Per-frame simulation begins 10 frames after the pool is allocated, and only
@@ -497,6 +497,8 @@ public class ProjectileSettings : MonoBehaviour
                             ProjRun.SetInt("passthrough", 0);
                         }
                         ProjRun.SetInt("poolcount", PoolCount);
+                        if (blankbuff == null) { blankbuff = new ComputeBuffer(1, 4); }
+                        if (blankbuff2 == null) { blankbuff2 = new ComputeBuffer(1, 4); }
                         ProjRun.SetBuffer(1, "StartAdd", blankbuff);
                         ProjRun.SetBuffer(1, "StartAdd2", blankbuff2);
                         // The two state buffers ping-pong. Curin is read and Curout is written,
@@ -606,6 +608,7 @@ public class ProjectileSettings : MonoBehaviour
                             ProjRun.SetBuffer(1, "StartAdd", SpawnAtStart.ProjectilesAdd);
 
                             ProjRun.SetInt("SpawnStart", SpawnAtStart.CounterSlot);
+                            ProjRun.SetInt("SpawnStart2", -1);
                             if (SpawnAtStart2!=null)
                             {
 
@@ -740,7 +743,7 @@ public class ProjectileSettings : MonoBehaviour
                             }
                             if (!ThreadManager.freezeAll)
                             {
-                                ProjRun.Dispatch(0, (Mathf.CeilToInt(PoolCount / 64)), 1, 1);
+                                ProjRun.Dispatch(0, (Mathf.CeilToInt(PoolCount / 64f)), 1, 1);
                             }
                             if (DebugStats)
                             {
@@ -754,7 +757,7 @@ public class ProjectileSettings : MonoBehaviour
                             }
                             if (!ThreadManager.freezeAll)
                             {
-                                ProjRun.Dispatch(1, (Mathf.CeilToInt(Mathf.CeilToInt(PoolCount / 64))), 1, 1);
+                                ProjRun.Dispatch(1, (Mathf.CeilToInt(Mathf.CeilToInt(PoolCount / 64f))), 1, 1);
                             }
                             if (DebugStats)
                             {
@@ -767,7 +770,7 @@ public class ProjectileSettings : MonoBehaviour
                             if (!ThreadManager.freezeAll)
                             {
 
-                                ProjRun.Dispatch(2, (Mathf.CeilToInt(PoolCount / 64)), 1, 1);
+                                ProjRun.Dispatch(2, (Mathf.CeilToInt(PoolCount / 64f)), 1, 1);
                                 if (EmitParticle != null)
                                 {
                                     emittimer += Time.deltaTime;
@@ -780,7 +783,7 @@ public class ProjectileSettings : MonoBehaviour
                                         ProjRun.SetBuffer(7, "ProjectileOut", Curout);
                                         ProjRun.SetBuffer(7, "totalCount", Count);
                                         ProjRun.SetBuffer(7, "TotalAdd", Army.KillCounts);
-                                        ProjRun.Dispatch(7, Mathf.CeilToInt(PoolCount / 64), 1, 1);
+                                        ProjRun.Dispatch(7, Mathf.CeilToInt(PoolCount / 64f), 1, 1);
                                     }
                                 }
 
@@ -802,7 +805,7 @@ public class ProjectileSettings : MonoBehaviour
                                     ProjRun.SetTexture(6, "BloodVolume", NavGrid.LiquidVolumeTex);
                                     ProjRun.SetTexture(6, "LiquidColor", NavGrid.LiquidColor);
                                     
-                                    ProjRun.Dispatch(6, Mathf.CeilToInt(PoolCount / 64), 1, 1);
+                                    ProjRun.Dispatch(6, Mathf.CeilToInt(PoolCount / 64f), 1, 1);
                                 }
                                 // A single group runs after the per-entry kernels. It is the only
                                 // kernel bound to argbuff and PreviousCount alongside RenderCount.
