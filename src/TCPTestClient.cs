@@ -65,6 +65,7 @@ public class TCPTestClient : MonoBehaviour
 						Debug.Log("server message received as: " + serverMessage);
 					}
 				}
+				break;
 			}
 		}
 		catch (SocketException socketException)
@@ -74,7 +75,7 @@ public class TCPTestClient : MonoBehaviour
 	}
 	private void SendMessage()
 	{
-		if (socketConnection == null)
+		if (socketConnection == null || !socketConnection.Connected)
 		{
 			return;
 		}

@@ -263,6 +263,20 @@ public class NetworkTests : TestBase
         stream.ReadTimeout = 5000;
         Assert.Equal(client.Id + " This is a message from one of your clients.", Encoding.ASCII.GetString(buf, 0, stream.Read(buf, 0, buf.Length)));
         Application.logMessageReceived -= log;
+
+        // The server closing the connection ends the client's reading quietly, and Space then sends nothing.
+        var unhandled = new List<object>();
+        UnhandledExceptionEventHandler onThread = (o, e) => { lock (unhandled) { unhandled.Add(e.ExceptionObject); } };
+        AppDomain.CurrentDomain.UnhandledException += onThread;
+        keptOpen.Close();
+        Thread.Sleep(300);
+        Input.SetKey(KeyCode.Space, false);
+        EngineLoop.Step();
+        Input.SetKey(KeyCode.Space, true);
+        EngineLoop.Step();
+        AppDomain.CurrentDomain.UnhandledException -= onThread;
+        Assert.Empty(unhandled);
+        Assert.Empty(Errors);
     }
 
     [Fact]
