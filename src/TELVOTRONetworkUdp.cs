@@ -501,7 +501,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
 
                            
 
-                if (ConnectedClients[i].DisconnectNow)
+                if (ConnectedClients[i].DisconnectNow && !SendThreadsBusy())
                 {
                     hadpingrecorded = true;
                     //force dc
@@ -509,7 +509,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 }
                 else
                 {
-                    if (ConnectedClients[i].TimeSinceLastResponse >= DisconnectClientTime)
+                    if (ConnectedClients[i].TimeSinceLastResponse >= DisconnectClientTime && !SendThreadsBusy())
                     {
                         hadpingrecorded = true;
                         Debug.Log("Due to lack of response");
@@ -547,6 +547,16 @@ public class TELVOTRONetworkUdp : MonoBehaviour
     public float SendFps()
     {
         return 1 / sendfps;
+    }
+
+    private bool SendThreadsBusy()
+    {
+        for (int t = 0; t < SendThread.Length; t++)
+        {
+            if (SendThread[t] != null && SendThread[t].IsAlive)
+                return true;
+        }
+        return false;
     }
 
 
@@ -875,6 +885,8 @@ public class TELVOTRONetworkUdp : MonoBehaviour
 
     void SendAllClient()
     {
+        if (ConnectedClients.Count == 0)
+            return;
         for (int i = 0; i < MessagesToSend.Count; i++)
         {
             if (MessagesToSend[i].Reliable)
@@ -909,7 +921,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 }
             }
 
-            for(int i =0; i < ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend.Count;i++)
+            while (ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend.Count > 0)
             {
                 client.Send(ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend[0].Bytes, ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend[0].Bytes.Length, serv);
                 ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend.RemoveAt(0);
@@ -966,7 +978,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
            
         for (int i = 0; i < ConnectedClients.Count; i++)
         {
-            for (int j = 0; j < Mathf.Min(20, ConnectedClients[i].BuffSends[currentsendbuff].BufferedSend.Count); j++)
+            for (int j = 0; j < 20 && ConnectedClients[i].BuffSends[currentsendbuff].BufferedSend.Count > 0; j++)
             {
                 int t = NewReliable(ConnectedClients[i].BuffSends[currentsendbuff].BufferedSend[0], ConnectedClients[i]);
                 listen.Send(ConnectedClients[i].ReliableCache[t].Bytes, ConnectedClients[i].ReliableCache[t].Bytes.Length, ConnectedIps[i]);
@@ -1024,7 +1036,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 clientmessage = ConnectedClients[j].ClientMessage2;
             }
 
-            for (int i = 0; i < clientmessage.Count; i++)
+            while (clientmessage.Count > 0)
             {
                 if (clientmessage[0].Reliable)
                 {
@@ -1057,7 +1069,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 }
 
                 //send personal messages
-                for (int i = 0; i < ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend.Count; i++)
+                while (ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend.Count > 0)
                 {
                     listen.Send(ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend[0].Bytes, ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend[0].Bytes.Length, ConnectedIps[j]);
                     ConnectedClients[j].PersonalMessage[currentpmsend].BufferedSend.RemoveAt(0);

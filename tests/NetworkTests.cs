@@ -137,6 +137,26 @@ public class NetworkTests : TestBase
     }
 
     [Fact]
+    public void JoinerHoldsAReliableCallMadeBeforeItsIdAndSendsItAfter()
+    {
+        int port = FreePort();
+        var view = UdpScene(port, out var net);
+        using (var server = Peer(port))
+        {
+            var client = new List<IPEndPoint>();
+            GUI.Press("Join Server");
+            Expect(server, p => p.Length == 1 && p[0] == 0, client);
+            GUI.Release(null);
+            view.RPC("Yoyo", "early", NetworkViewTELVOTRO.SendType.ToServerReliable);
+            EngineLoop.Run(5);
+            Assert.Empty(Errors);
+            server.Send(new byte[] { 0, 0 }, 2, client[0]);
+            var early = Expect(server, p => p[0] == 12);
+            Assert.Equal("early", Encoding.UTF8.GetString(early, 5, early.Length - 5));
+        }
+    }
+
+    [Fact]
     public void JoinerGetsItsIdSpawnsPlayersAndFollowsTheirSyncedTransforms()
     {
         int port = FreePort();
