@@ -436,6 +436,7 @@ public class TerrainSettings : MonoBehaviour
 
         if (MapSetup.MapList != null)
         {
+            var entry = CopyMapSetup();
             bool found = false;
             for (int i = 0; i < MapSetup.MapList.Maps.Count; i++)
             {
@@ -443,15 +444,32 @@ public class TerrainSettings : MonoBehaviour
                 if (MapSetup.MapList.Maps[i].MapName == MapSetup.MapName)
                 {
                     found = true;
-                    MapSetup.MapList.Maps[i] = MapSetup;
+                    MapSetup.MapList.Maps[i] = entry;
                 }
             }
             if (!found)
             {
-                MapSetup.MapList.Maps.Add(MapSetup);
+                MapSetup.MapList.Maps.Add(entry);
             }
 
         }
+    }
+
+    private MapCreate CopyMapSetup()
+    {
+        var c = new MapCreate();
+        c.UpdateMapImage = MapSetup.UpdateMapImage;
+        c.MapList = MapSetup.MapList;
+        c.MapName = MapSetup.MapName;
+        c.SceneName = MapSetup.SceneName;
+        c.SubFolderDirectory = MapSetup.SubFolderDirectory;
+        c.MapImage = MapSetup.MapImage;
+        c.TerrainCorner = MapSetup.TerrainCorner;
+        c.GridCorner = MapSetup.GridCorner;
+        c.GridSize = MapSetup.GridSize;
+        c.MapResolution = MapSetup.MapResolution;
+        c.TerrainSize = MapSetup.TerrainSize;
+        return c;
     }
 
     void LateUpdate()
@@ -551,7 +569,10 @@ public class TerrainSettings : MonoBehaviour
         {
             Destroy(tcm.gameObject);
         }
-        TerrainMat.SetTexture("TerrNorm", Norms);
+        if (TerrainMat != null)
+        {
+            TerrainMat.SetTexture("TerrNorm", Norms);
+        }
 
         if (Heights.Length != 0)
         {
@@ -610,8 +631,11 @@ public class TerrainSettings : MonoBehaviour
                     curgoalspeed = windSpeed + Mathf.Pow(Random.value, 2) * windSpeedVary;
                 }
 
-                TerrainMat.SetVector("windblowoffset", curwind);
-                TerrainMat.SetFloat("WindDustIntensity", curspeed * 0.25f);
+                if (TerrainMat != null)
+                {
+                    TerrainMat.SetVector("windblowoffset", curwind);
+                    TerrainMat.SetFloat("WindDustIntensity", curspeed * 0.25f);
+                }
 
                 if (set)
                 {

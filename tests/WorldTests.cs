@@ -581,6 +581,22 @@ public class WorldTests : TestBase
         ts.DeleteMap.DeleteMapNow = ts.DeleteMap.Confirm = true;
         EngineLoop.EditStep();
         Assert.Empty(list.Maps);
+
+        ts.MapSetup.UpdateMapImage = true;
+        EngineLoop.EditStep();
+        ts.MapSetup.MapName = "Dell";
+        ts.MapSetup.UpdateMapImage = true;
+        EngineLoop.EditStep();
+        Assert.Equal(new[] { "Vale", "Dell" }, list.Maps.Select(m => m.MapName));
+    }
+
+    [Fact]
+    public void TerrainWithoutItsMaterialStillRuns()
+    {
+        var ts = BattleTerrain();
+        ts.TerrainMat = null;
+        EngineLoop.Run(3);
+        Assert.Empty(errors);
     }
 
     [Fact]
