@@ -64,6 +64,8 @@ public class TestBoneTransform : MonoBehaviour
                 BakeMeshes[i] = new MeshInfo();
                 Meshes[i].BakeMesh(m);
                 BakeMeshes[i].Verts = m.vertices;
+                for (int v = 0; v < BakeMeshes[i].Verts.Length; v++)
+                    BakeMeshes[i].Verts[v] = Meshes[i].transform.position + Meshes[i].transform.rotation * BakeMeshes[i].Verts[v];
                 BakeMeshes[i].VertsLocal = new Vector3[m.vertices.Length];
                 // Must hold one weight per baked vertex, because the skinning loop indexes it by
                 // vertex.
@@ -120,8 +122,8 @@ public class TestBoneTransform : MonoBehaviour
                         BakeMeshes[i].VertsSkin = new Vector3[BakeMeshes[i].Verts.Length];
                     // Drawn one unit to the right of the renderer so the result sits beside the
                     // original.
-                    pos = Meshes[i].transform.position + Vector3.right;
-                    rot = Meshes[i].transform.rotation;
+                    pos = Vector3.right;
+                    rot = Quaternion.identity;
                     Graphics.DrawMesh(BakeMeshes[i].BakeMesh, pos, rot, Meshes[i].sharedMaterials[mats], 0);
                 }
             }
