@@ -1127,7 +1127,7 @@ public class ThreadManager : MonoBehaviour
 
         // Fades music out while muted; playback is moved to just before the clip end, so on unmute
         // the track-end check switches to a new song.
-        if(MuteMusic == true && MusicSource.isPlaying)
+        if(MuteMusic == true && MusicSource != null && MusicSource.isPlaying)
         {
             MusicSource.volume -= Time.deltaTime * 2;
             if (MusicSource.volume <= 0.01f)
@@ -1141,7 +1141,7 @@ public class ThreadManager : MonoBehaviour
         if(lastmute != MuteMusic)
         {
             lastmute = MuteMusic;
-            if(MuteMusic == false)
+            if(MuteMusic == false && MusicSource != null)
             {
                 MusicSource.Play();
                 MusicSource.volume = MusicVolume;
@@ -1227,8 +1227,8 @@ public class ThreadManager : MonoBehaviour
             }
 
             playerDamageTotal = ThreadManager.PlayerDamageTotal;
-            // This index is not checked against the array length.
-            playerKillsTotal = armydata[playerKslot];
+            // Copied from the static total, which holds the last value read within bounds.
+            playerKillsTotal = ThreadManager.PlayerKillsTotal;
             
         }
         ThreadManager.lodQuality = this.LodQuality;
