@@ -109,7 +109,7 @@ public class TransformSync : MonoBehaviour//Runs on server:Async per
             AllTransforms.Remove(this);
             TransformServer.TransformUpdates.Remove(this);
         }
-        if (nv.IsOwner)
+        if (nv.IsOwner && AllTransforms != null && AllTransforms.Count == 0)
         {
             AllTransforms = null;
         }

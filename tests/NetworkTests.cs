@@ -157,6 +157,29 @@ public class NetworkTests : TestBase
     }
 
     [Fact]
+    public void DestroyingTheOwnedTransformKeepsTheOthersSyncedUntilTheyGo()
+    {
+        TELVOTRONetworkUdp.IsServer = false;
+        TELVOTRONetworkUdp.NetworkViews = new List<NetworkViewTELVOTRO>();
+        TransformServer.TransformUpdates = new List<TransformSync>();
+        TransformSync.AllTransforms = null;
+        var t = new TransformSync[3];
+        for (int i = 0; i < 3; i++)
+        {
+            var go = new GameObject("t" + i);
+            go.AddComponent<NetworkViewTELVOTRO>().IsOwner = i == 0;
+            t[i] = go.AddComponent<TransformSync>();
+        }
+        EngineLoop.Step();
+        UnityEngine.Object.Destroy(t[0].gameObject);
+        EngineLoop.Step();
+        Assert.Equal(new[] { t[1], t[2] }, TransformSync.AllTransforms);
+        UnityEngine.Object.Destroy(t[1].gameObject);
+        EngineLoop.Step();
+        Assert.Equal(new[] { t[2] }, TransformServer.TransformUpdates);
+    }
+
+    [Fact]
     public void JoinerGetsItsIdSpawnsPlayersAndFollowsTheirSyncedTransforms()
     {
         int port = FreePort();
