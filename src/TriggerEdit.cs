@@ -17,6 +17,14 @@ public class TriggerEdit : MonoBehaviour {
         {
             for(int i = 0; i < trigger.ResultOutcome.SpawnObjects.Length;i++)
             {
+                // A marker saved with the scene is kept, so every copy of this trigger still points
+                // at it.
+                Transform old = trigger.ResultOutcome.SpawnObjects[i].CopyTransform;
+                if(old != null && old.parent == this.transform)
+                {
+                    continue;
+                }
+
                 GameObject obj = GameObject.CreatePrimitive(PrimitiveType.Sphere);
 
                 obj.transform.position = trigger.ResultOutcome.SpawnObjects[i].Position;

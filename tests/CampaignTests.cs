@@ -253,6 +253,33 @@ public class CampaignTests : TestBase, System.IDisposable
     }
 
     [Fact]
+    public void ReopenedEditSceneKeepsOneLinkedMarkerPerSpawn()
+    {
+        var drop = Trigger();
+        drop.ResultOutcome.SpawnObjects = new[]
+        {
+            new CampaignLevel.SpawnObject { PrefabName = "Tower", Position = new Vector3(3, 0, 3), TransArray = new List<Transform>(),
+                Positions = new List<Vector3>(), Rotations = new List<Quaternion>() }
+        };
+        EngineLoop.EditMode = true;
+        var level = new GameObject("Level").AddComponent<CampaignLevel>();
+        level.AllTriggers.Add(drop);
+        level.EditCampaign = true;
+        EngineLoop.EditStep();
+        EngineLoop.EditStep();
+        // Reopening the saved scene: a serialized copy of the level with its trigger objects and markers.
+        var copy = Object.Instantiate(level.gameObject).GetComponent<CampaignLevel>();
+        Object.DestroyImmediate(level.gameObject);
+        EngineLoop.EditStep();
+        EngineLoop.EditStep();
+        var trig = copy.AllTriggers[0].TriggerEdit;
+        Assert.Equal(1, trig.childCount);
+        trig.GetChild(0).position = new Vector3(8, 0, 2);
+        EngineLoop.EditStep();
+        Assert.Equal(new Vector3(8, 0, 2), copy.AllTriggers[0].ResultOutcome.SpawnObjects[0].Position);
+    }
+
+    [Fact]
     public void EditModeBuildsMarkersWritesMovesBackAndSavesSettingsToAModFile()
     {
         Application.dataPath = Dir;
