@@ -205,13 +205,13 @@ public class ExamplePlayer : MonoBehaviour
 			Cursor.lockState = CursorLockMode.None;
 			Cursor.visible = true;
 		}
-		else if ((bool)Character)
+		else if (Character)
 		{
 			Cursor.lockState = CursorLockMode.None;
 			Cursor.lockState = CursorLockMode.Locked;
 			Cursor.visible = false;
 		}
-		if (InputManager.AllGlobalInputs[0].checkDown)
+		if (InputManager.AllGlobalInputs[(int)InputManager.GlobalInputNames.OpenMainMenu].checkDown)
 		{
 			MenuManager.OpenMainMenu();
 		}
@@ -222,11 +222,11 @@ public class ExamplePlayer : MonoBehaviour
 		}
 		// Possession is driven by ThirdPersoncam: a live Character with no possessed AI is
 		// released, and a possessed AI with no Character is spawned.
-		if ((bool)Character && !ThirdPersoncam.AiPossesed)
+		if (Character && !ThirdPersoncam.AiPossesed)
 		{
 			PossessUnitStop();
 		}
-		else if ((bool)Character)
+		else if (Character)
 		{
 			HandleCameraInput();
 			HandleCharacterInput();
@@ -241,10 +241,10 @@ public class ExamplePlayer : MonoBehaviour
 	private void HandleCameraInput()
 	{
 		// Vertical look is negated when InputManager.yInverted is set.
-		float num = ((!InputManager.yInverted) ? 1 : (-1)) * InputManager.AllCharacterInputs[4].Check();
-		float num2 = InputManager.AllCharacterInputs[5].Check();
-		Vector3 lookInputVector = new Vector3(num2 * horizontalSensitivity, num * verticalSensitivity, 0f);
-		float scrollInput = InputManager.AllCharacterInputs[10].Check();
+		float lookVertical = ((!InputManager.yInverted) ? 1 : (-1)) * InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.LookVertical].Check();
+		float lookHorizontal = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.LookHorizontal].Check();
+		Vector3 lookInputVector = new Vector3(lookHorizontal * horizontalSensitivity, lookVertical * verticalSensitivity, 0f);
+		float scrollInput = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.ZoomIn].Check();
 		CharacterCamera.UpdateWithInput(Time.deltaTime, scrollInput, lookInputVector, Character.turretForward);
 	}
 
@@ -260,7 +260,7 @@ public class ExamplePlayer : MonoBehaviour
 		{
 			inputs.CrouchDown = false;
 			inputs.CrouchUp = false;
-			if (InputManager.AllCharacterInputs[9].checkUp)
+			if (InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Walk].checkUp)
 			{
 				if (walk)
 				{
@@ -275,15 +275,15 @@ public class ExamplePlayer : MonoBehaviour
 		}
 		else
 		{
-			inputs.CrouchDown = InputManager.AllCharacterInputs[9].checkDown;
-			inputs.CrouchUp = InputManager.AllCharacterInputs[9].checkUp;
+			inputs.CrouchDown = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Walk].checkDown;
+			inputs.CrouchUp = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Walk].checkUp;
 		}
 		// In toggle mode sprintDown stays true while toggled on, and sprintUp fires only on the
 		// release that turns it off.
 		if (toggleSprint)
 		{
 			inputs.sprintUp = false;
-			if (InputManager.AllCharacterInputs[8].checkUp)
+			if (InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Sprint].checkUp)
 			{
 				if (sprint)
 				{
@@ -295,11 +295,11 @@ public class ExamplePlayer : MonoBehaviour
 		}
 		else
 		{
-			inputs.sprintDown = InputManager.AllCharacterInputs[8].Check() > 0f;
-			inputs.sprintUp = InputManager.AllCharacterInputs[8].checkUp;
+			inputs.sprintDown = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Sprint].Check() > 0f;
+			inputs.sprintUp = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Sprint].checkUp;
 		}
-		inputs.cheer = InputManager.AllCharacterInputs[11].checkDown;
-		inputs.scopeBlock = InputManager.AllCharacterInputs[7].Check() > 0f;
+		inputs.cheer = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Cheer].checkDown;
+		inputs.scopeBlock = InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.BlockScope].Check() > 0f;
 		// While the scope button is held, starting to move or switching to a negative axis sets
 		// canScope false until the button is let go.
 		if (inputs.scopeBlock)
@@ -318,24 +318,24 @@ public class ExamplePlayer : MonoBehaviour
 		lastVert = inputs.MoveAxisForward;
 		lastHoriz = inputs.MoveAxisRight;
 		Character.SetInputs(ref inputs);
-		if (InputManager.AllCharacterInputs[6].Check() > 0f)
+		if (InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Attack].Check() > 0f)
 		{
-			Character.Attack(InputManager.AllCharacterInputs[6].checkDown);
+			Character.Attack(InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Attack].checkDown);
 		}
-		if (InputManager.AllCharacterInputs[12].checkDown)
+		if (InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.Reload].checkDown)
 		{
 			Character.Reload();
 		}
 		// Only the magnitude reaches NextWeapon, so scrolling either way moves in the same
 		// direction, and values under 1 truncate to 0.
-		if (Mathf.Abs(InputManager.AllCharacterInputs[13].Check()) > 0f)
+		if (Mathf.Abs(InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.NextWeapon].Check()) > 0f)
 		{
-			Character.NextWeapon((int)Mathf.Abs(InputManager.AllCharacterInputs[13].Check()));
+			Character.NextWeapon((int)Mathf.Abs(InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.NextWeapon].Check()));
 		}
 		// Inputs 14 to 23 select weapon slots 0 to 9; the lowest pressed slot wins.
 		for (int i = 0; i < 10; i++)
 		{
-			if (InputManager.AllCharacterInputs[14 + i].checkDown)
+			if (InputManager.AllCharacterInputs[(int)InputManager.CharacterInputNames.SwitchToWeapon1 + i].checkDown)
 			{
 				Character.SwitchToWeapon(i);
 				break;
@@ -401,12 +401,12 @@ public class ExamplePlayer : MonoBehaviour
 			lastDamage = playerDamage;
 		}
 		// Iterates backwards so RemoveAt does not skip the element after a removed one.
-		for (int num = damageList.Count - 1; num > -1; num--)
+		for (int i = damageList.Count - 1; i > -1; i--)
 		{
-			if (damageList[num].Update(deltaTime, num))
+			if (damageList[i].Update(deltaTime, i))
 			{
-				UnityEngine.Object.Destroy(damageList[num].text.gameObject);
-				damageList.RemoveAt(num);
+				UnityEngine.Object.Destroy(damageList[i].text.gameObject);
+				damageList.RemoveAt(i);
 			}
 		}
 	}
@@ -422,64 +422,64 @@ public class ExamplePlayer : MonoBehaviour
 		ThreadManager.LocalPlayerCollision.GetComponent<TestGridToCpu>().ObjectFollow = Character.transform;
 		// The avatar mesh is a plain child of the character; any IKTest it came with is destroyed
 		// and a fresh one is added and initialised below.
-		GameObject gameObject = UnityEngine.Object.Instantiate(ThreadManager.AllArmies[posAI.Army].CharacterMesh.EmptyPlayerAvatar);
-		gameObject.transform.SetParent(Character.transform);
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localRotation = Quaternion.identity;
-		IKTest iKTest = gameObject.GetComponent<IKTest>();
-		if ((bool)iKTest)
+		GameObject avatar = UnityEngine.Object.Instantiate(ThreadManager.AllArmies[posAI.Army].CharacterMesh.EmptyPlayerAvatar);
+		avatar.transform.SetParent(Character.transform);
+		avatar.transform.localPosition = Vector3.zero;
+		avatar.transform.localRotation = Quaternion.identity;
+		IKTest ikTest = avatar.GetComponent<IKTest>();
+		if (ikTest)
 		{
-			UnityEngine.Object.Destroy(gameObject.GetComponent<IKTest>());
+			UnityEngine.Object.Destroy(avatar.GetComponent<IKTest>());
 		}
 		Army army = ThreadManager.AllArmies[posAI.Army];
-		CharacterSetup3 component = army.CharacterMesh.GetComponent<CharacterSetup3>();
-		iKTest = gameObject.AddComponent<IKTest>();
-		Transform[] componentsInChildren = gameObject.GetComponentsInChildren<Transform>(true);
-		Transform transform = null;
-		Transform transform2 = null;
+		CharacterSetup3 characterSetup = army.CharacterMesh.GetComponent<CharacterSetup3>();
+		ikTest = avatar.AddComponent<IKTest>();
+		Transform[] avatarBones = avatar.GetComponentsInChildren<Transform>(true);
+		Transform headBone = null;
+		Transform spineBone = null;
 		// Camera head bone: the FPS alternate head position wins over the mesh head bone, and a
 		// spine bone is searched for only when SpineBone is set.
-		if (component.PlayerCameraSettings.SpineBone == null)
+		if (characterSetup.PlayerCameraSettings.SpineBone == null)
 		{
-			if (component.PlayerCameraSettings.FpsAlternateHeadPosition != null)
+			if (characterSetup.PlayerCameraSettings.FpsAlternateHeadPosition != null)
 			{
-				for (int i = 0; i < componentsInChildren.Length; i++)
+				for (int i = 0; i < avatarBones.Length; i++)
 				{
-					if (componentsInChildren[i].name == component.PlayerCameraSettings.FpsAlternateHeadPosition.name)
+					if (avatarBones[i].name == characterSetup.PlayerCameraSettings.FpsAlternateHeadPosition.name)
 					{
-						transform = componentsInChildren[i];
+						headBone = avatarBones[i];
 						break;
 					}
 				}
 			}
 			else if (ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone != null)
 			{
-				for (int j = 0; j < componentsInChildren.Length; j++)
+				for (int j = 0; j < avatarBones.Length; j++)
 				{
-					if (componentsInChildren[j].name == ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone.name)
+					if (avatarBones[j].name == ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone.name)
 					{
-						transform = componentsInChildren[j];
+						headBone = avatarBones[j];
 						break;
 					}
 				}
 			}
 		}
-		else if (component.PlayerCameraSettings.FpsAlternateHeadPosition != null)
+		else if (characterSetup.PlayerCameraSettings.FpsAlternateHeadPosition != null)
 		{
-			for (int k = 0; k < componentsInChildren.Length; k++)
+			for (int k = 0; k < avatarBones.Length; k++)
 			{
-				if (componentsInChildren[k].name == component.PlayerCameraSettings.FpsAlternateHeadPosition.name)
+				if (avatarBones[k].name == characterSetup.PlayerCameraSettings.FpsAlternateHeadPosition.name)
 				{
-					transform = componentsInChildren[k];
-					if (transform2 != null)
+					headBone = avatarBones[k];
+					if (spineBone != null)
 					{
 						break;
 					}
 				}
-				if (componentsInChildren[k].name == component.PlayerCameraSettings.SpineBone.name)
+				if (avatarBones[k].name == characterSetup.PlayerCameraSettings.SpineBone.name)
 				{
-					transform2 = componentsInChildren[k];
-					if (transform != null)
+					spineBone = avatarBones[k];
+					if (headBone != null)
 					{
 						break;
 					}
@@ -488,20 +488,20 @@ public class ExamplePlayer : MonoBehaviour
 		}
 		else if (ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone != null)
 		{
-			for (int l = 0; l < componentsInChildren.Length; l++)
+			for (int l = 0; l < avatarBones.Length; l++)
 			{
-				if (componentsInChildren[l].name == ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone.name)
+				if (avatarBones[l].name == ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone.name)
 				{
-					transform = componentsInChildren[l];
-					if (transform2 != null)
+					headBone = avatarBones[l];
+					if (spineBone != null)
 					{
 						break;
 					}
 				}
-				if (componentsInChildren[l].name == component.PlayerCameraSettings.SpineBone.name)
+				if (avatarBones[l].name == characterSetup.PlayerCameraSettings.SpineBone.name)
 				{
-					transform2 = componentsInChildren[l];
-					if (transform != null)
+					spineBone = avatarBones[l];
+					if (headBone != null)
 					{
 						break;
 					}
@@ -510,48 +510,47 @@ public class ExamplePlayer : MonoBehaviour
 		}
 		CharacterCamera = Character.GetComponentInChildren<ExampleCharacterCamera>();
 		// Follow distance grows with the army grid spacing, e.g. GridSpace 2 gives 1.5.
-		CharacterCamera.SetFollowTransform(Character.CameraFollowPoint, Character, 0.5f + (float)army.GridSpace - 1f, smoothLerp, lockedFPCam, lockedTPCam);
+		CharacterCamera.SetFollowTransform(Character.CameraFollowPoint, Character, 0.5f + army.GridSpace - 1f, smoothLerp, lockedFPCam, lockedTPCam);
 		CharacterCamera.IgnoredColliders.Clear();
 		CharacterCamera.IgnoredColliders.AddRange(Character.GetComponentsInChildren<Collider>());
-		iKTest.Initialize(Character.CameraFollowPoint, transform, component.PlayerCameraSettings, CharacterCamera, component.GetComponent<CharacterRenderer3>().FourLegs, army.Projectile != null);
+		ikTest.Initialize(Character.CameraFollowPoint, headBone, characterSetup.PlayerCameraSettings, CharacterCamera, characterSetup.GetComponent<CharacterRenderer3>().FourLegs, army.Projectile != null);
 		camOffsetManager.ForceStart(CharacterCamera);
 		CamOffsetManager = camOffsetManager;
-		bool flag = false;
+		bool noHeadBone = false;
 		// With no head bone found, the sounds sit at the follow point height, and PossessUnit
 		// receives null so the character falls back to its own default.
-		if (transform == null)
+		if (headBone == null)
 		{
-			flag = true;
-			transform = Character.CameraFollowPoint;
+			noHeadBone = true;
+			headBone = Character.CameraFollowPoint;
 		}
 		attackSource.transform.SetParent(Character.transform);
 		cheerSource.transform.SetParent(Character.transform);
-		attackSource.transform.localPosition = new Vector3(0f, transform.transform.position.y - Character.transform.position.y, 0.2f);
-		cheerSource.transform.localPosition = new Vector3(0f, transform.transform.position.y - Character.transform.position.y, 0.2f);
-		if (gameObject.GetComponent<BGAnimator>() == null)
+		attackSource.transform.localPosition = new Vector3(0f, headBone.position.y - Character.transform.position.y, 0.2f);
+		cheerSource.transform.localPosition = new Vector3(0f, headBone.position.y - Character.transform.position.y, 0.2f);
+		if (avatar.GetComponent<BGAnimator>() == null)
 		{
-			BGAnimator bGAnimator = gameObject.AddComponent<BGAnimator>();
-			bGAnimator.SkeletonRoot = gameObject.transform;
-			bGAnimator.animate = true;
-			bGAnimator.layers = new BGAnimLayer[1];
-			bGAnimator.layers[0] = new BGAnimLayer("Full Body", bGAnimator)
+			BGAnimator bgAnimator = avatar.AddComponent<BGAnimator>();
+			bgAnimator.SkeletonRoot = avatar.transform;
+			bgAnimator.animate = true;
+			bgAnimator.layers = new BGAnimLayer[1];
+			bgAnimator.layers[0] = new BGAnimLayer("Full Body", bgAnimator)
 			{
 				mask = new BGAvatarMask
 				{
-					maskBones = new Transform[1] { gameObject.transform }
+					maskBones = new Transform[1] { avatar.transform }
 				}
 			};
 		}
 		// For four-legged meshes the mesh head bone overrides the alternate head position for the
 		// call below.
-		if (component.GetComponent<CharacterRenderer3>().FourLegs && ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone != null)
+		if (characterSetup.GetComponent<CharacterRenderer3>().FourLegs && ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone != null)
 		{
-			Transform[] array = componentsInChildren;
-			foreach (Transform transform3 in array)
+			foreach (Transform bone in avatarBones)
 			{
-				if (transform3.name == ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone.name)
+				if (bone.name == ThreadManager.AllArmies[posAI.Army].CharacterMesh.MeshData.HeadBone.name)
 				{
-					transform = transform3;
+					headBone = bone;
 					break;
 				}
 			}
@@ -566,7 +565,7 @@ public class ExamplePlayer : MonoBehaviour
 		damageIndicator.ZeroTimer();
 		CharacterUICanvas.SetActive(true);
 		damageList = new List<UIDamage>();
-		Character.PossessUnit(CharacterCamera, army, component, gameObject, flag ? null : transform, ThirdPersoncam.AiId, attackSource, cheerSource, swingSound, attackLayers);
+		Character.PossessUnit(CharacterCamera, army, characterSetup, avatar, noHeadBone ? null : headBone, ThirdPersoncam.AiId, attackSource, cheerSource, swingSound, attackLayers);
 		// Matches the HUD update in HandlePossessionUI so the first frame already shows the right
 		// weapon text.
 		if (Character.currentWeapon == null)
@@ -643,7 +642,7 @@ public class ExamplePlayer : MonoBehaviour
 	/// </summary>
 	public void CancelInputs()
 	{
-		if ((bool)Character)
+		if (Character)
 		{
 			PlayerCharacterInputs inputs = default(PlayerCharacterInputs);
 			inputs.MoveAxisForward = 0f;
