@@ -35,20 +35,20 @@ public class MeshCombiner : MonoBehaviour
 		if (this.CombineNow)
 		{
 			// Inactive children are activated first so GetComponentsInChildren finds them.
-			MeshFilter[] componentsInChildren = base.GetComponentsInChildren<MeshFilter>();
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			MeshFilter[] filters = base.GetComponentsInChildren<MeshFilter>();
+			for (int i = 0; i < filters.Length; i++)
 			{
-				componentsInChildren[i].gameObject.active = true;
+				filters[i].gameObject.active = true;
 			}
 			this.CombineAll();
 			this.CombineNow = false;
 		}
 		if (this.Restore)
 		{
-			Renderer[] componentsInChildren2 = base.GetComponentsInChildren<Renderer>();
-			for (int j = 0; j < componentsInChildren2.Length; j++)
+			Renderer[] renderers = base.GetComponentsInChildren<Renderer>();
+			for (int j = 0; j < renderers.Length; j++)
 			{
-				componentsInChildren2[j].enabled = true;
+				renderers[j].enabled = true;
 			}
 			if (this.NewMeshes != null)
 			{
@@ -87,40 +87,40 @@ public class MeshCombiner : MonoBehaviour
 		// child is relative to this object; it is put back at the end.
 		base.transform.position = Vector3.zero;
 		base.transform.rotation = Quaternion.identity;
-		Renderer[] componentsInChildren = base.GetComponentsInChildren<Renderer>();
-		MeshFilter[] array = base.GetComponentsInChildren<MeshFilter>();
+		Renderer[] renderers = base.GetComponentsInChildren<Renderer>();
+		MeshFilter[] filters = base.GetComponentsInChildren<MeshFilter>();
 		// Filters are realigned by index to the renderer list, which assumes every renderer's
 		// object has a MeshFilter.
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		for (int i = 0; i < renderers.Length; i++)
 		{
-			array[i] = componentsInChildren[i].gameObject.GetComponent<MeshFilter>();
+			filters[i] = renderers[i].gameObject.GetComponent<MeshFilter>();
 		}
-		for (int j = 0; j < componentsInChildren.Length; j++)
+		for (int j = 0; j < renderers.Length; j++)
 		{
-			componentsInChildren[j].enabled = false;
-			for (int k = 0; k < componentsInChildren[j].sharedMaterials.Length; k++)
+			renderers[j].enabled = false;
+			for (int k = 0; k < renderers[j].sharedMaterials.Length; k++)
 			{
 				// PreviousMeshCount counts submesh-material slots, not objects: a renderer with
 				// three materials adds 3.
 				this.PreviousMeshCount++;
-				bool flag = false;
+				bool foundGroup = false;
 				for (int l = 0; l < this.MaterialObjects.Count; l++)
 				{
 					// Materials are matched by reference, so two identical-looking material assets
 					// form separate groups.
-					if (this.MaterialObjects[l].mat == componentsInChildren[j].sharedMaterials[k])
+					if (this.MaterialObjects[l].mat == renderers[j].sharedMaterials[k])
 					{
-						this.MaterialObjects[l].Meshes.Add(array[j]);
+						this.MaterialObjects[l].Meshes.Add(filters[j]);
 						this.MaterialObjects[l].SubMeshes.Add(k);
-						flag = true;
+						foundGroup = true;
 					}
 				}
-				if (!flag)
+				if (!foundGroup)
 				{
 					this.MaterialObjects.Add(new MeshCombiner.MatBased());
-					this.MaterialObjects[this.MaterialObjects.Count - 1].mat = componentsInChildren[j].sharedMaterials[k];
+					this.MaterialObjects[this.MaterialObjects.Count - 1].mat = renderers[j].sharedMaterials[k];
 					this.MaterialObjects[this.MaterialObjects.Count - 1].Meshes = new List<MeshFilter>();
-					this.MaterialObjects[this.MaterialObjects.Count - 1].Meshes.Add(array[j]);
+					this.MaterialObjects[this.MaterialObjects.Count - 1].Meshes.Add(filters[j]);
 					this.MaterialObjects[this.MaterialObjects.Count - 1].SubMeshes = new List<int>();
 					this.MaterialObjects[this.MaterialObjects.Count - 1].SubMeshes.Add(k);
 				}
@@ -129,25 +129,25 @@ public class MeshCombiner : MonoBehaviour
 		for (int m = 0; m < this.MaterialObjects.Count; m++)
 		{
 			this.CombinedMeshCount++;
-			GameObject gameObject = new GameObject("CombinedMesh" + m);
-			gameObject.transform.position = base.transform.position;
-			gameObject.transform.parent = base.transform;
-			gameObject.AddComponent<MeshRenderer>();
-			gameObject.AddComponent<MeshFilter>();
-			CombineInstance[] array2 = new CombineInstance[this.MaterialObjects[m].Meshes.Count];
-			for (int n = 0; n < array2.Length; n++)
+			GameObject combined = new GameObject("CombinedMesh" + m);
+			combined.transform.position = base.transform.position;
+			combined.transform.parent = base.transform;
+			combined.AddComponent<MeshRenderer>();
+			combined.AddComponent<MeshFilter>();
+			CombineInstance[] combineInstances = new CombineInstance[this.MaterialObjects[m].Meshes.Count];
+			for (int n = 0; n < combineInstances.Length; n++)
 			{
-				array2[n].mesh = this.MaterialObjects[m].Meshes[n].sharedMesh;
-				array2[n].subMeshIndex = this.MaterialObjects[m].SubMeshes[n];
-				array2[n].transform = this.MaterialObjects[m].Meshes[n].transform.localToWorldMatrix;
+				combineInstances[n].mesh = this.MaterialObjects[m].Meshes[n].sharedMesh;
+				combineInstances[n].subMeshIndex = this.MaterialObjects[m].SubMeshes[n];
+				combineInstances[n].transform = this.MaterialObjects[m].Meshes[n].transform.localToWorldMatrix;
 			}
-			gameObject.transform.GetComponent<MeshFilter>().mesh = new Mesh();
+			combined.transform.GetComponent<MeshFilter>().mesh = new Mesh();
 			Mesh mesh = new Mesh();
 			// mergeSubMeshes true yields one submesh, drawn with the group's single material.
-			mesh.CombineMeshes(array2, true);
-			gameObject.transform.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate<Mesh>(mesh);
-			gameObject.transform.GetComponent<Renderer>().sharedMaterial = this.MaterialObjects[m].mat;
-			this.NewMeshes.Add(gameObject);
+			mesh.CombineMeshes(combineInstances, true);
+			combined.transform.GetComponent<MeshFilter>().sharedMesh = UnityEngine.Object.Instantiate<Mesh>(mesh);
+			combined.transform.GetComponent<Renderer>().sharedMaterial = this.MaterialObjects[m].mat;
+			this.NewMeshes.Add(combined);
 		}
 		base.transform.position = position;
 		base.transform.rotation = rotation;
