@@ -32,40 +32,39 @@ public class BGSerializer : MonoBehaviour
 	{
 		if (this.TestFindOb != "")
 		{
-			UnityEngine.Object[] array = Resources.FindObjectsOfTypeAll(typeof(GameObject));
-			UnityEngine.Object[] array2 = array;
-			for (int i = 0; i < array2.Length; i++)
+			UnityEngine.Object[] allObjects = Resources.FindObjectsOfTypeAll(typeof(GameObject));
+			for (int i = 0; i < allObjects.Length; i++)
 			{
 				// The cast assumes every found object is a GameObject, which holds since the
 				// search is filtered by that type.
-				if (((GameObject)array2[i]).name == this.TestFindOb)
+				if (((GameObject)allObjects[i]).name == this.TestFindOb)
 				{
-					Debug.Log(array2[i]);
+					Debug.Log(allObjects[i]);
 				}
 			}
 		}
 		this.myinstance = base.gameObject.GetInstanceID();
-		string[] array3 = new string[]
+		string[] testArray = new string[]
 		{
 			"hehehehe"
 		};
-		GameObject gameObject = new GameObject("yoyoyoyoyoyo");
+		GameObject probe = new GameObject("yoyoyoyoyoyo");
 		this.obb = (Resources.FindObjectsOfTypeAll(typeof(GameObject)) as GameObject[]);
 		Debug.Log(string.Concat(new object[]
 		{
 			"object array size is ",
 			this.obb.Length,
 			" object found is ",
-			this.FindObjectFromInstance(gameObject.GetInstanceID())
+			this.FindObjectFromInstance(probe.GetInstanceID())
 		}));
 		// The second object is created so the first one's index can be checked after the array is
 		// taken again.
-		GameObject gameObject2 = new GameObject("yoyoyoyoyoyo");
+		GameObject secondProbe = new GameObject("yoyoyoyoyoyo");
 		this.obb = (Resources.FindObjectsOfTypeAll(typeof(GameObject)) as GameObject[]);
-		Debug.Log("TESTING NEW OBJECT SHIFT " + this.FindObjectFromInstance(gameObject.GetInstanceID()));
-		BGSerializer.SaveObject(array3);
-		UnityEngine.Object.DestroyImmediate(gameObject);
-		UnityEngine.Object.DestroyImmediate(gameObject2);
+		Debug.Log("TESTING NEW OBJECT SHIFT " + this.FindObjectFromInstance(probe.GetInstanceID()));
+		BGSerializer.SaveObject(testArray);
+		UnityEngine.Object.DestroyImmediate(probe);
+		UnityEngine.Object.DestroyImmediate(secondProbe);
 	}
 
 	private int FindObjectFromInstance(int instanceid)
@@ -109,7 +108,6 @@ public class BGSerializer : MonoBehaviour
 		else if (Object.GetType().IsArray)
 		{
 			Debug.Log("is array");
-			Type type = Object.GetType();
 			// Reads element 0, so an empty array throws here.
 			object value = (Object as Array).GetValue(0);
 			Debug.Log("an array was found, the type is: " + value.ToString());
