@@ -19,17 +19,17 @@ public abstract class AbstractCharacterController : MonoBehaviour
 	public virtual void Initialize(Army army, Collider collider)
 	{
 		myArmy = army;
-		CapsuleCollider value = CapsuleParse(collider);
-		if (value != null)
+		CapsuleCollider capsule = CapsuleParse(collider);
+		if (capsule != null)
 		{
 		}
 		else
 		{
-			BoxCollider value2 = BoxParse(collider);
-			if (value2 == null)
+			BoxCollider box = BoxParse(collider);
+			if (box == null)
 			{
-				SphereCollider value3 = SphereParse(collider);
-				if (value3 != null)
+				SphereCollider sphere = SphereParse(collider);
+				if (sphere != null)
 				{
 				}
 			}
