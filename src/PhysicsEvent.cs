@@ -157,7 +157,7 @@ public class PhysicsEvent : MonoBehaviour
         }
 		if(MyPhysics.DestroyOnRelease && !Kill)
 		{
-            if (InputManager.AllGlobalInputs[3].checkUp)
+            if (InputManager.AllGlobalInputs[(int)InputManager.GlobalInputNames.UseGodPower].checkUp)
 			{
                 Kill = true;
             }
@@ -199,7 +199,7 @@ public class PhysicsEvent : MonoBehaviour
         transform.position += MoveDirection * Time.deltaTime;
         if (MyPhysics.ClickActivated)
         {
-            if (InputManager.AllGlobalInputs[3].Check() > 0)
+            if (InputManager.AllGlobalInputs[(int)InputManager.GlobalInputNames.UseGodPower].Check() > 0)
             {
                 MyPhysics.IsActive = true;
             }

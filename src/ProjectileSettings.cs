@@ -708,7 +708,7 @@ public class ProjectileSettings : MonoBehaviour
                                 if (ftimer <= 0 )
                                 {
                                     
-                                    if(InputManager.AllGlobalInputs[3].Check() > 0 && !MenuManager.MenuOpen)
+                                    if(InputManager.AllGlobalInputs[(int)InputManager.GlobalInputNames.UseGodPower].Check() > 0 && !MenuManager.MenuOpen)
                                     {
                                         
                                         if (src != null) { src.Play(); src.pitch = 0.995f + UnityEngine.Random.value * 0.05f; }

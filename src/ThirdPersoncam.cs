@@ -229,7 +229,7 @@ public class ThirdPersoncam : MonoBehaviour {
             lstpos = transform.position;
         }
 
-        if(InputManager.AllGlobalInputs[1].checkDown)
+        if(InputManager.AllGlobalInputs[(int)InputManager.GlobalInputNames.PossessUnit].checkDown)
         {
             if(playercur.RtsControls == false && EnablePerminentPosses == false)
             FindPossessUnit();
