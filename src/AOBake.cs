@@ -180,7 +180,7 @@ void OnDrawGizmos(){
 
 					}else{
 
-						Color w =(Color)new Color(1,1,1,1);
+						Color w =new Color(1,1,1,1);
 						for(int i = 0 ; i < cols.Length;i++){
 						cols[i] = w;
 						}

@@ -1145,7 +1145,7 @@ public class BattleMenu : MonoBehaviour
       {
         if (InputsAboveZero[i].contentType == InputField.ContentType.IntegerNumber)
         {
-          int val = (int)int.Parse(InputsAboveZero[i].text);
+          int val = int.Parse(InputsAboveZero[i].text);
           if (val < 0)
           {
             val = 0;
@@ -1177,16 +1177,16 @@ public class BattleMenu : MonoBehaviour
     UnitCustom.CustomStats Save = new UnitCustom.CustomStats();
     Save.ArmyIndex = AllUnitBrowse.value;
     Save.ArmyOfficial = Armies[Save.ArmyIndex];
-    Save.Health = (int)int.Parse(HealthInput.text);
-    Save.Damage = (int)int.Parse(DamageInput.text);
+    Save.Health = int.Parse(HealthInput.text);
+    Save.Damage = int.Parse(DamageInput.text);
 
-    Save.MeleeBlock = (int)int.Parse(MeleeBlock.text);
-    Save.RangeBlock = (int)int.Parse(RangeBlock.text);
-    Save.RangeBlockForce = (int)int.Parse(RangeblockForce.text); Debug.Log("RANGE BLOCK FORCE IS " + Save.RangeBlockForce + RangeblockForce.text);
-    Save.MeleeArmor = (int)int.Parse(MeleeArmor.text);
-    Save.RangeArmor = (int)int.Parse(RangeArmor.text);
-    Save.MeleeArmor = (int)int.Parse(MeleeArmor.text);
-    Save.RangeArmorForce = (int)int.Parse(RangeArmorForce.text);
+    Save.MeleeBlock = int.Parse(MeleeBlock.text);
+    Save.RangeBlock = int.Parse(RangeBlock.text);
+    Save.RangeBlockForce = int.Parse(RangeblockForce.text); Debug.Log("RANGE BLOCK FORCE IS " + Save.RangeBlockForce + RangeblockForce.text);
+    Save.MeleeArmor = int.Parse(MeleeArmor.text);
+    Save.RangeArmor = int.Parse(RangeArmor.text);
+    Save.MeleeArmor = int.Parse(MeleeArmor.text);
+    Save.RangeArmorForce = int.Parse(RangeArmorForce.text);
 
 
 
@@ -1199,8 +1199,8 @@ public class BattleMenu : MonoBehaviour
     Save.CustomCategory = "Custom";
     Save.AttackRange = FloatParse(AttackRange.text);
     Save.ImpaceForce = FloatParse(Impact.text);
-    Save.SplashDamage = (int)int.Parse(SplashAmount.text);
-    Save.SplashRadius = (int)int.Parse(SplashRadius.text);
+    Save.SplashDamage = int.Parse(SplashAmount.text);
+    Save.SplashRadius = int.Parse(SplashRadius.text);
 
     Save.ArmyUnitName = Armies[Save.ArmyIndex].BattleUnitSetting.UnitName;
     Save.ArmyUnitCat = Armies[Save.ArmyIndex].BattleUnitSetting.UnitCategory;
