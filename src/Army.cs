@@ -2337,14 +2337,14 @@ public class Army : MonoBehaviour
         // The editor gizmo outlines the approximate formation footprint from the same lane count,
         // shaped by RankShape.
         int lane1 = (int)Mathf.Max(1, Mathf.Round(Mathf.Sqrt(ArmyCount)));
-        Vector3 mxxx = transform.position - transform.forward * ((lane1 * Spacing / RankShape) * 0.5f);
+        Vector3 gizmoCenter = transform.position - transform.forward * ((lane1 * Spacing / RankShape) * 0.5f);
         if (CubeWire == null)
         {
             GameObject cub = GameObject.CreatePrimitive(PrimitiveType.Cube);
             CubeWire = cub.GetComponent<MeshFilter>().sharedMesh;
             DestroyImmediate(cub);
         }
-        Gizmos.DrawWireMesh(CubeWire, 0, mxxx, transform.rotation, new Vector3(Spacing * lane1 * RankShape,0.001f, Spacing / RankShape * lane1));
+        Gizmos.DrawWireMesh(CubeWire, 0, gizmoCenter, transform.rotation, new Vector3(Spacing * lane1 * RankShape,0.001f, Spacing / RankShape * lane1));
     }
     public static void GetStuff()
     {

@@ -1784,18 +1784,18 @@ public class BattleMenu : MonoBehaviour
         {
           // Spacing is clamped to at least 1. A rank shape below 0.001 resets to 0.1, which keeps
           // 1/Rank finite in the size math.
-          float readczdaadas = FloatParse(UnitUiList[i].Space.text);
-          if (readczdaadas < 1)
+          float parsedValue = FloatParse(UnitUiList[i].Space.text);
+          if (parsedValue < 1)
           {
-            readczdaadas = 1;
-            UnitUiList[i].Space.text = readczdaadas + "";
+            parsedValue = 1;
+            UnitUiList[i].Space.text = parsedValue + "";
           }
-          readczdaadas = FloatParse(UnitUiList[i].Rank.text);
-          if (readczdaadas < 0.001)
+          parsedValue = FloatParse(UnitUiList[i].Rank.text);
+          if (parsedValue < 0.001)
           {
-            Debug.Log("VALUE TOO LOW FOR RANK" + readczdaadas);
-            readczdaadas = 0.1f;
-            UnitUiList[i].Rank.text = readczdaadas + "";
+            Debug.Log("VALUE TOO LOW FOR RANK" + parsedValue);
+            parsedValue = 0.1f;
+            UnitUiList[i].Rank.text = parsedValue + "";
           }
           CalculateArmySize(UnitUiList[i].ArmyUi, AllUnits[UnitUiList[i].Category.value].Armies[UnitUiList[i].Unit.value].army, int.Parse(UnitUiList[i].Amount.text), FloatParse(UnitUiList[i].Space.text), FloatParse(UnitUiList[i].Rank.text));
 

@@ -275,7 +275,7 @@ public class CampaignLevel : MonoBehaviour
 	void OnGUI ()
 		{
 			if (!Cinematic.IsPlaying) {
-				int hh = 40;
+				int labelY = 40;
 				for (int k = 0; k < AllTriggers.Count; k++) {
 					if (Application.isPlaying && AllTriggers [k].OnTimerComplete.Enabled && !AllTriggers [k].TriggerDone && AllTriggers [k].OnTimerComplete.displayCountdown) {
 
@@ -285,9 +285,9 @@ public class CampaignLevel : MonoBehaviour
 						ThreadManager.FontAlphaFade = 1.0f;
 					}
 					if (AllTriggers [k].OnPointsComplete.Enable && AllTriggers [k].OnPointsComplete.DisplayPoints) {
-						ThreadManager.ShadowLabel (new Rect (10, hh, 1000, 60), AllTriggers [k].OnPointsComplete.PointHeader + " " + AllTriggers [k].OnPointsComplete.CurrentPoints, 24);
+						ThreadManager.ShadowLabel (new Rect (10, labelY, 1000, 60), AllTriggers [k].OnPointsComplete.PointHeader + " " + AllTriggers [k].OnPointsComplete.CurrentPoints, 24);
 						ThreadManager.FontAlphaFade = 1.0f;
-						hh += 30;
+						labelY += 30;
 					}
 				}
 				int scale = Screen.height / 40;
@@ -725,9 +725,9 @@ public class CampaignLevel : MonoBehaviour
 				// The type of the field's value is compared with CampaignFull, and the value is
 				// then cast to GameObject.
 				if (field.GetValue (this).GetType () == typeof(CampaignFull)) {
-					GameObject greg = (GameObject)field.GetValue (this);
+					GameObject fieldObject = (GameObject)field.GetValue (this);
 					Debug.Log ("foudn game object");
-					serializableFields [serializableFields.Count - 1].fieldValue = greg.GetInstanceID ().ToString ();
+					serializableFields [serializableFields.Count - 1].fieldValue = fieldObject.GetInstanceID ().ToString ();
 				}
 			}
 
@@ -780,9 +780,9 @@ public class CampaignLevel : MonoBehaviour
 		{
 			if (SaveToModFile) {
 				SaveToModFile = false;
-				string ghgh = JsonUtility.ToJson (playerSettings);
-				Debug.Log (ghgh);
-				File.WriteAllText (Application.dataPath + "/" + ModName + ".txt", ghgh);
+				string settingsJson = JsonUtility.ToJson (playerSettings);
+				Debug.Log (settingsJson);
+				File.WriteAllText (Application.dataPath + "/" + ModName + ".txt", settingsJson);
 			}
 
 			if (LoadModFile) {

@@ -823,38 +823,38 @@ public class CharacterRenderer3 : MonoBehaviour
     {
         // The quality setting picks a tier from 0 to 5. If the stored value is outside 0–5,
         // MaxBoneAnimators keeps its inspector value and the distances are not scaled.
-        int athug = PlayerPrefs.GetInt("bonegraphics", 4500);
-        if (athug == 0)
+        int boneGraphics = PlayerPrefs.GetInt("bonegraphics", 4500);
+        if (boneGraphics == 0)
         {
             MaxBoneAnimators = 500;
             SkelDistance = SkelDistance * 0.5f;
             HeadTurnDistance = HeadTurnDistance * 0.5f;
         }
-        if (athug == 1)
+        if (boneGraphics == 1)
         {
             MaxBoneAnimators = 1000;
             SkelDistance = SkelDistance * 0.6f;
             HeadTurnDistance = HeadTurnDistance * 0.6f;
         }
-        if (athug == 2)
+        if (boneGraphics == 2)
         {
             MaxBoneAnimators = 1800;
             SkelDistance = SkelDistance * 0.7f;
             HeadTurnDistance = HeadTurnDistance * 0.7f;
         }
-        if (athug == 3)
+        if (boneGraphics == 3)
         {
             MaxBoneAnimators = 2800;
             SkelDistance = SkelDistance * 0.8f;
             HeadTurnDistance = HeadTurnDistance * 0.8f;
         }
-        if (athug == 4)
+        if (boneGraphics == 4)
         {
             MaxBoneAnimators = 3800;
             SkelDistance = SkelDistance * 0.9f;
             HeadTurnDistance = HeadTurnDistance * 0.9f;
         }
-        if (athug == 5)
+        if (boneGraphics == 5)
         {
             MaxBoneAnimators = 4500;
         }

@@ -49,11 +49,11 @@ public class MapModSetup : MonoBehaviour
     void ExportCharacter()
     {
         Debug.Log("Exporting..");
-        string exertr = "";
+        string exportError = "";
 
-        if (exertr != "")
+        if (exportError != "")
         {
-            Debug.LogError("Error during export: " + exertr);
+            Debug.LogError("Error during export: " + exportError);
             return;
         }
 

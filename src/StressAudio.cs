@@ -16,14 +16,14 @@ public class StressAudio : MonoBehaviour
         for (int i = 0; i < StressCount; i++)
         {
             GameObject ns = new GameObject("Audio " + i);
-            AudioSource oppop = ns.AddComponent<AudioSource>();
-            oppop.clip = Audios[Random.Range(0, Audios.Length)];
-            oppop.loop = true;
+            AudioSource source = ns.AddComponent<AudioSource>();
+            source.clip = Audios[Random.Range(0, Audios.Length)];
+            source.loop = true;
             // Pitch falls in 0.4 to 1.2.
-            oppop.pitch = Random.value * 0.8f + 0.4f;
-            oppop.Play();
-            oppop.volume = 0.1f;
-            oppop.spread = 1;
+            source.pitch = Random.value * 0.8f + 0.4f;
+            source.Play();
+            source.volume = 0.1f;
+            source.spread = 1;
             Transform cns = ns.transform;
             cns.position = original;
             // Placed in a 10-unit cube centred on this object.

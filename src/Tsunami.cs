@@ -66,11 +66,11 @@ public class Tsunami : MonoBehaviour
             transform.position -= transform.right * (sscale / 2f * LiqChilds.Length);
 
             float off = sscale;
-            Vector3 kk = transform.position;
+            Vector3 childPosition = transform.position;
             Vector3 ls = transform.localScale;
             for (int i = 0; i < LiqChilds.Length; i++) {
-                kk += transform.right * off;
-                LiqChilds[i].transform.position = kk;
+                childPosition += transform.right * off;
+                LiqChilds[i].transform.position = childPosition;
                 LiqChilds[i].transform.forward = transform.forward;
                 LiqChilds[i].transform.localScale = ls;
             }
