@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// An empty component with no behaviour; its usings bring in the image effects package.
+/// An empty component with no behaviour.
 /// </summary>
 public class randomscript : MonoBehaviour
 {
