@@ -34,6 +34,10 @@ public class TerrainSettings : MonoBehaviour
         public int MapResolution = 2048;
         [HideInInspector]
         public float TerrainSize;
+        public object Clone()
+        {
+            return this.MemberwiseClone();
+        }
 
     }
 
@@ -436,7 +440,7 @@ public class TerrainSettings : MonoBehaviour
 
         if (MapSetup.MapList != null)
         {
-            var entry = CopyMapSetup();
+            var entry = (MapCreate)MapSetup.Clone();
             bool found = false;
             for (int i = 0; i < MapSetup.MapList.Maps.Count; i++)
             {
@@ -453,23 +457,6 @@ public class TerrainSettings : MonoBehaviour
             }
 
         }
-    }
-
-    private MapCreate CopyMapSetup()
-    {
-        var c = new MapCreate();
-        c.UpdateMapImage = MapSetup.UpdateMapImage;
-        c.MapList = MapSetup.MapList;
-        c.MapName = MapSetup.MapName;
-        c.SceneName = MapSetup.SceneName;
-        c.SubFolderDirectory = MapSetup.SubFolderDirectory;
-        c.MapImage = MapSetup.MapImage;
-        c.TerrainCorner = MapSetup.TerrainCorner;
-        c.GridCorner = MapSetup.GridCorner;
-        c.GridSize = MapSetup.GridSize;
-        c.MapResolution = MapSetup.MapResolution;
-        c.TerrainSize = MapSetup.TerrainSize;
-        return c;
     }
 
     void LateUpdate()
