@@ -227,8 +227,8 @@ public class BattleMenu : MonoBehaviour
   private string[] sep;
 
   /// <summary>
-  /// Splits on ',' or '.' so "1,5" and "1.5" both give 1.5 whatever the system culture. The whole
-  /// part goes through int.Parse, so an empty or non-numeric whole part throws.
+  /// Splits on ',' or '.' so "1,5" and "1.5" both give 1.5 whatever the system culture. An empty
+  /// whole part (a field cleared to type) reads as 0; a non-numeric one throws in int.Parse.
   /// </summary>
   public float FloatParse(string text)
   {
@@ -236,7 +236,7 @@ public class BattleMenu : MonoBehaviour
     // Trim returns a new string, so this call leaves sep[0] as it was; surrounding spaces still
     // reach int.Parse.
     sep[0].Trim();
-    float value = int.Parse(sep[0]);
+    float value = sep[0] == "" ? 0 : int.Parse(sep[0]);
     float last = 1;
     float value2 = 0;
     // Only the last non-empty piece after a separator counts, scaled by 10^length. For "2.05":
@@ -1738,7 +1738,7 @@ public class BattleMenu : MonoBehaviour
           UnitUiList[i].Rank.text = 1 + "";
         }
       }
-      TotalBattleSize += int.Parse(UnitUiList[i].Amount.text);
+      TotalBattleSize += (int)FloatParse(UnitUiList[i].Amount.text);
       if (UnitUiList[i].Team.value != CurTeam)
       {
         PermitBattle = true;
@@ -1841,7 +1841,7 @@ public class BattleMenu : MonoBehaviour
       frontOffset = (1 / extSpaceOne *
                FloatParse(UnitUiList[i].Space.text) *
                AllUnits[UnitUiList[i].Category.value].Armies[UnitUiList[i].Unit.value].army.Spacing *
-               Mathf.Round(Mathf.Sqrt(int.Parse(UnitUiList[i].Amount.text))) *
+               Mathf.Round(Mathf.Sqrt((int)FloatParse(UnitUiList[i].Amount.text))) *
                1.1f);
       extSpaceOne = Mathf.Max(extSpaceOne, (1 / extSpaceOne));
       // Radius = longer side ratio * Space * unit Spacing * round(sqrt(Amount)) * 1.1. For 100
@@ -1849,7 +1849,7 @@ public class BattleMenu : MonoBehaviour
       RadOne = (extSpaceOne *
                FloatParse(UnitUiList[i].Space.text) *
                AllUnits[UnitUiList[i].Category.value].Armies[UnitUiList[i].Unit.value].army.Spacing *
-               Mathf.Round(Mathf.Sqrt(int.Parse(UnitUiList[i].Amount.text))) *
+               Mathf.Round(Mathf.Sqrt((int)FloatParse(UnitUiList[i].Amount.text))) *
                1.1f);
       CM = new Vector2(UnitUiList[i].ArmyUi.up.x, UnitUiList[i].ArmyUi.up.y);
       One = MidPoint - (CM * frontOffset * 0.4f);
@@ -1863,12 +1863,12 @@ public class BattleMenu : MonoBehaviour
           frontOffset = (1 / extSpaceOne *
                     FloatParse(UnitUiList[i].Space.text) *
                     AllUnits[UnitUiList[i].Category.value].Armies[UnitUiList[i].Unit.value].army.Spacing *
-                    Mathf.Round(Mathf.Sqrt(int.Parse(UnitUiList[i].Amount.text))) *
+                    Mathf.Round(Mathf.Sqrt((int)FloatParse(UnitUiList[i].Amount.text))) *
                     1.1f);
           extSpaceTwo = Mathf.Max(extSpaceTwo, (1 / extSpaceTwo));
           RadTwo = (extSpaceTwo * FloatParse(UnitUiList[e].Space.text) *
                     AllUnits[UnitUiList[e].Category.value].Armies[UnitUiList[e].Unit.value].army.Spacing *
-                    Mathf.Round(Mathf.Sqrt(int.Parse(UnitUiList[e].Amount.text))) *
+                    Mathf.Round(Mathf.Sqrt((int)FloatParse(UnitUiList[e].Amount.text))) *
                     1.1f);
           float Last = farthest;
           farthest = Mathf.Max(500, Mathf.Max(farthest, GetFarthest(MidPoint, Pos, RadOne + RadTwo) + 400));

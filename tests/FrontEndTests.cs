@@ -407,6 +407,11 @@ public class FrontEndTests : TestBase, IDisposable
         Assert.Contains("Rain", shown);
 
         var amount = bm.UnitUiList[0].Amount;
+        amount.ActivateInputField();
+        amount.text = "";
+        EngineLoop.Step();
+        Assert.Empty(Errors);
+        amount.DeactivateInputField();
         foreach (var (typed, kept) in new[] { ("5000000", "1000000"), ("", "1"), ("-3", "1"), ("42", "42") })
         {
             Edit(amount, typed);
