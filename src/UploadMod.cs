@@ -51,9 +51,8 @@ public class UploadMod : MonoBehaviour
             foreach (string file in files)
             {
                 Debug.Log(file);
-                // A file counts as a map mod only if its name starts with MAPMO; names shorter
-                // than five characters throw here.
-                if (file[0] == 'M' && file[1] == 'A' && file[2] == 'P' && file[3] == 'M' && file[4] == 'O')
+                // A file counts as a map mod only if its name starts with MAPMO.
+                if (file.Length > 4 && file[0] == 'M' && file[1] == 'A' && file[2] == 'P' && file[3] == 'M' && file[4] == 'O')
                 {
                     IsMap = true;
                     Debug.Log("IS A MAP MOD!!!");

@@ -345,7 +345,7 @@ public class ModTests : TestBase, IDisposable
     [Fact]
     public void UpdatingAnOwnedItemAsksTheStoreAndShowsItsError()
     {
-        string folder = ModFolder("Unit", "MODDATA-Knight.bgmod", "hp=1");
+        string folder = ModFolder("Unit", "MODDATA-Knight.bgmod", "hp=1", "MAP", "notes");
         var up = UploadMenu(folder);
 
         up.UpdateString(true);
