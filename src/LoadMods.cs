@@ -336,7 +336,7 @@ public class LoadMods : MonoBehaviour
                                         bool NotHuman = false;
                                         ModsLoaded++;
                                         bool sizefound = false;
-                                        float SizeMaker = 0;
+                                        float SizeMaker = 1;
                                         // At most 50 lines after animset are read; blank lines
                                         // count toward the limit.
                                         for (int i = 0; i < 50; i++)
@@ -486,8 +486,8 @@ public class LoadMods : MonoBehaviour
                                         {
                                             ma.Add(Armnewtest);
                                             // Movement speed is scaled down by twice the width; if
-                                            // unitwidth is missing SizeMaker stays 0 and the
-                                            // division gives infinity.
+                                            // unitwidth is missing SizeMaker stays 1 and the speeds
+                                            // are kept.
                                             Armnewtest.Animations.RunSpeedMult /= SizeMaker;
                                             Armnewtest.Animations.WalkSpeedMult /= SizeMaker;
                                             Armnewtest.Animations.JogSpeedMult /= SizeMaker;

@@ -64,7 +64,7 @@ public class ModTests : TestBase, IDisposable
     [Fact]
     public void ModFoldersAddMapAndUnitToTheBattleMenu()
     {
-        string chars = ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "animset=2\nhp=250\nattrange=1,5\nunitwidth=0.6\nprojectile=-1\n", "MODDATA-Orc.bgmod", "hp=400\nunitwidth=0.6\n");
+        string chars = ModFolder("ModCharacterTest", "MODDATA-Knight.bgmod", "animset=2\nhp=250\nattrange=1,5\nunitwidth=0.6\nprojectile=-1\n", "MODDATA-Orc.bgmod", "hp=400\n");
         string maps = ModFolder("ModMapTest", "MAPMODDATA-Isle.bgmod", "size=1000\ntersize=900\nMapCornerX=10\n");
         File.WriteAllBytes(Path.Combine(assets, "ModMapTest", "mapimage - Isle.png"), new Texture2D(4, 2).EncodeToPNG());
 
@@ -84,7 +84,7 @@ public class ModTests : TestBase, IDisposable
         row.Category.value = row.Category.options.FindIndex(o => o.text == "Modded Units");
         Assert.Equal(new[] { "Knight", "Orc" }, row.Unit.options.Select(o => o.text));
         var orc = bm.Armies.Single(a => a.name == "Orc");
-        Assert.Equal(400, orc.MaxHealth);
+        Assert.Equal((400, 1f), (orc.MaxHealth, orc.Animations.RunSpeedMult));
         Assert.Same(lm.BaseModArmy[1].GpuAiCompute, orc.GpuAiCompute);
         Assert.Equal("Mods Active: 2", lm.ModsactiveLabel.text);
         Assert.True(lm.ErrorWindow.gameObject.activeSelf);
