@@ -782,11 +782,17 @@ public class NavGrid : MonoBehaviour
         QualitySettings.lodBias = gpuBias;
         // The camera is left aimed at DynamicGrid, which updateDynamicGrid renders into later.
         Cam.targetTexture = DynamicGrid;
-        terr.GetComponent<TerrainSettings>().RenderTerrainNorms();
+        if (terr != null)
+        {
+            terr.GetComponent<TerrainSettings>().RenderTerrainNorms();
+        }
 
         ActiveGrid = this;
 
-        terr.heightmapPixelError = lastpx;
+        if (terr != null)
+        {
+            terr.heightmapPixelError = lastpx;
+        }
 
         // After the copy, GroundDepth refers to the same texture as GroundDepthTex. OnDestroy
         // releases and destroys both names, which are then one object.

@@ -600,6 +600,26 @@ public class WorldTests : TestBase
     }
 
     [Fact]
+    public void NavGridWithoutItsTerrainStillBuildsAndBecomesTheActiveGrid()
+    {
+        Army.AiCompute = new ComputeShader();
+        ThreadManager.Teams = new List<ThreadManager.Team>();
+        MainCam(Vector3.zero);
+        BattleTerrain();
+        NavGrid nav = null;
+        EngineLoop.Build(() =>
+        {
+            nav = new GameObject("grid").AddComponent<NavGrid>();
+            nav.Size = 64;
+            nav.NavGpu = new ComputeShader();
+            nav.LiquidPhysics = new ComputeShader();
+        });
+        EngineLoop.Run(3);
+        Assert.Same(nav, NavGrid.ActiveGrid);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public void TreeBillboardsGetTheReplacementShader()
     {
         var t = new GameObject("Terrain").AddComponent<Terrain>();
