@@ -1534,7 +1534,7 @@ public class NavGrid : MonoBehaviour
                         NavGpu.SetBool("Start", false);
                         NavGpu.SetTexture(0, "Obstables", ObstacleGrid);
                         NavGpu.SetTexture(1, "Obstables", ObstacleGrid);
-                        NavGpu.Dispatch(0, Mathf.RoundToInt(updateArea / 8f), Mathf.RoundToInt(updateArea / 8f), 1);
+                        NavGpu.Dispatch(0, Mathf.CeilToInt(updateArea / 8f), Mathf.CeilToInt(updateArea / 8f), 1);
 
                         int searchnumber = 1;
 
