@@ -1838,9 +1838,9 @@ public class InputManager
     {
         foreach (KeyCode key in Enum.GetValues(typeof(KeyCode)))
         {
-            // KeyCode values are visited in declaration order and the loop stops at the first
-            // joystick code, so only keyboard and mouse codes are examined here.
-            if (key >= KeyCode.JoystickButton0)
+            // KeyCode values are visited in declaration order and the loop stops after the "any
+            // joystick" button codes, so keyboard, mouse and those button codes are examined here.
+            if (key >= KeyCode.Joystick1Button0)
             {
                 break;
             }

@@ -120,7 +120,7 @@ public class InputTests : TestBase, System.IDisposable
         EngineLoop.Step();
     }
 
-    const int FreeForward = 7, FreeUp = 11, FreeDown = 12;
+    const int FreeForward = 7, FreeUp = 11, FreeDown = 12, FreeSlow = 16;
 
     [Fact]
     public void ReboundFlyKeyMovesTheCameraAndIsKeptAfterARestart()
@@ -171,6 +171,19 @@ public class InputTests : TestBase, System.IDisposable
         mf.RestoreDefaultKeyboard();
         Assert.Equal(new[] { "Q", "E" }, new[] { Label(FreeUp), Label(FreeDown) });
         Assert.Equal(KeyCode.Q, ((InputManager.InputButton)InputManager.AllFreeCamInputs[4].key1).key);
+    }
+
+    [Fact]
+    public void PadButtonTakenFromAnotherActionIsBoundAndTheLoserTakesAnotherPadButton()
+    {
+        Input.SetJoystickNames("Pad");
+        var mf = Options();
+        Click(Row(FreeSlow));
+        Tap(KeyCode.JoystickButton8);
+        Assert.Equal("Input matches 'Fast Fly'.", UIManager.UI.customInputMatchText.text);
+        mf.CustomInputMatchConfirm();
+        Tap(KeyCode.JoystickButton1);
+        Assert.Equal(new[] { "LeftControl, L3", "LeftShift, Button 2" }, new[] { Label(FreeSlow), Label(FreeSlow - 1) });
     }
 
     [Fact]
