@@ -1616,7 +1616,7 @@ public class InputManager
                         // press would fill several entries in a row.
                         if (nextRemap)
                         {
-                            if (Mathf.Abs(remapMapping[remapInt - 1].Check() - remapMapping[remapInt - 1].defaultValue) < 0.1f)
+                            if (Mathf.Abs(remapMapping[remapInt - 1].Check()) < 0.1f)
                             {
                                 Debug.Log(Time.frameCount + ": ending nextRemap, check = " + remapMapping[remapInt - 1].Check() + ", defVal = " + remapMapping[remapInt - 1].defaultValue);
                                 nextRemap = false;

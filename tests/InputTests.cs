@@ -262,6 +262,28 @@ public class InputTests : TestBase, System.IDisposable
     }
 
     [Fact]
+    public void ControllerRemapTakesATriggerRestingAtMinusOneAndMovesOnOnceItIsReleased()
+    {
+        Input.SetJoystickNames("Pad");
+        Input.SetAxis("Axis 9", -1);
+        var mf = Options();
+        Tap(KeyCode.Escape);
+        mf.OpenCustomizeMenu();
+        mf.RemapController();
+        Input.SetAxis("Axis 9", 1);
+        EngineLoop.Step();
+        Input.SetAxis("Axis 9", -1);
+        EngineLoop.Step();
+        Tap(KeyCode.JoystickButton0);
+        Assert.Equal("Press Left Joystick Left", UIManager.UI.remapPrompt.text);
+        for (int i = 2; i < 24; i++)
+        {
+            Tap(KeyCode.JoystickButton0 + i % 20);
+        }
+        Assert.False(InputManager.remappingController);
+    }
+
+    [Fact]
     public void EachPadPluggedInFliesTheCameraWithItsStickOpensTheMenuWithStartAndRestoresItsDefaults()
     {
         Input.SetJoystickNames("Pad");
