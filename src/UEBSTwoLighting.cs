@@ -469,7 +469,7 @@ public class UEBSTwoLighting : MonoBehaviour
 			if (DisableAllLighting)
 			{
 				UnityEngine.Debug.Log("destroyed render textures");
-				WorldPos.Release(); ShadowMap.Release(); ShadowDraw.Release(); ShadowDrawSoft.Release();
+				if (WorldPos != null) WorldPos.Release(); if (ShadowMap != null) ShadowMap.Release(); if (ShadowDraw != null) ShadowDraw.Release(); if (ShadowDrawSoft != null) ShadowDrawSoft.Release();
 				DestroyImmediate(WorldPos);
 				DestroyImmediate(ShadowMap);
 				DestroyImmediate(ShadowDraw);

@@ -284,6 +284,16 @@ public class WorldTests : TestBase
     }
 
     [Fact]
+    public void LightingStartsOffWithTheDefaultLightPreferenceBeforeItsTexturesExist()
+    {
+        PlayerPrefs.SetInt("unitydefaultlight2", 1);
+        var fx = LitCamera(new Vector3(0, 10.5f, 0), Vector3.down);
+        EngineLoop.Run(2);
+        Assert.True(fx.DisableAllLighting);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
     public void GiUploadsPointLightsAndSunToShaders()
     {
         MainCam(Vector3.zero);
