@@ -1516,9 +1516,9 @@ public class CharacterRenderer3 : MonoBehaviour
             int timedlp = 1;
             // timedlp is the number of keyframes that fit in 0.25 seconds of the clip. For
             // example, a 2 s clip with 40 keyframes gives 0.25 / 0.05 = 5. Random bone targets are
-            // re-rolled every timedlp frames. If a clip is long with few keyframes, this can round
-            // to 0, and then the division at the lerp below runs with zero.
-            timedlp = Mathf.RoundToInt(0.25f / (((float)MeshData.Animations[k].Clip.length) / MeshData.Animations[k].KeyFrames));
+            // re-rolled every timedlp frames. If a clip is long with few keyframes, this would round
+            // to 0, so it is kept at least 1 for the division at the lerp below.
+            timedlp = Mathf.Max(1, Mathf.RoundToInt(0.25f / (((float)MeshData.Animations[k].Clip.length) / MeshData.Animations[k].KeyFrames)));
 
 
             for (int m = 0; m < MeshData.RandomBoneMovements.Length; m++)

@@ -114,6 +114,19 @@ public class CrowdTests : TestBase, System.IDisposable
     }
 
     [Fact]
+    public void RandomBoneMovementsOnALongClipWithFewKeyframesBakeToNumbers()
+    {
+        var go = Soldier(out _);
+        var md = go.GetComponent<CharacterSetup3>().MeshData;
+        md.Animations[0].Clip.SetCurve("Armature/Hips", typeof(Transform), "localPosition.x", AnimationCurve.Constant(0, 4, 0));
+        md.RandomBoneMovements = new[] { new CharacterSetup3.BoneOffsets { Bone = go.transform.Find("Armature/Hips/Spine"), RotationOffsetFrom = new Vector3(0, -10, 0), RotationOffsetTo = new Vector3(0, 10, 0) } };
+        var r = Object.Instantiate(go).GetComponent<CharacterRenderer3>();
+        var keys = new CharacterRenderer3.BoneProps[r.BoneKeysBuff.count];
+        r.BoneKeysBuff.GetData(keys);
+        Assert.DoesNotContain(keys, k => float.IsNaN(k.wBoneFor.x) || float.IsNaN(k.wBoneFor.z));
+    }
+
+    [Fact]
     public void SpawnedSoldiersGetGpuSlotsAndTheBodyMaterialIsFedTheBuffers()
     {
         PlayerPrefs.SetInt("bonegraphics", 0);
