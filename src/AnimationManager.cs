@@ -344,8 +344,8 @@ public class AnimationManager : MonoBehaviour
 		/// <summary>
 		/// Builds a fresh array and fills each state from the mesh data, using the ids in the army
 		/// data. Index s is cast to a state, so only states whose values fall in 0 to count-1 are
-		/// reached. Jump, Reload and GetHit get no animations, and their animations arrays stay
-		/// null.
+		/// reached. Null, Jump, Reload and GetHit get no animations, and their animations arrays
+		/// stay empty.
 		/// </summary>
 		public void GetAnimationSet(CharacterSetup3.CharacterMesh meshData, Army armyData, Transform head, bool noHead)
 		{
@@ -355,6 +355,7 @@ public class AnimationManager : MonoBehaviour
 			// Step through adding in all the different animations that are being pulled
 			for (int s = 0; s < stateAnimations.Length; s++)
 			{
+				stateAnimations[s].animations = new AnimationData[0];
 				switch ((CharacterAnimState)s)
 				{
 					case CharacterAnimState.Null:
