@@ -444,7 +444,7 @@ public class AnimationManager : MonoBehaviour
 		/// Offsets layout: when HeadLookOffset is non-zero and noHead is false, the head offset
 		/// goes first at index 0 and OtherOffsets follow, shifted by one. Example: 2 other offsets
 		/// plus a head give 3 entries, with the others at 1 and 2. With no head offset and no
-		/// others, offsets stays null.
+		/// others, offsets is empty.
 		/// </summary>
 		public AnimationData[] GetAnimationData(CharacterSetup3.AnimationData animData, Transform head, bool noHead)
 		{
@@ -452,6 +452,7 @@ public class AnimationManager : MonoBehaviour
 
 			animDataStruct[0].clip = animData.Clip;
 			animDataStruct[0].keyFrames = animData.KeyFrames;
+			animDataStruct[0].offsets = new OffSets[0];
 
 			// Handle character head offsets
 			if (animData.HeadLookOffset == Vector3.zero || noHead)
@@ -502,6 +503,7 @@ public class AnimationManager : MonoBehaviour
 			{
 				animDataStruct[s].clip = animData[animIDs[s]].Clip;
 				animDataStruct[s].keyFrames = animData[animIDs[s]].KeyFrames;
+				animDataStruct[s].offsets = new OffSets[0];
 
 				// Handle character head offsets
 				if (animData[animIDs[s]].HeadLookOffset == Vector3.zero || noHead)
@@ -549,6 +551,7 @@ public class AnimationManager : MonoBehaviour
 
 			animDataStruct[0].clip = animData[animID].Clip;
 			animDataStruct[0].keyFrames = animData[animID].KeyFrames;
+			animDataStruct[0].offsets = new OffSets[0];
 
 			// Handle character head offsets
 			if (animData[animID].HeadLookOffset == Vector3.zero || noHead)

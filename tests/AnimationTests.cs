@@ -117,13 +117,11 @@ public class AnimationTests : TestBase, System.IDisposable
         army.Animations = new Army.AnimationList { Idle = new[] { 0 }, Attacks = new[] { 1 }, ChargeAttacks = new int[0], Deaths = new[] { 2 } };
         var go = new GameObject("Unit");
         var setup = go.AddComponent<CharacterSetup3>();
-        var limb = Bone("Spine", go.transform, Vector3.up);
         setup.MeshData.Animations = new CharacterSetup3.AnimationData[4];
         for (int i = 0; i < 4; i++)
         {
-            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i }, KeyFrames = 5, OtherOffsets = new[] { new CharacterSetup3.OffSets { Limb = limb } } };
+            setup.MeshData.Animations[i] = new CharacterSetup3.AnimationData { Clip = new AnimationClip { name = "clip" + i }, KeyFrames = 5, OtherOffsets = new CharacterSetup3.OffSets[0] };
         }
-        setup.MeshData.FallAnimation = setup.MeshData.TumbleAnimation = setup.MeshData.FallGetUp = setup.MeshData.Animations[3];
         var manager = go.AddComponent<AnimationManager>();
         manager.armyData = army;
         manager.noHead = true;
