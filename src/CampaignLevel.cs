@@ -722,10 +722,9 @@ public class CampaignLevel : MonoBehaviour
 						fieldValue = field.GetValue (this).ToString (),
 						fieldType = type
 					});
-				// The type of the field's value is compared with CampaignFull, and the value is
-				// then cast to GameObject.
+				// A CampaignFull value is stored as the instance id of its GameObject.
 				if (field.GetValue (this).GetType () == typeof(CampaignFull)) {
-					GameObject fieldObject = (GameObject)field.GetValue (this);
+					GameObject fieldObject = ((CampaignFull)field.GetValue (this)).gameObject;
 					Debug.Log ("foudn game object");
 					serializableFields [serializableFields.Count - 1].fieldValue = fieldObject.GetInstanceID ().ToString ();
 				}

@@ -157,6 +157,7 @@ public class CampaignTests : TestBase, System.IDisposable
         Assert.Equal("SiegeMap", SceneManager.GetActiveScene().name);
         var level = Object.FindObjectOfType<CampaignLevel>();
         Assert.Equal("Siege", level.MissionName);
+        Assert.Contains("\"ParentCampaign\",\"fieldValue\":\"" + level.ParentCampaign.gameObject.GetInstanceID() + "\"", level.Serialize());
         Assert.True(CampaignLevel.CampaignActive);
         var knights = level.ArmiesToSpawn[1].ArmyEdit;
         Assert.Same(level.transform, knights.transform.parent);
