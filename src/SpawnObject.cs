@@ -42,7 +42,7 @@ public class SpawnObject : MonoBehaviour
     NetworkViewTELVOTRO nvn;
     public void SpawnObjectServer(ushort[] info)
     {
-        if (info == null || info.Length < 2 || info[0] >= ObjectsToLoad.Length)
+        if (info == null || info.Length < 2 || info[0] >= ObjectsToLoad.Length || info[1] > TELVOTRONetworkUdp.ConnectedClients.Count)
         {
             return;
         }

@@ -106,6 +106,10 @@ public class NetworkTests : TestBase
             Send(a, server, 12, 0, 3, 0, Encoding.UTF8.GetBytes("yo"));
             Assert.Equal(new byte[] { 100, 0, 199, 0 }, Expect(a, p => p[0] == 100));
             Assert.True(Pump(() => shown.Exists(s => s.StartsWith("Get message: yo rpcview"))));
+            Send(a, server, 12, 1, 3, 1, new ushort[] { 0, 9 });
+            Assert.Equal(new byte[] { 100, 1, 199, 0 }, Expect(a, p => p[0] == 100));
+            EngineLoop.Run(3);
+            Assert.Empty(Errors);
 
             b.Send(new byte[] { 0 }, 1, server);
             Assert.Equal(1, BitConverter.ToUInt16(Expect(b, p => p.Length == 2), 0));
