@@ -1145,12 +1145,17 @@ public class TELVOTRONetworkUdp : MonoBehaviour
     {
         System.Random rand = new System.Random();
         bool drop = false;
+        IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
         while (true)
         {
             try
             {
                 drop = false;
-                byte[] receiveBytes = client.Receive(ref serv);
+                byte[] receiveBytes = client.Receive(ref sender);
+                if (!sender.Equals(serv))
+                {
+                    continue;
+                }
                 if (PacketLossSimulationChance > 0)
                 {
                     if (rand.Next(0, 99) >= 100 - PacketLossSimulationChance)

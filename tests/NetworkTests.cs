@@ -152,7 +152,11 @@ public class NetworkTests : TestBase
             Expect(server, p => p.Length == 1 && p[0] == 0, client);
             GUI.Release(null);
             view.RPC("Yoyo", "early", NetworkViewTELVOTRO.SendType.ToServerReliable);
-            EngineLoop.Run(5);
+            using (var stranger = Peer())
+            {
+                stranger.Send(new byte[] { 0, 0 }, 2, client[0]);
+                Assert.False(Pump(() => TELVOTRONetworkUdp.ConnectedToServer, 30));
+            }
             Assert.Empty(Errors);
             server.Send(new byte[] { 0, 0 }, 2, client[0]);
             var early = Expect(server, p => p[0] == 12);
