@@ -140,6 +140,9 @@ public class TELVOTRONetworkUdp : MonoBehaviour
     public static bool ConnectedToServer = false;
     public static int AddedMessages = 0;
     static bool AddingMessage = false;
+    // Held by a receive thread while it handles a datagram, and by the main thread while it swaps
+    // the buffers those datagrams fill or removes a client.
+    static readonly object fillLock = new object();
     public static int rpccount;
     public static TELVOTRONetworkUdp Main;
     void Awake()
@@ -395,49 +398,52 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 sendtime += Time.deltaTime;
                 ftimer = 0;
 
-                if (MessagesToSend == MessagesSend1)
+                lock (fillLock)
                 {
-                    MessagesSend1.Clear();
-                    MessagesToSendNext = MessagesSend1;
-                    MessagesToSend = MessagesSend2;
-                }
-                else
-                {
-                    MessagesSend2.Clear();
-                    MessagesToSendNext = MessagesSend2;
-                    MessagesToSend = MessagesSend1;
-                }
+                    if (MessagesToSend == MessagesSend1)
+                    {
+                        MessagesSend1.Clear();
+                        MessagesToSendNext = MessagesSend1;
+                        MessagesToSend = MessagesSend2;
+                    }
+                    else
+                    {
+                        MessagesSend2.Clear();
+                        MessagesToSendNext = MessagesSend2;
+                        MessagesToSend = MessagesSend1;
+                    }
 
-                if (currentfillbuff == 0)
-                {
-                    currentsendbuff = 0;
-                    currentfillbuff = 1;
-                }
-                else
-                {
-                    currentsendbuff = 1;
-                    currentfillbuff = 0;
-                }
+                    if (currentfillbuff == 0)
+                    {
+                        currentsendbuff = 0;
+                        currentfillbuff = 1;
+                    }
+                    else
+                    {
+                        currentsendbuff = 1;
+                        currentfillbuff = 0;
+                    }
 
 
-                if (currentpmfill == 0)
-                {
-                    currentpmsend = 0;
-                    currentpmfill = 1;
-                }
-                else
-                {
-                    currentpmsend = 1;
-                    currentpmfill = 0;
-                }
+                    if (currentpmfill == 0)
+                    {
+                        currentpmsend = 0;
+                        currentpmfill = 1;
+                    }
+                    else
+                    {
+                        currentpmsend = 1;
+                        currentpmfill = 0;
+                    }
 
-                if (currentclinetmessage == 0)
-                {
-                    currentclinetmessage = 1;
-                }
-                else
-                {
-                    currentclinetmessage = 0;
+                    if (currentclinetmessage == 0)
+                    {
+                        currentclinetmessage = 1;
+                    }
+                    else
+                    {
+                        currentclinetmessage = 0;
+                    }
                 }
                 
 
@@ -505,7 +511,10 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 {
                     hadpingrecorded = true;
                     //force dc
-                    DisconnectClient(i, " Client disconnected at request");
+                    lock (fillLock)
+                    {
+                        DisconnectClient(i, " Client disconnected at request");
+                    }
                 }
                 else
                 {
@@ -513,7 +522,10 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                     {
                         hadpingrecorded = true;
                         Debug.Log("Due to lack of response");
-                        DisconnectClient(i, "Due to lack of response " + ConnectedClients[i].TimeSinceLastResponse);
+                        lock (fillLock)
+                        {
+                            DisconnectClient(i, "Due to lack of response " + ConnectedClients[i].TimeSinceLastResponse);
+                        }
                     }
                 }
 
@@ -755,17 +767,20 @@ public class TELVOTRONetworkUdp : MonoBehaviour
             }
         }
 
-        if (CurrentFill.Count > 0)
+        lock (fillLock)
         {
-            if (CurrentInvoke == MessagesToProcess)
+            if (CurrentFill.Count > 0)
             {
-                CurrentInvoke = MessagesToProcess2;
-                CurrentFill = MessagesToProcess;
-            }
-            else
-            {
-                CurrentInvoke = MessagesToProcess;
-                CurrentFill = MessagesToProcess2;
+                if (CurrentInvoke == MessagesToProcess)
+                {
+                    CurrentInvoke = MessagesToProcess2;
+                    CurrentFill = MessagesToProcess;
+                }
+                else
+                {
+                    CurrentInvoke = MessagesToProcess;
+                    CurrentFill = MessagesToProcess2;
+                }
             }
         }
     }
@@ -1195,7 +1210,10 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                         }
                     }
 
-                    CheckForRpc(receiveBytes);
+                    lock (fillLock)
+                    {
+                        CheckForRpc(receiveBytes);
+                    }
                 }
 
             }
@@ -1239,6 +1257,8 @@ public class TELVOTRONetworkUdp : MonoBehaviour
                 {
                     byteadd += receiveBytes.Length;
                     messageadd++;
+                    lock (fillLock)
+                    {
                         if (receiveBytes.Length <= 1 && receiveBytes[0] == 0)
                         {
                                 //id is just index registered in client list
@@ -1284,6 +1304,7 @@ public class TELVOTRONetworkUdp : MonoBehaviour
 
                         }
                         CheckForRpc(receiveBytes);
+                    }
                     AddedMessages = CurrentFill.Count;
                 }
 
