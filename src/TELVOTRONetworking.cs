@@ -262,7 +262,7 @@ public class TELVOTRONetworking : MonoBehaviour
             {
                 if (client != null)
                 {
-                    stream = client.GetStream();
+                    NetworkStream stream = client.GetStream();
 
                     int e = 0;
                     // The flag alternates between reading a 2-byte prefix and reading the body it
@@ -390,9 +390,14 @@ public class TELVOTRONetworking : MonoBehaviour
             send[0] = intArray[0];
             send[1] = intArray[1];
 
-            stream.Write(send, 0, send.Length);
+            // Send threads can write to the same client at once, so each frame is written whole
+            // under the client's lock.
+            lock (Client)
+            {
+                stream.Write(send, 0, send.Length);
 
-            stream.Flush();
+                stream.Flush();
+            }
         }
         else
         {
