@@ -120,6 +120,8 @@ public class SpawnObject : MonoBehaviour
     public void OnClientConnect(TELVOTRONetworkUdp.ClientConnection connect)
     {
         //now we need to send a new array of data that shows everything in allspawns
+        //that still stands, with its current ids
+        AllSpawns.RemoveAll(s => s.nv == null);
 
         int sendtotal = Mathf.CeilToInt(AllSpawns.Count / 200f);
         int multi = 0;
@@ -129,6 +131,7 @@ public class SpawnObject : MonoBehaviour
             for (int j = multi; j < Mathf.Min(AllSpawns.Count, multi + 200); j++)
             {
                 AllSpawns[j].info[1] = (ushort)AllSpawns[j].nv.OwnerId;
+                AllSpawns[j].info[2] = (ushort)AllSpawns[j].nv.ObjectId;
                 for (int k = 0; k < AllSpawns[j].info.Length; k++)
                 {
                     SendSpawns.Add(AllSpawns[j].info[k]);

@@ -110,12 +110,23 @@ public class NetworkTests : TestBase
             Assert.Equal(new byte[] { 100, 1, 199, 0 }, Expect(a, p => p[0] == 100));
             EngineLoop.Run(3);
             Assert.Empty(Errors);
+            Send(a, server, 12, 1, 3, 2, new ushort[] { 0, 1 });
+            Assert.True(Pump(() => GameObject.Find("PLAYER 1 ob 0") != null));
 
             b.Send(new byte[] { 0 }, 1, server);
             Assert.Equal(1, BitConverter.ToUInt16(Expect(b, p => p.Length == 2), 0));
+            Send(b, server, 12, 1, 3, 0, new ushort[] { 0, 2 });
+            Assert.True(Pump(() => GameObject.Find("PLAYER 2 ob 0") != null));
             a.Send(new byte[] { 255 }, 1, server);
             Assert.Equal(0, BitConverter.ToUInt16(Expect(b, p => p.Length == 2), 0));
             Assert.Single(TELVOTRONetworkUdp.ConnectedClients);
+            using (var c = Peer())
+            {
+                c.Send(new byte[] { 0 }, 1, server);
+                Assert.Equal(1, BitConverter.ToUInt16(Expect(c, p => p.Length == 2), 0));
+                var left = Expect(c, p => p[0] == 13 && p[1] == 1 && p[3] == 4);
+                Assert.Equal(new ushort[] { 0, 0, 2, 0, 1, 3 }, Enumerable.Range(0, (left.Length - 5) / 2).Select(i => BitConverter.ToUInt16(left, 5 + 2 * i)));
+            }
             Assert.True(Pump(() => TELVOTRONetworkUdp.ConnectedClients.Count == 0));
         }
         GUI.Drawn = null;
