@@ -272,6 +272,8 @@ public class CampaignLevel : MonoBehaviour
 			ThreadManager.ShadowLabel (new Rect(15,hei, 1000, 60), "Time Played: " + etime + " Minutes", (int)(20 * globalScale));
 
 		}
+	// The frame whose first OnGUI call advanced the front prompt.
+	int promptFrame = -1;
 	void OnGUI ()
 		{
 			if (!Cinematic.IsPlaying) {
@@ -315,9 +317,14 @@ public class CampaignLevel : MonoBehaviour
 				}
 				if (TextPromps.Count > 0) {
 
-					// Only the front prompt advances. Prompts play one at a time in queue order,
-					// on unscaled time so slow motion does not stretch them.
-					TextPromps [0].Timer += Time.unscaledDeltaTime;
+					// Only the front prompt advances, once a frame although OnGUI runs for several
+					// events a frame. Prompts play one at a time in queue order, on unscaled time
+					// so slow motion does not stretch them.
+					bool advance = promptFrame != Time.frameCount;
+					promptFrame = Time.frameCount;
+					if (advance) {
+						TextPromps [0].Timer += Time.unscaledDeltaTime;
+					}
 					if (TextPromps [0].Timer >= TextPromps [0].Delay) {
 
 						if (TextPromps [0].FadeTime > 0) {
@@ -326,12 +333,14 @@ public class CampaignLevel : MonoBehaviour
 							// Before that point Fd fades in toward 1. Each fade uses scaled
 							// deltaTime, so it slows when timeScale is 0.1.
 							if (TextPromps [0].Timer >= TextPromps [0].ShowFor + TextPromps [0].Delay - TextPromps [0].FadeTime) {
-								TextPromps [0].Fd -= Time.deltaTime * (1.0f / (TextPromps [0].FadeTime));
+								if (advance) {
+									TextPromps [0].Fd -= Time.deltaTime * (1.0f / (TextPromps [0].FadeTime));
+								}
 								if (TextPromps [0].Fd < 0) {
 									TextPromps [0].Fd = 0;
 								}
 							} else {
-								if (TextPromps [0].Fd < 1) {
+								if (advance && TextPromps [0].Fd < 1) {
 									TextPromps [0].Fd += Time.deltaTime * (1.0f / (TextPromps [0].FadeTime));
 									if (TextPromps [0].Fd > 1) {
 										TextPromps [0].Fd = 1;
