@@ -44,7 +44,6 @@ public class TELVOTRONetworking : MonoBehaviour
     public static bool IsClient;
     Thread join;
     Thread listen;
-    NetworkStream stream;
     private byte[] Incoming;
     private byte[] Send;
 
