@@ -23,7 +23,9 @@ public abstract class TestBase : IDisposable
 
     void Log(string text, string stack, LogType type)
     {
-        if (type == LogType.Exception || type == LogType.Error)
+        // A network receive thread that the game aborts when its scene goes logs the abort from its
+        // own catch, at times only after the next test has begun; that is the game's shutdown, not a fault.
+        if ((type == LogType.Exception || type == LogType.Error) && !text.StartsWith("System.Threading.ThreadAbortException"))
         {
             lock (Errors)
             {
