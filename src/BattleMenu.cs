@@ -1571,7 +1571,7 @@ public class BattleMenu : MonoBehaviour
 
   /// <summary>
   /// Returns the category index, creating the category if it is new. Returns -1 for an empty
-  /// category, which UpdateUnitList would then index and throw.
+  /// category, and UpdateUnitList then leaves that unit out of the list.
   /// </summary>
   private int CheckCategory(Army army)
   {
@@ -1631,7 +1631,10 @@ public class BattleMenu : MonoBehaviour
     for (var i = 0; i < Armies.Length; ++i)
     {
       int C = CheckCategory(Armies[i]);
-      AllUnits[C].Armies.Add(NewArmy(Armies[i], false, null));
+      if (C >= 0)
+      {
+        AllUnits[C].Armies.Add(NewArmy(Armies[i], false, null));
+      }
     }
     for (var i = 0; i < AllCustom.Count; ++i)
     {

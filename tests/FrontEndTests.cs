@@ -161,6 +161,23 @@ public class FrontEndTests : TestBase, IDisposable
     }
 
     [Fact]
+    public void AUnitWithoutACategoryIsLeftOutOfTheUnitList()
+    {
+        Menu();
+        SceneManager.RegisterScene("MenuMain", () =>
+        {
+            MenuScene.Build();
+            var loose = BattleScene.ArmyPrefab("Scout");
+            loose.BattleUnitSetting.UnitCategory = "";
+            var menu = Object.FindObjectOfType<BattleMenu>();
+            menu.Armies = menu.Armies.Append(loose).ToArray();
+        });
+        var bm = Restart();
+        Assert.Equal(new[] { "Infantry", "Ranged", "Custom" }, Texts(bm.UnitUiList[0].Category));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
     public void NamedBattleSetupsAreSavedLoadedAndDeleted()
     {
         var bm = Menu();
