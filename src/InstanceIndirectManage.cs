@@ -186,9 +186,9 @@ public class InstanceIndirectManage : MonoBehaviour
             // One element of 5 uints at 4 bytes each is 20 bytes.
             m.argsBuffers.Add(new ComputeBuffer(1, args.Length * 4, ComputeBufferType.IndirectArguments));
             m.args = args;
+            m.positionBuffer = new List<ComputeBuffer>();
             if (!ManualBuffer)
             {
-                m.positionBuffer = new List<ComputeBuffer>();
                 // Stride 64 is one Matrix4x4 of 16 floats. The extra 100 slots absorb small growth
                 // before a reallocation.
                 m.positionBuffer.Add(new ComputeBuffer(startCount + 100, 64));

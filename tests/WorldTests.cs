@@ -183,6 +183,17 @@ public class WorldTests : TestBase
 
         Assert.Equal((2, 22, 22, 2, 3), (mgr.drawCalls, mgr.modelCount, mgr.matrixCount, mgr.bufferSets, mgr.drawMeshCalls));
         Assert.Equal(new Vector3(0, 6, 0), InstanceIndirectManage.bnd.center);
+
+        // A material first drawn from the caller's own buffer is drawn from the manager's a frame later, and the manager then goes cleanly.
+        Material c = Mat();
+        InstanceIndirectManage.ManualBuffer = true;
+        InstanceIndirectManage.BufferOverRide = new ComputeBuffer(10, 64);
+        InstanceIndirectManage.RenderInstanceIndirect(mesh, new Matrix4x4[10], c, ShadowCastingMode.Off, 10);
+        EngineLoop.Step();
+        InstanceIndirectManage.RenderInstanceIndirect(mesh, new Matrix4x4[10], c, ShadowCastingMode.Off, 10);
+        Object.Destroy(mgr);
+        EngineLoop.Step();
+        Assert.Empty(errors);
     }
 
     [Fact]
