@@ -756,7 +756,9 @@ public class CampaignLevel : MonoBehaviour
 				System.Reflection.FieldInfo field = typeof(CampaignLevel).GetField (serializableField.fieldName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
 				object value = (object)serializableField.fieldValue;
 
-				if (field != null && serializableField != null) {
+				// Only simple types are read back. Lists, classes, vectors and references were
+				// stored as their ToString text or an instance id, so those fields keep their value.
+				if (field != null && serializableField != null && IsSimpleType (field.FieldType)) {
 
 
 					Debug.Log ("setting " + value + " type is " + field.FieldType);

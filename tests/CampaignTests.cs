@@ -157,7 +157,11 @@ public class CampaignTests : TestBase, System.IDisposable
         Assert.Equal("SiegeMap", SceneManager.GetActiveScene().name);
         var level = Object.FindObjectOfType<CampaignLevel>();
         Assert.Equal("Siege", level.MissionName);
-        Assert.Contains("\"ParentCampaign\",\"fieldValue\":\"" + level.ParentCampaign.gameObject.GetInstanceID() + "\"", level.Serialize());
+        string saved = level.Serialize();
+        Assert.Contains("\"ParentCampaign\",\"fieldValue\":\"" + level.ParentCampaign.gameObject.GetInstanceID() + "\"", saved);
+        level.MyLevel = 7;
+        level.Deserialize(saved);
+        Assert.Equal(1, level.MyLevel);
         Assert.True(CampaignLevel.CampaignActive);
         var knights = level.ArmiesToSpawn[1].ArmyEdit;
         Assert.Same(level.transform, knights.transform.parent);
