@@ -825,8 +825,9 @@ public class CampaignLevel : MonoBehaviour
 					temp [0] = CurrentSpawners [i].SpawnLocations [roc].position;
 					// CurrentArmy indexes the spawner's Armies list, and that value indexes
 					// ArmiesToSpawn. Both must be in range, and ArmyEdit must already exist from
-					// LoadArmies.
+					// LoadArmies. Each unit comes from the next listed army in turn.
 					ArmiesToSpawn [CurrentSpawners [i].Armies [CurrentSpawners [i].CurrentArmy]].ArmyEdit.SpawnInactive (temp, frw, 1, Vector3.zero);
+					CurrentSpawners [i].CurrentArmy = (CurrentSpawners [i].CurrentArmy + 1) % CurrentSpawners [i].Armies.Count;
 					CurrentSpawners [i].SpawningCount++;
 					CurrentSpawners [i].timer = 0;
 					CurrentSpawners [i].Spawned++;

@@ -145,7 +145,10 @@ public class CampaignTests : TestBase, System.IDisposable
 
         birds.Levels[1].ArmiesToSpawn.Add(new BattleMenu.ArmySpawnSettings { ArmyTospawn = BattleScene.ArmyPrefab("Orcs"), Team = 1, Amount = 6, Spacing = 2, RankShape = 1, WorldPosition = new Vector3(500, 0, 560) });
         birds.Levels[1].ArmiesToSpawn.Add(new BattleMenu.ArmySpawnSettings { ArmyTospawn = BattleScene.ArmyPrefab("Knights"), Team = 0, Amount = 4, Spacing = 2, RankShape = 1, WorldPosition = new Vector3(480, 0, 450), Orders = 1 });
-        birds.Levels[1].AllTriggers.Add(Trigger());
+        var reinforce = Trigger();
+        reinforce.OnTimerComplete = new CampaignLevel.OnTimer { Enabled = true, TimerStarted = true, TimeRequired = 0.1f };
+        reinforce.ResultOutcome.SpawnUnits.Add(new CampaignLevel.SpawnAi { SpawnLocations = new List<Transform> { birds.Levels[1].transform }, Armies = new List<int> { 0, 1 }, SpawnAmount = 2 });
+        birds.Levels[1].AllTriggers.Add(reinforce);
         birds.Levels[0].ArmiesToSpawn.AddRange(birds.Levels[1].ArmiesToSpawn);
         var enter = Trigger();
         enter.OnTriggerEnter = new CampaignLevel.ObjectEnter { Enable = true, ArmyEnter = true, AreaRadius = 10 };
@@ -170,8 +173,11 @@ public class CampaignTests : TestBase, System.IDisposable
         Assert.Equal(10, Army.AllGpuAi.Count);
         Assert.DoesNotContain(Errors, e => e.Contains("Campaign") || e.Contains("FlyCam") || e.Contains("Army"));
 
-        // Once the second level's triggers are live (past 25 frames), replaying the first starts from its own.
-        EngineLoop.Run(10);
+        // Once the second level's triggers are live (past 25 frames), its spawner sends one unit from each listed army,
+        // and replaying the first level starts from its own.
+        EngineLoop.Run(20);
+        var spawned = typeof(Army).GetField("CurrentSpawnInactive", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Equal(new object[] { 1, 1 }, level.ArmiesToSpawn.ConvertAll(a => spawned.GetValue(a.ArmyEdit)));
         menu = Menu(birds);
         SceneManager.RegisterScene("AmbushMap", BattleScene.Build);
         menu.StartCampaign();
