@@ -991,8 +991,8 @@ public class NavGrid : MonoBehaviour
             LiquidVolumes = !LiquidVolumes;
         }
 
-        // If liquid volumes are switched on with V after Create, only the integer and float volume
-        // textures are made here. LiquidVolumeCurrent and LiquidColor are created only in Create.
+        // If liquid volumes are switched on with V after Create, the volume, current and colour
+        // textures that Create would have made are made here.
         if (LiquidVolumes && LiquidVolumeTex == null)
         {
             Debug.Log("CREATING LIQUID VOLUMES");
@@ -1005,6 +1005,14 @@ public class NavGrid : MonoBehaviour
             LiquidVolumeFloat.useMipMap = true;
             LiquidVolumeFloat.autoGenerateMips = false;
             LiquidVolumeFloat.Create();
+            LiquidVolumeCurrent = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
+            LiquidVolumeCurrent.enableRandomWrite = true;
+            LiquidVolumeCurrent.useMipMap = false;
+            LiquidVolumeCurrent.Create();
+            LiquidColor = new RenderTexture(Size, Size, 0, RenderTextureFormat.ARGB32);
+            LiquidColor.enableRandomWrite = true;
+            LiquidColor.useMipMap = false;
+            LiquidColor.Create();
         }
 
         Army.AiCompute.SetBuffer(0, "AllOrders", OrderBuffer);

@@ -527,4 +527,36 @@ public class BattleExtrasTests : TestBase, IDisposable
         Assert.False(NavGrid.RainControl);
         Assert.Empty(Errors);
     }
+
+    [Fact]
+    public void LiquidVolumesSwitchedOnWithVGiveTheLiquidKernelsTheirCurrentAndColourTextures()
+    {
+        Army.AiCompute = new ComputeShader();
+        ThreadManager.Teams = new List<ThreadManager.Team>();
+        MainCamera(Vector3.zero, Vector3.forward);
+        NavGrid nav = null;
+        EngineLoop.Build(() =>
+        {
+            var terrain = new GameObject("Terrain").AddComponent<Terrain>();
+            terrain.terrainData = new TerrainData();
+            terrain.gameObject.AddComponent<TerrainSettings>().enabled = false;
+            TerrainSettings.MapTerrain = terrain;
+            nav = new GameObject("grid").AddComponent<NavGrid>();
+            nav.Size = 64;
+            nav.NavGpu = new ComputeShader();
+            nav.LiquidPhysics = new ComputeShader();
+            nav.terr = terrain;
+            nav.EnableLiquidPhysics = true;
+            nav.SplashParticle = EngineLoop.NewPrefab("splash").AddComponent<ProjectileSettings>();
+        });
+        EngineLoop.Run(2);
+        Input.SetKey(KeyCode.V, true);
+        EngineLoop.Step();
+        Input.SetKey(KeyCode.V, false);
+        EngineLoop.Run(2);
+        Assert.True(nav.LiquidVolumes);
+        Assert.Same(nav.LiquidVolumeCurrent, Shader.GetGlobalTexture("liquidcurrent"));
+        Assert.True(nav.LiquidVolumeCurrent.IsCreated() && NavGrid.LiquidColor.IsCreated());
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
 }
