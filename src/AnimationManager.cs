@@ -323,14 +323,23 @@ public class AnimationManager : MonoBehaviour
 		public CharacterAnimations() { }
 
 		/// <summary>
-		/// name and handType are copied, but the stateAnimations array is shared with the source.
-		/// Editing its elements in one set changes both, while replacing the array does not.
+		/// name and handType are copied, and the stateAnimations, animations and offsets arrays are
+		/// copied too, so the bone check remapping a limb in one set leaves the source as it was.
+		/// Clips and limbs are still shared.
 		/// </summary>
 		public CharacterAnimations(CharacterAnimations copy)
 		{
 			name = copy.name;
 			handType = copy.handType;
-			stateAnimations = copy.stateAnimations;
+			stateAnimations = (AnimationType[])copy.stateAnimations.Clone();
+			for (int t = 0; t < stateAnimations.Length; t++)
+			{
+				stateAnimations[t].animations = (AnimationData[])stateAnimations[t].animations?.Clone();
+				for (int a = 0; stateAnimations[t].animations != null && a < stateAnimations[t].animations.Length; a++)
+				{
+					stateAnimations[t].animations[a].offsets = (OffSets[])stateAnimations[t].animations[a].offsets?.Clone();
+				}
+			}
 		}
 
 		/// <summary>

@@ -138,6 +138,27 @@ public class AnimationTests : TestBase, System.IDisposable
         manager.checkOffsetBones = true;
         EngineLoop.EditStep();
         Assert.Empty(Errors);
+
+        // Another unit copies the sets: its bone check points the copy's head offset at its own head, not the source's.
+        var head = new GameObject("Head").transform;
+        head.SetParent(go.transform);
+        setup.MeshData.Animations[0].HeadLookOffset = Vector3.up;
+        manager.head = head;
+        manager.noHead = false;
+        manager.getAnimationData = true;
+        EngineLoop.EditStep();
+        var other = new GameObject("Other");
+        var otherHead = new GameObject("Head").transform;
+        otherHead.SetParent(other.transform);
+        var copy = other.AddComponent<AnimationManager>();
+        copy.head = otherHead;
+        copy.animationSets = new AnimationManager.CharacterAnimations[0];
+        copy.copyTarget = manager;
+        copy.overwrite = copy.copyAnimationData = true;
+        EngineLoop.EditStep();
+        Assert.Same(otherHead, copy.animationSets[0].stateAnimations[(int)CharacterAnimState.Idle].animations[0].offsets[0].Limb);
+        Assert.Same(head, manager.animationSets[0].stateAnimations[(int)CharacterAnimState.Idle].animations[0].offsets[0].Limb);
+        Assert.Empty(Errors);
     }
 
     [Fact]
