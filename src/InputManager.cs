@@ -2114,8 +2114,8 @@ public class InputManager
     {
         // Record layout: the int under name gives the kind (0 none, 1 button, 2 positive axis, 3
         // negative axis, 4 dual key) and name + "string" gives the key name, the axis name, or
-        // "positive,negative". Other kinds write nothing, and a named axis's rest value is not
-        // stored.
+        // "positive,negative". Other kinds write nothing. A named axis also stores its rest value
+        // under name + "rest".
         if(map == null)
         {
             PlayerPrefs.SetInt(name, 0);
@@ -2136,6 +2136,7 @@ public class InputManager
                 PlayerPrefs.SetInt(name, 2);
             }
             PlayerPrefs.SetString(name + "string", InputNameAxis.Parse(map).axisName);
+            PlayerPrefs.SetFloat(name + "rest", InputNameAxis.Parse(map).defaultValue);
         }
         else if(InputDualKeyAxis.Parse(map) != null)
         {
@@ -2161,11 +2162,11 @@ public class InputManager
             }
             else if (type == 2)
             {
-                map = new InputNameAxis(PlayerPrefs.GetString(name + "string"), false);
+                map = new InputNameAxis(PlayerPrefs.GetString(name + "string"), false, PlayerPrefs.GetFloat(name + "rest", 0f));
             }
             else if (type == 3)
             {
-                map = new InputNameAxis(PlayerPrefs.GetString(name + "string"), true);
+                map = new InputNameAxis(PlayerPrefs.GetString(name + "string"), true, PlayerPrefs.GetFloat(name + "rest", 0f));
             }
             else if(type == 4)
             {
@@ -2278,6 +2279,7 @@ public class InputManager
                     PlayerPrefs.SetInt(str + input.name + "key2", 2);
                 }
                 PlayerPrefs.SetString(str + input.name + "key2string", InputNameAxis.Parse(input.key2).axisName);
+                PlayerPrefs.SetFloat(str + input.name + "key2rest", InputNameAxis.Parse(input.key2).defaultValue);
             }
             else if (InputDualKeyAxis.Parse(input.key2) != null)
             {
@@ -2364,11 +2366,11 @@ public class InputManager
                 }
                 else if(keyType == 2)
                 {
-                    input.key2 = new InputNameAxis(PlayerPrefs.GetString(str + input.name + "key2string"), false);
+                    input.key2 = new InputNameAxis(PlayerPrefs.GetString(str + input.name + "key2string"), false, PlayerPrefs.GetFloat(str + input.name + "key2rest", 0f));
                 }
                 else if(keyType == 3)
                 {
-                    input.key2 = new InputNameAxis(PlayerPrefs.GetString(str + input.name + "key2string"), true);
+                    input.key2 = new InputNameAxis(PlayerPrefs.GetString(str + input.name + "key2string"), true, PlayerPrefs.GetFloat(str + input.name + "key2rest", 0f));
                 }
                 else if(keyType == 4)
                 {

@@ -281,6 +281,22 @@ public class InputTests : TestBase, System.IDisposable
             Tap(KeyCode.JoystickButton0 + i % 20);
         }
         Assert.False(InputManager.remappingController);
+
+        // After a restart the trigger still reads 0 at rest and flies the camera forward when pulled.
+        EngineLoop.Reset();
+        Input.SetJoystickNames("Pad");
+        Input.SetAxis("Axis 9", -1);
+        mf = Options();
+        EngineLoop.Step();
+        Assert.Equal(0f, InputManager.freeMoveVertical.Check());
+        Input.SetAxis("Axis 9", 1);
+        EngineLoop.Step();
+        Assert.Equal(1f, InputManager.freeMoveVertical.Check());
+        // So it does once the controller's defaults are rebuilt from the remapped layout.
+        Input.SetAxis("Axis 9", -1);
+        mf.RestoreDefaultController();
+        EngineLoop.Step();
+        Assert.Equal(0f, InputManager.freeMoveVertical.Check());
     }
 
     [Fact]
