@@ -274,6 +274,11 @@ public class TELVOTRONetworking : MonoBehaviour
                         {
                             break;
                         }
+                        // The prefix too may be split across reads.
+                        if (e == 1)
+                        {
+                            stream.Read(bytes, 1, 1);
+                        }
                         FullMSgLength = GetLength(bytes[0], bytes[1]);
                         TotalMessagesRecieved++;
 
@@ -285,9 +290,15 @@ public class TELVOTRONetworking : MonoBehaviour
                         // minus two; a length of 12 asks for 10 bytes. Clamped to at least zero
                         // and at most the buffer size.
                         bufferSizeToRead = Mathf.Max(0, Mathf.Min(MAXSIZE, FullMSgLength - 2));
-                        // A single Read may return fewer bytes than asked, and the next pass then
-                        // treats whatever follows as a new length prefix.
+                        // A single Read may return fewer bytes than asked, so reads go on until the
+                        // whole body is in or the peer closes.
                         e = stream.Read(bytes, 0, bufferSizeToRead);
+                        int more = e;
+                        while (more > 0 && e < bufferSizeToRead)
+                        {
+                            more = stream.Read(bytes, e, bufferSizeToRead - e);
+                            e += more;
+                        }
 
                         byte[] temp = new byte[e];
                         Array.Copy(bytes, 0, temp, 0, e);

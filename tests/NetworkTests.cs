@@ -414,9 +414,20 @@ public class NetworkTests : TestBase
                 Assert.True(SpinWait.SpinUntil(() => TELVOTRONetworking.TotalBytesRecieved == 4, 5000));
                 shown.Clear();
                 Assert.True(Pump(() => shown.Contains("Bytes Per Second: 2"), 150));
+
+                // A message that arrives in pieces, its prefix split too, is read whole, and so is the one after it.
+                int messages = TELVOTRONetworking.TotalMessagesRecieved;
+                var stream = c.GetStream();
+                stream.Write(new byte[] { 5 }, 0, 1);
+                Thread.Sleep(200);
+                stream.Write(new byte[] { 0, 1 }, 0, 2);
+                Thread.Sleep(200);
+                stream.Write(new byte[] { 2, 3, 4, 0, 7, 8 }, 0, 6);
+                Assert.True(SpinWait.SpinUntil(() => TELVOTRONetworking.TotalBytesRecieved == 13, 5000));
+                Assert.Equal(messages + 2, TELVOTRONetworking.TotalMessagesRecieved);
             }
             Assert.True(Pump(() => shown.Contains("Bytes Per Second: 0"), 150));
-            Assert.Equal(4, TELVOTRONetworking.TotalBytesRecieved);
+            Assert.Equal(13, TELVOTRONetworking.TotalBytesRecieved);
         }
         GUI.Drawn = null;
     }
