@@ -1765,10 +1765,19 @@ public class CharacterRenderer3 : MonoBehaviour
 
         Matrix4x4[] m = new Matrix4x4[1];
         m[0] = Matrix4x4.identity;
-        // These one-element matrix buffers are disposed and replaced right away in RefreshMats.
+        // The previous full-size matrix buffers are disposed first. These one-element matrix
+        // buffers are disposed and replaced right away in RefreshMats.
+        if (MatrixBuffer != null)
+        {
+            MatrixBuffer.Dispose();
+        }
         MatrixBuffer = new ComputeBuffer(1, 64);
         MatrixBuffer.SetData(m);
 
+        if (MatrixCompute != null)
+        {
+            MatrixCompute.Dispose();
+        }
         MatrixCompute = new ComputeBuffer(1, 64);
         MatrixCompute.SetData(m);
       
@@ -1778,6 +1787,10 @@ public class CharacterRenderer3 : MonoBehaviour
         Debug.Log("Adjusted list size for new ai..................................................................................................");
 
        
+            if (LodRenderStates != null)
+            {
+                LodRenderStates.Release();
+            }
             LodRenderStates = new RenderTexture(bres, bres, 0, RenderTextureFormat.RHalf);
 
             LodRenderStates.enableRandomWrite = true;
@@ -1797,6 +1810,10 @@ public class CharacterRenderer3 : MonoBehaviour
         // bone.
         BoneAnim = new ComputeBuffer(MaxBoneAnimators * TotalBones, 48);
         
+        if (BoneOffs != null)
+        {
+            BoneOffs.Release();
+        }
         BoneOffs = new RenderTexture(bres, bres, 0, RenderTextureFormat.ARGB32);
         
         BoneOffs.dimension = UnityEngine.Rendering.TextureDimension.Tex2DArray;
@@ -1830,6 +1847,10 @@ public class CharacterRenderer3 : MonoBehaviour
         RefreshMats(amount, ref MatrixCompute);
 
         // PositionLerps holds one Vector3 per character slot.
+        if (PositionLerps != null)
+        {
+            PositionLerps.Dispose();
+        }
         PositionLerps = new ComputeBuffer(CharacterTransCount + amount, 12);
 
 

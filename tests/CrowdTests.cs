@@ -154,6 +154,17 @@ public class CrowdTests : TestBase, System.IDisposable
         Assert.Equal(498, mat.GetInt("maxbones"));
         Assert.Same(r.BoneOffs, mat.GetTexture("Cols"));
         Assert.Equal(10, r.MeshData.Lods[0].Layer);
+
+        // Filling the spare slots makes new buffers, and the replaced ones are let go.
+        var old = (mats: r.MatrixBuffer, compute: r.MatrixCompute, lerps: r.PositionLerps, lods: r.LodRenderStates, offs: r.BoneOffs);
+        for (int i = 0; i < 95; i++)
+        {
+            r.SpawnCharacter(Vector3.zero, Quaternion.identity);
+        }
+        EngineLoop.Run(1);
+        Assert.NotSame(old.mats, r.MatrixBuffer);
+        Assert.False(old.mats.IsValid() || old.compute.IsValid() || old.lerps.IsValid());
+        Assert.False(old.lods.IsCreated() || old.offs.IsCreated());
     }
 
     [Fact]
