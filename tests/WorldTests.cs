@@ -191,6 +191,7 @@ public class WorldTests : TestBase
         InstanceIndirectManage.RenderInstanceIndirect(mesh, new Matrix4x4[10], c, ShadowCastingMode.Off, 10);
         EngineLoop.Step();
         InstanceIndirectManage.RenderInstanceIndirect(mesh, new Matrix4x4[10], c, ShadowCastingMode.Off, 10);
+        EngineLoop.Step();
         Object.Destroy(mgr);
         EngineLoop.Step();
         Assert.Empty(errors);

@@ -167,6 +167,8 @@ namespace UnityEngine
             {
                 DestroyNow(t.m_go);
             }
+            // What the scene's OnDestroy calls asked to destroy goes with it, as at a scene unload.
+            RunDestroys(true);
             foreach (var o in Object.AllLive())
             {
                 if (o is ScriptableObject)
