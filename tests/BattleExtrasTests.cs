@@ -473,6 +473,23 @@ public class BattleExtrasTests : TestBase, IDisposable
         Assert.Empty(Errors);
     }
 
+    // A 64-cell grid on its terrain with liquid physics on, as a battle scene holds it.
+    static NavGrid LiquidGrid()
+    {
+        var terrain = new GameObject("Terrain").AddComponent<Terrain>();
+        terrain.terrainData = new TerrainData();
+        terrain.gameObject.AddComponent<TerrainSettings>().enabled = false;
+        TerrainSettings.MapTerrain = terrain;
+        var nav = new GameObject("grid").AddComponent<NavGrid>();
+        nav.Size = 64;
+        nav.NavGpu = new ComputeShader();
+        nav.LiquidPhysics = new ComputeShader();
+        nav.terr = terrain;
+        nav.EnableLiquidPhysics = true;
+        nav.SplashParticle = EngineLoop.NewPrefab("splash").AddComponent<ProjectileSettings>();
+        return nav;
+    }
+
     [Fact]
     public void NavGridSeedsLakesOncePoursSpringsFollowsMovedSpringsAndTakesRainControl()
     {
@@ -483,18 +500,8 @@ public class BattleExtrasTests : TestBase, IDisposable
         LiquidEmmitter lake = null, spring = null;
         EngineLoop.Build(() =>
         {
-            var terrain = new GameObject("Terrain").AddComponent<Terrain>();
-            terrain.terrainData = new TerrainData();
-            terrain.gameObject.AddComponent<TerrainSettings>().enabled = false;
-            TerrainSettings.MapTerrain = terrain;
-            nav = new GameObject("grid").AddComponent<NavGrid>();
-            nav.Size = 64;
-            nav.NavGpu = new ComputeShader();
-            nav.LiquidPhysics = new ComputeShader();
-            nav.terr = terrain;
+            nav = LiquidGrid();
             nav.LiquidVolumes = true;
-            nav.EnableLiquidPhysics = true;
-            nav.SplashParticle = EngineLoop.NewPrefab("splash").AddComponent<ProjectileSettings>();
             lake = new GameObject("lake").AddComponent<LiquidEmmitter>();
             lake.CreateLake = true;
             lake.transform.localScale = new Vector3(20, 1, 30);
@@ -535,20 +542,7 @@ public class BattleExtrasTests : TestBase, IDisposable
         ThreadManager.Teams = new List<ThreadManager.Team>();
         MainCamera(Vector3.zero, Vector3.forward);
         NavGrid nav = null;
-        EngineLoop.Build(() =>
-        {
-            var terrain = new GameObject("Terrain").AddComponent<Terrain>();
-            terrain.terrainData = new TerrainData();
-            terrain.gameObject.AddComponent<TerrainSettings>().enabled = false;
-            TerrainSettings.MapTerrain = terrain;
-            nav = new GameObject("grid").AddComponent<NavGrid>();
-            nav.Size = 64;
-            nav.NavGpu = new ComputeShader();
-            nav.LiquidPhysics = new ComputeShader();
-            nav.terr = terrain;
-            nav.EnableLiquidPhysics = true;
-            nav.SplashParticle = EngineLoop.NewPrefab("splash").AddComponent<ProjectileSettings>();
-        });
+        EngineLoop.Build(() => nav = LiquidGrid());
         EngineLoop.Run(2);
         Input.SetKey(KeyCode.V, true);
         EngineLoop.Step();
